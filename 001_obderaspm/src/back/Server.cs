@@ -1,0 +1,232 @@
+using System.Net;
+using System.Reflection;
+using System.Text;
+using obdera.spm.db;
+using obdera.spm.DTO;
+using obdera.spm.geo;
+using obdera.tools;
+
+namespace obdera.spm.back
+{
+    /// <summary>
+    /// Класс сервера обработки запросов.
+    /// Отдает файлы веб-клиента и данные геометрии для отрисовки.
+    /// </summary>
+    public class Server
+    {
+        private HttpListener _listener;
+        private string _prefix_listening;
+        private obdera.tools.LogMessagesManager _log;
+        private int _requestCount;
+        private spmDB _db;
+        private bool _doCSG;
+        private bool _doStereo;
+        private string _rootDir;
+
+        /// <summary>
+        /// Конструктор класса сервера
+        /// </summary>
+        /// <param name="prefix_listening"></param>
+        /// <param name="db"></param>
+        /// <param name="doCSG"></param>
+        /// <param name="doStereo"></param>
+        /// <param name="rootDir"></param>
+        public Server(string prefix_listening, spmDB db, bool doCSG, bool doStereo, string rootDir)
+        {
+            _rootDir= rootDir;
+            _db = db;
+            _doCSG = doCSG;
+            _doStereo = doStereo;
+            _server(prefix_listening);
+        }
+
+        /// <summary>
+        /// Приватная процедура инициализации сервера. Тут создается лог.
+        /// Устанавливается _prefix_listening
+        /// </summary>
+        /// <param name="prefix_listening"></param>
+        private void _server(string prefix_listening)
+        {
+            _requestCount = 0;
+            _log = new LogMessagesManager(typeof(Server));
+            _prefix_listening = prefix_listening;
+        }
+
+        /// <summary>
+        /// Запуск сервера
+        /// </summary>
+        public void Start()
+        {
+            if (!HttpListener.IsSupported)
+            {
+                _log.Error("HttpListener не поддерживается данной платформой");
+                _log.Info("Сервер НЕ запущен");
+                return;
+            }
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(_prefix_listening);
+
+            bool started = false;
+            try
+            {
+                _listener.Start();
+                started = true;
+            }
+            catch (Exception ex)
+            {
+                started = false;
+                _log.Error(ex, "Ошибка запуска процедуры прослушивания соединений");
+            }
+            if (started)
+            {
+                _listener.BeginGetContext(GetContextCallback, null);
+                _log.Info("Сервер запущен");
+            }
+        }
+
+        /// <summary>
+        /// Корректное завершение работы сервера
+        /// </summary>
+        public void Stop()
+        {
+            if (_listener.IsListening)
+            {
+                _listener.Stop();
+                _log.Info("Сервер остановлен");
+            }
+        }
+
+        private void PrepareGeometry()
+        {
+
+        }
+
+        /// <summary>
+        /// Функция обработчик запроса.
+        /// Вызывается при зхапросе с клиента
+        /// </summary>
+        /// <param name="ar"></param>
+        private void GetContextCallback(IAsyncResult ar)
+        {
+
+            _requestCount++;
+            HttpListenerContext context = null;
+            try
+            {
+                context = _listener.EndGetContext(ar);
+                _listener.BeginGetContext(GetContextCallback, null);
+            }
+            catch (Exception ex)
+            {
+                _log.Warn(ex, "Проблема асинхронного получения контекста");
+            }
+
+            if (context == null) { _log.Trace("Контекст не получен, завершаем итерацию обработки"); return; }
+
+            byte[] buffer = new byte[0];
+            string requestText = String.Empty;
+            int rc = 200;
+            
+            string responseText = "text/html;charset=\"utf-8\"";
+            string answer = String.Format("<html><head><title>Статистика</title></head><body>Ваш запрос, \"{0}\", был получен.<br /> Номер запроса: #{1}."
+                    , context.Request.RawUrl, _requestCount);
+
+
+            string urlPath = context.Request.RawUrl;
+            _log.Trace(String.Format("RawUrl: {0}", urlPath));
+
+            string sessionId = context.Request.Headers["X-deep-session"];
+
+            requestText = GetRequestText(context);
+
+
+            if(urlPath=="/") { urlPath = "/index.html"; }
+
+            if(urlPath== "/getgeometry")
+            {
+                spmGeometry geometry = new spmGeometry();
+                DTOforRender nextData = geometry.CompileItemsForRender(_db, _rootDir, _doCSG);
+                    nextData.doCSG = _doCSG;
+                    nextData.doStereo = _doStereo;
+
+                string str_send = ObjectConverterManager.GetJSONStringFromObject(nextData);
+                responseText = "application/json;charset=\"utf-8\"";
+                answer = str_send;
+            } else {
+                // / является стартовой страницей
+                string webclient_dir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar.ToString()+"webclient");
+                string file_path = Path.GetFullPath(webclient_dir + urlPath);
+                FileInfo fi = new FileInfo(file_path);
+                bool insideWebclient = file_path.StartsWith(webclient_dir + Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal);
+                if (insideWebclient && fi.Exists)
+                {
+                    string ret_string = string.Empty;
+                    if (fi.Extension.ToLower()== ".html")
+                    {
+                        responseText = "text/html";
+                        ret_string = File.ReadAllText(file_path); ;
+                        if (urlPath== "/view.html")
+                        {
+                            ret_string = ret_string.Replace("[SPMSERVERURL]", _prefix_listening);
+                        }
+
+
+                    }
+                    if (fi.Extension.ToLower() == ".css")
+                    {
+                        responseText = "text/css";
+                        ret_string = File.ReadAllText(file_path);
+                    }
+                    if (fi.Extension.ToLower() == ".js")
+                    {
+                        responseText = "text/javascript";
+                        ret_string = File.ReadAllText(file_path);
+                    }
+
+
+
+                    if(ret_string == string.Empty)
+                    {
+                        byte[] buf_file = File.ReadAllBytes(file_path);
+                        responseText = "application/octet-stream";
+                        buffer = buf_file;
+                    } else
+                    {
+                        answer = ret_string;
+                    }
+                }
+            }
+
+
+            HttpListenerResponse response = context.Response;
+            response.StatusCode = rc;
+            if (buffer.Length == 0)
+            {
+                buffer = System.Text.Encoding.UTF8.GetBytes(answer);
+            }
+            response.ContentType = responseText;
+            response.ContentLength64 = buffer.Length;
+            try {
+                response.OutputStream.Write(buffer, 0, buffer.Length);
+            } catch(Exception ex)
+            {
+                _log.Error(ex, String.Format("Ошибка записи в поток ответа. buffer.Length={0}; response.ContentType={1};", buffer.Length, response.ContentType));
+
+            }
+            response.OutputStream.Close();
+
+        }
+
+        private string GetRequestText(HttpListenerContext context)
+        {
+            string retStr = string.Empty;
+            
+            using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            {
+                retStr = reader.ReadToEnd();
+            }
+
+            return retStr;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace obdera.spm
+{
+    public class spmLic
+    {
+        public string education_key { get; set; } = string.Empty;
+    }
+}

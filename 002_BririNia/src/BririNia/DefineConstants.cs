@@ -1,0 +1,13 @@
+/*
+ * Repeats the same four header constants in the BririNia namespace, which VBaz imports.
+ */
+namespace BririNia
+{
+    internal static class DefineConstants
+    {
+        public const int RAZDEL_NAME_SIZE = 0x17;
+        public const int SEGM_BASE_NAME_SIZE = 0x13;
+        public const int DATE_TEXT_SIZE = 11;
+        public const int SEGM_BASE_FILE_VERSION = 0x2001;
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+
+
+namespace BririNia.FW {
+    public class BririNiaFixStuff {
+        BririNia data;
+        public BririNiaFixStuff(BririNia input_data) {
+            this.data = input_data;
+        }
+
+        public void Fix_Metka(int start_id, bool recursio) {
+            Dictionary<char, int> fren = new Dictionary<char, int>();
+            int cntel = data.GetElemCount();
+            if (cntel > 1) {
+                int cl = data.GetElem(start_id).sled;
+                while (cl > 0) {
+                    i_Element cur = data.GetElem(cl);
+                    if (!fren.ContainsKey(cur.type)) {
+                        fren.Add(cur.type, 1);
+                    } else {
+                        fren[cur.type]++;
+                    }
+                    cur.metka = cur.type.ToString() + fren[cur.type].ToString();
+                    if (recursio && cur.AchildID.Count > 0) {
+                        Fix_Metka(cl, recursio);
+                    }
+                    cl = data.GetElem(cl).spsled;
+                }
+            }
+        }
+
+        private void Fix_Type(int start_id, bool recursio, char type_to_set) {
+            int cl = data.GetElem(start_id).sled;
+            while (cl > 0) {
+                i_Element cur = data.GetElem(cl);
+                cur.type = type_to_set;
+                if (recursio && cur.AchildID.Count > 0) {
+                    Fix_Type(cl, recursio, type_to_set);
+                }
+                cl = data.GetElem(cl).spsled;
+            }
+        }
+
+        public void Set_Ntype_in_komplekt() {
+            int cntel = data.GetElemCount();
+            for (int i = 1; i < cntel; i++) {
+                i_Element curel = data.GetElem(i);
+                if (curel.type == 'k'){
+                    Fix_Type(curel.id, true, 'Н');
+                }
+            }
+        }
+    }
+}

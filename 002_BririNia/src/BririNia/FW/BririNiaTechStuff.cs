@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+
+namespace BririNia.FW {
+    public static class BririNiaTechStuff {
+
+        public static void FixTsep(i_Element elem, bool add_k_to_last) {
+            BririNia bririnia = elem.GetBririNia();
+            bool have_dublcat = false;
+            int tsep_node = -1;
+            List<int> tsep = new List<int>();
+            int cnt = 1;
+            for (int i = elem.sled; i > 0; i = bririnia.GetElem(i).spsled) {
+                if (bririnia.GetElem(i).type == 'т') {
+                    have_dublcat = true;
+                    tsep.Add(cnt);
+                }
+                cnt++;
+            }
+            tsep.Reverse();
+            cnt = 1;
+            for (int i = elem.sled; i > 0; i = bririnia.GetElem(i).spsled) {
+                if (bririnia.GetElem(i).spec == "т_node") {
+                    tsep.Insert(0, cnt);
+                    tsep_node = cnt;
+                }
+                cnt++;
+            }
+            if (have_dublcat) {
+                List<int> mstm = new List<int>();
+                cnt = 1;
+                for (int i = elem.sled; i > 0; i = bririnia.GetElem(i).spsled) {
+                    i_Element child_check = bririnia.GetElem(i);
+                    if (child_check.type == 'k') {
+                        bool process = false;
+                        for (int j = 0; j < tsep.Count; j++) {
+                            if (bririnia.GetElem(elem.id, tsep[j])
+                                .name == child_check.name) {
+                                mstm.Add(0);
+                                mstm.Add(tsep[j]);
+                                mstm.Add(cnt);
+                                process = true;
+                            }
+                        }
+                        if (!process) {
+                            mstm.Add(0); 
+                            if (add_k_to_last){
+                                mstm.Add(tsep[tsep.Count-1]);
+                            } else {
+                                mstm.Add(tsep[0]);
+                            }
+                            mstm.Add(cnt);
+                        }
+                    }
+                    cnt++;
+                }
+                int create_smod = bririnia.CreateSMod();
+                elem.nomstm = create_smod;
+                List<int> actual_sep = new List<int>();
+                actual_sep.AddRange(tsep);
+                actual_sep.AddRange(mstm);
+                bririnia.GetSMod(create_smod).Atsep.AddRange(actual_sep);
+            } else {
+                if (tsep_node > 0) {
+
+                    List<int> mstm = new List<int>();
+                    cnt = 1;
+                    bool first_elem_process = false;
+                    for (int i = elem.sled; i > 0; i = bririnia.GetElem(i).spsled) {
+                        i_Element child_check = bririnia.GetElem(i);
+                        if (child_check.type == 'k') {
+                            if (first_elem_process) {
+                                mstm.Add(0);
+                            }
+                            mstm.Add(tsep_node);
+                            mstm.Add(cnt);
+                            first_elem_process = true;
+                        }
+                        cnt++;
+                    }
+                    int create_smod = bririnia.CreateSMod();
+                    elem.nomstm = create_smod;
+                    List<int> actual_sep = new List<int>();
+                    actual_sep.AddRange(mstm);
+                    bririnia.GetSMod(create_smod).Atsep.AddRange(actual_sep);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+/*
+ * Enumerates serializable action kinds: undefined, then shifts and rotations named for X, Y and Z.
+ */
+namespace obdera.spm.db
+{
+    using System;
+    using obdera.helpers;
+
+    [Serializable]
+    public enum spmMSaction
+    {
+        undefined,
+        shiftX,
+        shiftY,
+        shiftZ,
+        rotateX,
+        rotateY,
+        rotateZ
+    }
+}

@@ -1,0 +1,263 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using vsegmCS;
+
+namespace obdera.spm.utils
+{
+    public static class bazUtils
+    {
+        public struct MS
+        {
+            public int to;
+            public int from;
+        }
+
+        public struct ST
+        {
+            public int adr;
+            public int lenght;
+        }
+
+        public static int countLettersInListOfString(List<string> list)
+        {
+            int sum = 0;
+            for (int i = 0; i < list.Count; i++)
+            {
+                sum += list[i].Length;
+            }
+            return sum;
+        }
+
+        public static byte[] getBytesFromSPBRazdel(string Razdel_name, int from, int count, TSegmBase spb_base)
+        {
+            int ib = 0;
+            int ns = 0;
+            int nb = 0;
+            int no = 0;
+            VBaz.baz_parrzd(spb_base, Razdel_name, out ib, out ns, out nb, out no);
+            byte[] b = new byte[count];
+            int tek;
+            tek = count / ns;
+            VBaz.baz_wybbzb(spb_base, Razdel_name, from, tek, b);
+            return b;
+        }
+
+        public static int getRazdelItemsCount(string Razdel_name, TSegmBase spb_base)
+        {
+            int ib = 0;
+            int ns = 0;
+            int nb = 0;
+            int no = 0;
+            VBaz.baz_parrzd(spb_base, Razdel_name, out ib, out ns, out nb, out no);
+            return no;
+        }
+
+        public static List<int> getIntFromBinary(byte[] binary)
+        {
+            List<int> ret = new List<int>();
+            int count = binary.Length / 4;
+            for (int i = 0; i < count; i++)
+            {
+                ret.Add(BitConverter.ToInt32(binary, i * 4));
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static byte[] getBytesFromInt(int intValue)
+        {
+            byte[] res = new byte[4];
+            int resCount = 0;
+            byte[] intValueBytes = BitConverter.GetBytes(intValue);
+            resCount = copyByteArrayToByteArray(intValueBytes, res, 4, resCount);
+            return intValueBytes;
+        }
+
+        public static List<float> getFloatFromBinary(byte[] binary)
+        {
+            List<float> ret = new List<float>();
+            int count = binary.Length / 4;
+            for (int i = 0; i < count; i++)
+            {
+                ret.Add(BitConverter.ToSingle(binary, i * 4));
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static List<char> getCharFromBinary(byte[] binary)
+        {
+            List<char> ret = new List<char>();
+            int count = binary.Length;
+            for (int i = 0; i < count; i++)
+            {
+                ret.Add(Encoding.GetEncoding(1251).GetChars(binary, i, 1)[0]);
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static List<string> getStringFromBinaryBySize(byte[] binary, int size)
+        {
+            List<string> ret = new List<string>();
+            int count = binary.Length / size;
+            for (int i = 0; i < count; i++)
+            {
+                string retString = Encoding.GetEncoding(1251).GetString(binary, i * size, size);
+                if (retString.Contains("\0"))
+                {
+                    retString = retString.Split('\0')[0].Trim();
+                }
+                ret.Add(retString.Trim());
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static List<string> getStringFormBinaryByST(byte[] binary, List<ST> st_array)
+        {
+            List<string> ret = new List<string>();
+
+            for (int i = 0; i < st_array.Count; i++)
+            {
+                int from = st_array[i].adr - 1;
+                int lenght = st_array[i].lenght;
+
+                if (from < 0) { from = 0; }
+                string retString = Encoding.GetEncoding(1251).GetString(binary, from, lenght);
+
+                ret.Add(retString);
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static List<ST> getSTFromBinary(byte[] binary)
+        {
+            List<ST> ret = new List<ST>();
+            int count = binary.Length / 8;
+            ST st;
+            for (int i = 0; i < count; i++)
+            {
+                st = new ST();
+                st.lenght = BitConverter.ToInt32(binary, i * 8);
+                st.adr = BitConverter.ToInt32(binary, i * 8 + 4);
+                ret.Add(st);
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static List<MS> getMSFromBinary(byte[] binary)
+        {
+            List<MS> ret = new List<MS>();
+            int count = binary.Length / 8;
+            MS ss;
+            for (int i = 0; i < count; i++)
+            {
+                ss = new MS();
+                ss.to = BitConverter.ToInt32(binary, i * 8);
+                ss.from = BitConverter.ToInt32(binary, i * 8 + 4);
+                ret.Add(ss);
+            }
+
+            ret.TrimExcess();
+            return ret;
+        }
+
+        public static bool intTObool(int value)
+        {
+            if (value == 0) return false;
+            else return true;
+        }
+
+        public static int copyByteArrayToByteArray(byte[] from, byte[] to, int size, int counter)
+        {
+            for (int i = 0; (i < from.Length) && (i < size); i++)
+            {
+                to[counter] = from[i];
+                counter++;
+            }
+            return counter;
+        }
+
+        public static string fillStringWithSpaces(string str, int str_size)
+        {
+            char[] retChar = new char[str_size];
+            char[] strChar = str.ToCharArray();
+
+            for (int i = 0; i < str_size; i++)
+            {
+                if (i < strChar.Length)
+                {
+                    retChar[i] = strChar[i];
+                }
+                else retChar[i] = ' ';
+            }
+
+            return new string(retChar);
+        }
+
+        public static string EndWithNull(string input)
+        {
+            char[] ret = new char[input.Length];
+            char[] inputChar = input.ToCharArray();
+            for (int i = 0; i < inputChar.Length; ++i)
+            {
+                ret[i] = inputChar[i];
+                if (inputChar[i] == ' ')
+                {
+                    ret[i] = '\0'; break;
+                }
+            }
+            return new string(ret);
+        }
+
+        public static byte convertBitArrayToOneByte(BitArray bits)
+        {
+            byte res = 0;
+            byte pos = 0;
+            byte mul_ = (byte)1;
+            while (pos < bits.Count)
+            {
+                res += (byte)(bits.Get(pos) ? mul_ : 0);
+                pos++; mul_ = (byte)(mul_ * 2);
+            }
+            return res;
+        }
+
+        public static string makeFileSystemName(string input_string, int lenght)
+        {
+            string aaa = input_string.Trim();
+            aaa = aaa.Replace('.', '@');
+            aaa = aaa.Replace(':', '@');
+            aaa = aaa.Replace(';', '@');
+            aaa = aaa.Replace(' ', '_');
+            aaa = aaa.Replace('"', '\'');
+            aaa = aaa.Replace('<', '@');
+            aaa = aaa.Replace('>', '@');
+            aaa = aaa.Replace('(', '@');
+            aaa = aaa.Replace(')', '@');
+            aaa = aaa.Replace('\\', '@');
+            aaa = aaa.Replace('/', '@');
+            aaa = aaa.Replace('*', '^');
+            aaa = aaa.Replace('[', '@');
+            aaa = aaa.Replace(']', '@');
+            aaa = aaa.Replace('?', '@');
+            if (lenght >= 0 && aaa.Length > lenght)
+            { aaa = aaa.Remove(lenght); }
+            return aaa;
+        }
+
+
+    }
+}
