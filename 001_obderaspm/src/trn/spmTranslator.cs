@@ -801,7 +801,7 @@ namespace obdera.spm.trn {
                         _valueString = fieldValue;
                     } else if (_parType == 1 || _parType == 2 || _parType == 3 || _parType == 6 || _parType == 7 || _parType == 8 || _parType == 9) {
                         try {
-                            _valueFloat = float.Parse(fieldValue.Replace('.', ','));
+                            _valueFloat = float.Parse(fieldValue.Replace(',', '.'), CultureInfo.InvariantCulture);
                         } catch (Exception e) {
                             Say(ii, l, string.Format("Ошибка установки значения для параметра \"{0}\" типа {1}: {2}",
                                 _parName, _parType, e.Message), MsgType.Error);
@@ -843,18 +843,18 @@ namespace obdera.spm.trn {
                     }
                     if (currentMS == null) { Say(ii + 1, l, "Связь не описана!", MsgType.Error); continue; }
                     spmMSitem nitem = new spmMSitem();
-                    nitem.Action = spmMSaction.None;
-                    if (_dField == "x" || _dField == "х") { nitem.Action = spmMSaction.X; } // английская x - русская x
-                    if (_dField == "y" || _dField == "у") { nitem.Action = spmMSaction.Y; } // английская y - русская у
-                    if (_dField == "z") { nitem.Action = spmMSaction.Z; }
-                    if (_dField == "ux") { nitem.Action = spmMSaction.UX; }
-                    if (_dField == "uy") { nitem.Action = spmMSaction.UY; }
-                    if (_dField == "uz") { nitem.Action = spmMSaction.UZ; }
+                    nitem.Action = spmMSaction.undefined;
+                    if (_dField == "x" || _dField == "х") { nitem.Action = spmMSaction.shiftX; } // английская x - русская x
+                    if (_dField == "y" || _dField == "у") { nitem.Action = spmMSaction.shiftY; } // английская y - русская у
+                    if (_dField == "z") { nitem.Action = spmMSaction.shiftZ; }
+                    if (_dField == "ux") { nitem.Action = spmMSaction.rotateX; }
+                    if (_dField == "uy") { nitem.Action = spmMSaction.rotateY; }
+                    if (_dField == "uz") { nitem.Action = spmMSaction.rotateZ; }
                     nitem.ValueAsIs = fieldValue;
                     if (fieldValue.StartsWith("-")) { nitem.ValueParSign = "-"; }
                     float _sval = 0;
                     try {
-                        _sval = float.Parse(fieldValue.Replace('.', ','));
+                        _sval = float.Parse(fieldValue.Replace(',', '.'), CultureInfo.InvariantCulture);
                         nitem.Value = _sval;
                     } catch (Exception) {
                         // Выцепляем значение, как параметр

@@ -2,7 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using BririNia.Utilities;
+using s_utils = obdera.spm.utils.bazUtils;
 
 namespace BririNia
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static BririNia.Utilities.s_utils;
+using static obdera.spm.utils.bazUtils;
 
 namespace BririNia
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using BririNia.Utilities;
+using s_utils = obdera.spm.utils.bazUtils;
 
 namespace BririNia
 {

@@ -1,4 +1,4 @@
-using BririNia.Utilities;
+using s_utils = obdera.spm.utils.bazUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using BririNia.Utilities;
+using s_utils = obdera.spm.utils.bazUtils;
 using System.Collections;
 
 namespace BririNia

@@ -1,6 +1,6 @@
-using BririNia.Utilities;
+using s_utils = obdera.spm.utils.bazUtils;
 using System;
-using OBDERA.Tools;
+using obdera.tools;
 
 namespace BririNia
 {

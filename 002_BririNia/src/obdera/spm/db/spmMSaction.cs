@@ -4,7 +4,6 @@
 namespace obdera.spm.db
 {
     using System;
-    using obdera.helpers;
 
     [Serializable]
     public enum spmMSaction

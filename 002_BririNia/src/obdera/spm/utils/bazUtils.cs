@@ -55,6 +55,16 @@ namespace obdera.spm.utils
             return no;
         }
 
+        public static int getRazdelItemSize(string Razdel_name, TSegmBase spb_base)
+        {
+            int ib = 0;
+            int ns = 0;
+            int nb = 0;
+            int no = 0;
+            VBaz.baz_parrzd(spb_base, Razdel_name, out ib, out ns, out nb, out no);
+            return ns;
+        }
+
         public static List<int> getIntFromBinary(byte[] binary)
         {
             List<int> ret = new List<int>();
