@@ -161,6 +161,7 @@ namespace obdera.spm
                     if(idxEnd > spmDBManager.GetRazdelMaxIndex(data, rzName))
                     {
                         SayError($"Фактический размер раздела ({spmDBManager.GetRazdelMaxIndex(data, rzName)}) меньше указанного ({idxEnd})");
+                        idxEnd = spmDBManager.GetRazdelMaxIndex(data, rzName);
                     }
 
                     if (idxStart < 1)

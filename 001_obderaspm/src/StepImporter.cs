@@ -149,7 +149,10 @@ namespace obdera.spm
                                     allFather[val].Add(i);
                                 }
                                 spmDBManager.SetIntValue(db, "PRED", i, val);
-                                spmDBManager.SetIntValue(db, "SLED", val, i);
+                                if (allFather[val].Count == 1) // SLED - первый дочерний элемент
+                                {
+                                    spmDBManager.SetIntValue(db, "SLED", val, i);
+                                }
                                 break;
                             }
                         }

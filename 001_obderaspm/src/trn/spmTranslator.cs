@@ -174,7 +174,7 @@ namespace obdera.spm.trn {
                             if (sObj.Children[i].Parameters[j].Name == _keys[k]) {
                                 string _valueAsIs = sObj.ChildrenParLinks[sObj.Children[i].Metka][_keys[k]].Trim();
                                 double _dubleValue = 0;
-                                if (double.TryParse(_valueAsIs, System.Globalization.NumberStyles.AllowDecimalPoint, 
+                                if (double.TryParse(_valueAsIs.Replace(',', '.'), System.Globalization.NumberStyles.Float, 
                                     CultureInfo.InvariantCulture, out _dubleValue)) {
                                     sObj.Children[i].Parameters[j].ValueFloat = (float)_dubleValue;
                                     sObj.Children[i].Parameters[j].ValueUndefined = false;
@@ -641,7 +641,7 @@ namespace obdera.spm.trn {
                 string stc = directives[i].TrimStart().TrimEnd();
                 if (stc == string.Empty) { continue; } // Skip empty 
                 int l = 0;
-                int ii = 1;
+                int ii = intLines.Count - 1; // директива доходит до конца файла
                 for (int j = 0; j <= i; j++) {
                     l += directives[j].Length;
                     if (directives[j].Trim() != string.Empty) { l++; }
