@@ -195,7 +195,7 @@ namespace vsegmCS
             {
                 if (spd.IntArrayValues[intArrKeys[i]].Count > 0)
                 {
-                    int size = spd.IntArrayValues[intArrKeys[i]][0].Count;
+                    int size = spd.IntArrayValues[intArrKeys[i]].Max(v => v.Count);
                     TRazdel razdel = tsb.Razdels(intArrKeys[i]);
                     if (razdel == null)
                     {
@@ -211,9 +211,10 @@ namespace vsegmCS
 
                     for (int j = 0; j < spd.IntArrayValues[intArrKeys[i]].Count; j++)
                     {
-                        for (int k = 0; k < spd.IntArrayValues[intArrKeys[i]][j].Count; k++)
+                        // пустая запись (заполнитель) пишется нулями на весь размер элемента
+                        for (int k = 0; k < razdel.ElementSize / 4; k++)
                         {
-                            byte[] valueBytes = BitConverter.GetBytes(spd.IntArrayValues[intArrKeys[i]][j][k]);
+                            byte[] valueBytes = BitConverter.GetBytes(k < spd.IntArrayValues[intArrKeys[i]][j].Count ? spd.IntArrayValues[intArrKeys[i]][j][k] : 0);
                             bytes.AddRange(valueBytes);
                         }
                     }
