@@ -209,7 +209,7 @@ namespace vsegmCS
                     // The position left after AddNewList is recorded as the section's new index
                     // start, and the list is written there.
                     itemRazdel.iFirstIndexSegment = base.Position();
-                    base.WriteData(base.Position(), 0, iSegmentIndexSize * 4, segmentIndexes, buffer, modifySegments);
+                    base.WriteData(base.Position(), 0, iSegmentIndexSize * 4, segmentIndexes, buffer, ref modifySegments);
                     segmentIndexes = null;
                 }
             }
@@ -264,7 +264,7 @@ namespace vsegmCS
             }
             // The base title goes to offset 0 of segment 0, and the section titles follow at
             // offset sizeTitle.
-            base.WriteData(0, 0, segmentTitle.Length, segmentTitle, buffer, modifySegments);
+            base.WriteData(0, 0, segmentTitle.Length, segmentTitle, buffer, ref modifySegments);
             segmentIndexes = new byte[this.RazdelCount * iRazdelTitleSize];
             for (int i = 0; i < this.RazdelCount; i++)
             {
@@ -322,7 +322,7 @@ namespace vsegmCS
                     segmentIndexes[(i * iRazdelTitleSize) + j] = razdelTitle[j];
                 }
             }
-            base.WriteData(0, sizeTitle, this.RazdelCount * iRazdelTitleSize, segmentIndexes, buffer, modifySegments);
+            base.WriteData(0, sizeTitle, this.RazdelCount * iRazdelTitleSize, segmentIndexes, buffer, ref modifySegments);
             segmentIndexes = null;
             buffer = null;
         }
@@ -544,7 +544,7 @@ namespace vsegmCS
                     }
                     // Kept as the chain start in case UpdateSegmentList must seed an empty list.
                     int iAbsSegmentFrom = base.Position();
-                    base.WriteData(base.Position(), iCountTained, count, buffer, razdel.LastSegment, modifySegments);
+                    base.WriteData(base.Position(), iCountTained, count, buffer, razdel.LastSegment, ref modifySegments);
                     razdel.iPos += count;
                     razdel.iWritePos = razdel.iPos;
                     // Records the segment WriteData finished on, so a later FindSegment on that
@@ -554,7 +554,8 @@ namespace vsegmCS
                     {
                         razdel.Count = razdel.iPos;
                     }
-                    // The segment list is refreshed here after a write that opened a new chain.
+                    // The segment list is refreshed here after a write that opened a new chain or
+                    // ran on into further segments (WriteData sets modifySegments then).
                     if (modifySegments | modifyHeader)
                     {
                         this.UpdateSegmentList(razdel, iSegment, iAbsSegmentFrom);

@@ -274,7 +274,7 @@ namespace vsegmCS
         /// <param name="Count"></param>
         /// <param name="buf"></param>
         /// <param name="SegmentBuffer"></param>
-        public void WriteData(int iSegment, int iOffset, int Count, byte[] buf, byte[] SegmentBuffer, bool bPossibleSegmentsAdded)
+        public void WriteData(int iSegment, int iOffset, int Count, byte[] buf, byte[] SegmentBuffer, ref bool bPossibleSegmentsAdded)
         {
             if (buf.Length < Count)
             {

@@ -327,7 +327,8 @@ namespace vsegmCS
         }
 
         /// <summary>
-        /// Same as baz_zapbzb, except that skolko is a byte count rather than an element count.
+        /// Same as baz_zapbzb, except that skolko is a byte count rather than an element count and
+        /// that the section then ends where the write ends, so a shorter save leaves no old tail.
         /// </summary>
         public static int bbb_zapbzb(TSegmBase tbbz, string nammas, int ot, int skolko, byte[] chto)
         {
@@ -347,6 +348,10 @@ namespace vsegmCS
             if ((ot - 1) * razsmot.ElementSize > razsmot.Count)
             {
                 filbas.SetSize((ot - 1) * razsmot.ElementSize);
+            }
+            if ((ot - 1) * razsmot.ElementSize + skolko < razsmot.Count)
+            {
+                filbas.SetSize((ot - 1) * razsmot.ElementSize + skolko);
             }
             razsmot.iPos = (ot - 1) * razsmot.ElementSize;
             try
