@@ -175,7 +175,7 @@ namespace BririNia.FW {
                             parDropVal = parDropVal.Replace("  ", " ");
                         }
                     } else {
-                        float f = 1234.567f; float.TryParse(bririnia.GetPar(parDrop[i]).value.Replace('.', ','), out f);
+                        float f = obdera.tools.ParseManager.ParseFloat(1234.567f, bririnia.GetPar(parDrop[i]).value);
                         parDropVal = string.Format("{0:#0.#########}", f).Replace(',', '.');
                     }
                     if (parDropVal == "{\\iне определено}" || (bririnia.GetPar(parDrop[i]).type != 4 && obdera.tools.ParseManager.ParseFloat(0, parDropVal) == 1234.567f)) {
