@@ -8,8 +8,8 @@ namespace BririNiaExample
 {
     /// <summary>
     /// Пример вызывающей программы библиотеки: открывает модель .spb (сделанную командой spm exp spb),
-    /// печатает дерево элементов, правит модель, сохраняет, открывает снова и печатает еще раз,
-    /// затем печатает декомпиляцию корневого элемента
+    /// печатает дерево элементов, правит модель, сохраняет ее в копию файла (*.edited.spb, исходный файл
+    /// не меняется), открывает копию и печатает еще раз, затем печатает декомпиляцию корневого элемента
     /// </summary>
     internal static class Program
     {
@@ -46,11 +46,14 @@ namespace BririNiaExample
             model.m_MS.GetMS(ms_id).addPMS(1, 0, 25f);
             Console.WriteLine("--- Добавили элемент P1 (параметр t, формула t=2*5, связь с " + model.GetElem(1, 1).metka + ")");
 
-            model.saveToSPB(file);
-            Console.WriteLine("--- Сохранили " + file);
+            // Запись идет в разделы существующего файла, поэтому сохраняем в его копию
+            string edited = Path.ChangeExtension(file, ".edited.spb");
+            File.Copy(file, edited, true);
+            model.saveToSPB(edited);
+            Console.WriteLine("--- Сохранили " + edited);
 
             BririNia.BririNia reopened = new BririNia.BririNia();
-            reopened.loadFromSPB(file);
+            reopened.loadFromSPB(edited);
             Console.WriteLine("=== Модель после сохранения и повторного открытия");
             PrintTree(reopened, 1, 0);
 

@@ -137,7 +137,7 @@ public class BririNiaTests(ExportedModel exported) : IClassFixture<ExportedModel
     }
 
     [Fact]
-    public void SaveAndReopen_DropsDeletedElementAndParameter()
+    public void SaveAndReopen_DropsDeletedElementParameterAndFormula()
     {
         string file = exported.Copy();
         BririNia.BririNia m = ExportedModel.Open(file);
@@ -145,12 +145,15 @@ public class BririNiaTests(ExportedModel exported) : IClassFixture<ExportedModel
         int idens = m.m_ParMng.spm_parameters_iden.Count;
         m.m_ElemMng.DelElem(3);                              // E2: второй экземпляр box
         Assert.Equal(0, m.GetElem(1).delPar("c", false));    // на c никто не ссылается
+        m.GetElem(1).delFor(m.GetElem(1).Aformula["b=a*3"]);
         m.saveToSPB(file);
 
         BririNia.BririNia r = ExportedModel.Open(file);
         Assert.Equal(["E1", "E3"], r.GetElem(1).AchildID.Select(id => r.GetElem(id).metka));
         Assert.Equal(4, r.GetElemCount());
         Assert.Equal(["a", "b"], r.GetElem(1).AparameterID.Keys);
+        Assert.Empty(r.GetElem(1).Aformula);
+        Assert.Equal(["о3=о1+о2"], r.GetElem(1, 1).Aformula.Keys);
         Assert.Equal(values - 4, r.m_ParMng.GetParCount());
         Assert.Equal(idens - 1, r.m_ParMng.spm_parameters_iden.Count);
         Assert.Equal(["box", "model", "rod"], r.m_ElemMng.spm_objects_common.Keys.Where(s => s != "empty.root.spm").Order());

@@ -310,11 +310,7 @@ namespace BririNia
         {
             for (int i = 1; i < ST_analog_elem_id_TO_formula_ids.Count; i++)
             {
-                for (int j = 0; j < ST_analog_elem_id_TO_formula_ids[i].Count; j++)
-                {
-                    if (ST_analog_elem_id_TO_formula_ids[i][j] == formula_id)
-                        ST_analog_elem_id_TO_formula_ids[i][j] = 0;
-                }
+                ST_analog_elem_id_TO_formula_ids[i].Remove(formula_id);
 
                 for (int j = 0; j < ST_analog_elem_id_TO_formula_ids[i].Count; j++)
                 {
