@@ -38,13 +38,13 @@ namespace BririNiaExample
             // Добавляем элемент с параметром, формулой и связью с первым дочерним элементом корня
             int new_id = model.AddElem("Пластина", "plate", 1);
             i_Element plate = model.GetElem(new_id);
-            plate.metka = "P1";
+            plate.metka = "N1";
             plate.type = 'k';
             plate.addPar("t", "12.5", 1, "толщина", -1, false, true);
             plate.addFor("t=2*5");
             int ms_id = model.GetElem(1).addMS(new_id, model.GetElem(1, 1).id);
             model.m_MS.GetMS(ms_id).addPMS(1, 0, 25f);
-            Console.WriteLine("--- Добавили элемент P1 (параметр t, формула t=2*5, связь с " + model.GetElem(1, 1).metka + ")");
+            Console.WriteLine("--- Добавили элемент N1 (параметр t, формула t=2*5, связь с " + model.GetElem(1, 1).metka + ")");
 
             // Запись идет в разделы существующего файла, поэтому сохраняем в его копию
             string edited = Path.ChangeExtension(file, ".edited.spb");
