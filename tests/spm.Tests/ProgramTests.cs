@@ -86,7 +86,7 @@ public class ProgramTests
         Assert.Equal(new[] { (int)spmMSaction.shiftX, (int)spmMSaction.rotateZ }, db.IntValues["TIPPMS"]);
         Assert.Equal(new[] { 10f, 90f }, db.FloatValues["PARMS"]);
         // stlbin: вершины и габариты из файла STL
-        Assert.Equal(new[] { 2, 1 }, db.IntArrayValues["STLIDX"][3]);
+        Assert.Equal(new[] { 6, 1 }, db.IntArrayValues["STLIDX"][3]);
         Assert.Equal(6, db.FloatArrayValues["VERTEX"].Count);
         Assert.Equal(new[] { 0f, 20f, -5f }, db.FloatArrayValues["VERTEX"][2]);
         var stl = spmUtils.GetParametersFloatValues(db, 4, true);
