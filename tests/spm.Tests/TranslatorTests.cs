@@ -74,11 +74,11 @@ public class TranslatorTests
         spmDB db = Translate(dir, """
             +объект; код=m;
             +параметры; h=4; b=2;
-            +элементы; элемент=A; код=ch; v=7.5; w=b; f='x.txt'; элемент=B; код=ch;
+            +элементы; элемент=A; код=ch; v=-7,5; w=b; f='x.txt'; элемент=B; код=ch;
             +положение; связь=A-B; x=-h; uy=30; связь=B-A; у=1;
             """);
-        // v - число, w - сцепка с параметром b родителя, f - строка
-        Assert.Equal(7.5f, db.FloatValues["PAR"][2]);
+        // v - число (со знаком и запятой), w - сцепка с параметром b родителя, f - строка
+        Assert.Equal(-7.5f, db.FloatValues["PAR"][2]);
         Assert.Equal(2, db.IntValues["WWPAR"][3]);
         Assert.Equal("x.txt", db.StringValues["ZPAR"][4]);
         // две связи и связь объекта с первым элементом первой связи
