@@ -9,7 +9,7 @@ public class ParTests
 {
     private const string Root = "+объект; код=model; тип=0; имя=Модель;\n+параметры; a=2; b=;\n"
         + "+элементы; элемент=E1; код=child; п=b;\n+формулы; b=a*3+(a-1)^2/2;\n";
-    private const string Child = "+объект; код=child; тип=1; имя=Дочерний;\n+параметры; п=; с=;\n+формулы; с=-п*2+1;\n";
+    private const string Child = "+объект; код=child; тип=1; имя=Дочерний;\n+параметры; п=; с=;\n+формулы; с = -п * 2 + 1;\n";
 
     [Fact]
     public void Par_CalculatesFormulasAndLinks()

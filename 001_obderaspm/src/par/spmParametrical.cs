@@ -276,8 +276,8 @@ namespace obdera.spm.par
                 fi.Value= s1[1].Trim();
 
                 string seach_param = fi.Value;
-                // -+*/^()
-                string[] paramsInFormula = seach_param.Split(new char[] { '-', '+', '*', '/', '(', ')', '^' });
+                // -+*/^() и пробел
+                string[] paramsInFormula = seach_param.Split(new char[] { '-', '+', '*', '/', '(', ')', '^', ' ' });
 
                 bool noval = false;
                 Dictionary<string,string> parsVals = new Dictionary<string,string>();
