@@ -83,18 +83,18 @@ public class ExportTests
             for (int i = 0; i < 8; i++)
             {
                 enc.GetBytes("E" + i).CopyTo(ext, i * 10);
-                enc.GetBytes("/old/" + i).CopyTo(names, i * 256);
+                enc.GetBytes("/old dir/" + i).CopyTo(names, i * 256);
             }
             Assert.Equal(0, VBaz.baz_forbz(out TSegmBase baz, layout, spec));
             VBaz.baz_zapbzb(baz, "EXT", 1, 8, ext);
             VBaz.baz_zapbzb(baz, "NAME", 1, 8, names);
             VBaz.baz_wykbz(baz);
 
-            specifUtils.SetSpecifPathValue("E5", "/new/path", spec);
+            specifUtils.SetSpecifPathValue("E5", "/new dir/f.txt", spec);
 
-            Assert.Equal("/new/path", specifUtils.GetSpecifPathValue("E5", spec));
-            Assert.Equal("/old/4", specifUtils.GetSpecifPathValue("E4", spec));
-            Assert.Equal("/old/7", specifUtils.GetSpecifPathValue("E7", spec));
+            Assert.Equal("/new dir/f.txt", specifUtils.GetSpecifPathValue("E5", spec));
+            Assert.Equal("/old dir/4", specifUtils.GetSpecifPathValue("E4", spec));
+            Assert.Equal("/old dir/7", specifUtils.GetSpecifPathValue("E7", spec));
         }
         finally
         {

@@ -221,10 +221,11 @@ namespace obdera.spm.utils
         {
             char[] ret = new char[input.Length];
             char[] inputChar = input.ToCharArray();
+            int paddingStart = input.TrimEnd(' ').Length;
             for (int i = 0; i < inputChar.Length; ++i)
             {
                 ret[i] = inputChar[i];
-                if (inputChar[i] == ' ')
+                if (i == paddingStart)
                 {
                     ret[i] = '\0'; break;
                 }
