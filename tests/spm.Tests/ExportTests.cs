@@ -58,6 +58,8 @@ public class ExportTests
         foreach (string name in new[] { "NRAN", "PRED", "SLED", "SPSLED" })
             Assert.Equal(spd.IntValues[name], back.IntValues[name]);
         Assert.Equal(spd.FloatValues["PAR"], back.FloatValues["PAR"]);
+        foreach (string name in new[] { "NAME", "IDEN" })
+            Assert.Equal(spd.StringValues[name], back.StringValues[name]);
         foreach (string name in new[] { "STPAR", "STMS", "MS", "STLIDX" })
         {
             int count = spmDBManager.GetRazdelMaxIndex(spd, name);

@@ -10,6 +10,12 @@ namespace vsegmCS
 {
     public static class convert
     {
+        // разделы строк, которые convertToSegm пишет упакованными, и их адресные разделы (makeAdditionalRazdelsForStrings)
+        private static readonly Dictionary<string, string> packedStringAddress = new Dictionary<string, string>
+        {
+            { "NAME", "STNAM" }, { "KMPR", "STKMPR" }, { "ZPAR", "STZPAR" }, { "svZPAR", "svSZPR" }, { "FOR", "STZFOR" }, { "IDEN", "STIDEN" }
+        };
+
         public static spmDB convertToSPD(TSegmBase tsb)
         {
             spmDB spd = new spmDB();
@@ -23,6 +29,20 @@ namespace vsegmCS
                 byte[] razdelData = new byte[razdel.Count];
 
                 vsegmCS.VBaz.baz_wybbzb(tsb, razdelName, 1, razdel.ElementCount(), razdelData);
+
+                // упакованные строки читаем по их адресному разделу: [длина, начало с 1] на каждое значение
+                TRazdel address = packedStringAddress.ContainsKey(razdelName) ? tsb.Razdels(packedStringAddress[razdelName]) : null;
+                if (address != null)
+                {
+                    byte[] addressData = new byte[address.Count];
+                    vsegmCS.VBaz.baz_wybbzb(tsb, packedStringAddress[razdelName], 1, address.ElementCount(), addressData);
+                    for (int i = 0; i < address.ElementCount(); i++)
+                    {
+                        byte[] iData = razdelData.Skip(BitConverter.ToInt32(addressData, i * 8 + 4) - 1).Take(BitConverter.ToInt32(addressData, i * 8)).ToArray();
+                        spmDBManager.SetStringValue(spd, razdelName, i + 1, vsegmCS.TConv.GetStringFromByteArray(iData));
+                    }
+                    continue;
+                }
                 for (int i = 0; i < razdel.ElementCount(); i++)
                 {
                     byte[] iData = new byte[razdel.ElementSize];
