@@ -10,13 +10,13 @@ public class GeometryTests
 {
     // подсборка: параллелепипед 30x10x10, сдвинутый в своей сборке на x=10
     private const string Sub = "+объект; код=sub; тип=0; имя=Подсборка;\n" +
-        "+элементы; элемент=Q; код=paral; о1=30; о2=10; о3=10;\n+положение; связь=...-Q; x=10;\n";
+        "+элементы; элемент=Q; код=paral; о1=30; о2=10; о3=10;\n+положение; связь=0-Q; x=10;\n";
 
     [Fact]
     public void NestedLink_OwnMovesHappenInParentFrame()
     {
         var r = Render(false, "+объект; код=model; тип=0;\n+элементы; элемент=B; код=paral; о1=10; о2=10; о3=10;\n элемент=A; код=sub;\n" +
-            "+положение; связь=B-A; x=100; uz=90;\n", Sub);
+            "+положение; связь=0-B;\nсвязь=B-A; x=100; uz=90;\n", Sub);
         // Q (4): x 0..30 -> сдвиг x=10 -> поворот сборки на 90 вокруг Z -> сдвиг сборки x=100
         var q = r.Items.Single(i => i.ID == 4).Polygons.SelectMany(p => p.FacePoints).ToList();
         Assert.Equal((95, 105), (Math.Round(q.Min(v => v.PointX), 3), Math.Round(q.Max(v => v.PointX), 3)));

@@ -811,6 +811,11 @@ namespace obdera.spm.geo
                 if (ms[i].Count > 1 && ms[i][1] == id)
                 {
                     parentID = ms[i][0];
+                    if (parentID == 0)
+                    {
+                        // 0 модели - элемент, который ее содержит
+                        parentID = spmDBManager.GetIntValue(db, "PRED", id);
+                    }
                     if (parentID != -1)
                     {
                         result.AddRange(GetReverseMSActionsChain(db, parentID));
