@@ -25,7 +25,7 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
     public void Decomp_GivesObjectParametersWithPointAndElementCodes()
     {
         string ini = exported.Spm.Path("decomp.ini");
-        File.WriteAllText(ini, "[BririNiaDecomp]\ndo_params=1\ndo_elements=1\ndo_formuls=1\n");
+        File.WriteAllText(ini, "[BririNiaDecomp]\ndo_params=1\ndo_elements=1\ndo_formuls=1\ndo_links=1\n");
         BririNiaDecomp decomp = new BririNiaDecomp(ExportedModel.Open(exported.Copy()), new dataSettings(ini));
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;   // культура, где ',' - разделитель групп
@@ -40,7 +40,9 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
             Assert.Contains(@"{\cf6\bЭЛЕМЕНТ}=E1; {\cf6\bКОД}=box; {\cf6\bИМЯ}=Ящик 1;", root);
             Assert.Contains(@"{\cf6\bЭЛЕМЕНТ}=E3; {\cf6\bКОД}=rod; {\cf6\bИМЯ}=Стержень;", root);
             Assert.Contains(@"{\cf12о2}=b;", root);
-            Assert.DoesNotContain("ПОЛОЖЕНИЕ", root);
+            // связь объекта с первым элементом (ее добавляет транслятор) не пишется
+            Assert.Equal(2, root.Split(@"{\cf6\bСВЯЗЬ}=").Length - 1);
+            Assert.Contains(@"{\cf6\bСВЯЗЬ}=E1-E2; {\cf12 x}=10; {\cf12 uz}=90;{\par}  {\cf6\bСВЯЗЬ}=0-E3; {\cf12 y}=-b;{\par}", root);
         }
         finally
         {

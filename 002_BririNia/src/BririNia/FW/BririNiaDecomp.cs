@@ -328,6 +328,23 @@ namespace BririNia.FW {
             if (do_links) {
                 retVal += @"{\par}{\cf2\b+ПОЛОЖЕНИЕ;}{\par}";
                 string ln = "";
+                string[] actions = { "", "x", "y", "z", "ux", "uy", "uz" }; // пункты связи 1..6 (spmMSaction)
+                foreach (int ms_id in bririnia.m_ElemMng.GetST_exemplar_elem_id_TO_ms_ids()[selected]) {
+                    i_MS ms = bririnia.m_MS.GetMS(ms_id);
+                    if (ms.id_to == selected) {
+                        continue; // связь объекта с первым элементом добавляет транслятор, в тексте модели ее нет
+                    }
+                    ln += @"  {\cf6\bСВЯЗЬ}=" + (ms.id_to == 0 ? "0" : bririnia.GetElem(ms.id_to).metka.Trim()) +
+                            "-" + (ms.id_from == 0 ? "0" : bririnia.GetElem(ms.id_from).metka.Trim()) + ";";
+                    foreach (i_PMS pms in bririnia.m_MS.GetPMS(ms_id)) {
+                        string pmsVal = string.Format("{0:#0.#########}", pms.value).Replace(',', '.');
+                        if (pms.wwpms != 0 && System.Math.Abs(pms.wwpms) <= parDrop.Length) { // параметр мог быть удален
+                            pmsVal = (pms.wwpms < 0 ? "-" : "") + bririnia.GetPar(parDrop[System.Math.Abs(pms.wwpms) - 1]).name;
+                        }
+                        ln += @" {\cf12 " + actions[pms.type] + "}=" + pmsVal + ";";
+                    }
+                    ln += "{\\par}";
+                }
 
                 retVal += ln;
             }
