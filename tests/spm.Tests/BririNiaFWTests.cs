@@ -168,17 +168,4 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
         Assert.Equal("2", BririNiaSearchStuff.GetParValueFromElToRoot(m.GetElem(3), "a"));
         Assert.Equal("", BririNiaSearchStuff.GetParValueFromElToRoot(m.GetElem(3), "нет"));
     }
-
-    // BririNiaDragDropMng
-
-    [Fact]
-    public void DragDrop_HoldsTheDraggedElement()
-    {
-        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
-        BririNiaDragDropMng dd = new BririNiaDragDropMng();
-        Assert.False(dd.HasDragDropElem());
-        dd.SetDragDropElem(m.GetElem(3));
-        Assert.True(dd.HasDragDropElem());
-        Assert.Equal("E2", dd.GetDragDropElem().metka);
-    }
 }

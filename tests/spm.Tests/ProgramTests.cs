@@ -25,7 +25,7 @@ public class ProgramTests
     }
 
     /// <summary>Модель с параметрами, формулой, дочерними элементами (из каталога, из sys, stlbin) и связью</summary>
-    public static void WriteModel(SpmRunner spm)
+    private static void WriteModel(SpmRunner spm)
     {
         spm.Write("model.spm", """
             +объект; код=model; тип=0; имя=Модель;
