@@ -211,4 +211,41 @@ public class BririNiaTests(ExportedModel exported) : IClassFixture<ExportedModel
         Assert.DoesNotContain("b", m.GetElem(1).AparameterID.Keys);
         Assert.Equal(-1, m.GetPar(m.GetElem(2).AparameterID["о2"]).linkID);
     }
+
+    [Fact]
+    public void SaveAndReopen_KeepsGraphMatrixOfAStructureModel()
+    {
+        string file = exported.Copy();
+        BririNia.BririNia m = ExportedModel.Open(file);
+        for (int i = 4; i <= 40; i++)
+            m.GetElem(m.AddElem("Узел", "node", 1)).metka = "G" + i;   // 40 дочерних: строка графа - два int
+        m.GetElem(1).nomstm = m.CreateSMod();
+        Dictionary<string, List<string>> graph = new()
+        {
+            ["E1"] = ["E2", "G9", "G33", "G40"],
+            ["G9"] = ["E3", "G10"],
+            ["G40"] = ["E1", "G34"],
+        };
+        m.GetSMod(m.GetElem(1).nomstm).GRas = graph;
+        m.saveToSPB(file);
+
+        BririNia.BririNia r = ExportedModel.Open(file);
+        Dictionary<string, List<string>> read = r.GetSMod(r.GetElem(1).nomstm).GRas;
+        Assert.Equal(graph, read.Where(row => row.Value.Count > 0).ToDictionary());
+    }
+
+    [Fact]
+    public void SaveAndReopen_NextContourPointsToTheSameContour()
+    {
+        string file = exported.Copy();
+        BririNia.BririNia m = ExportedModel.Open(file);
+        m.GetElem(4).addKontur("K3", "Третий", "Г", true, false, false);   // E3: создан первым, в файле - последним
+        m.GetElem(2).addKontur("K1", "Первый", "Г", true, false, false);   // E1
+        m.GetKonturs(2)[0].wwkon = m.m_ElemMng.GetST_exemplar_elem_id_TO_properties()[4][0];
+        m.saveToSPB(file);
+
+        BririNia.BririNia r = ExportedModel.Open(file);
+        i_Kontur k1 = Assert.Single(r.GetKonturs(2));
+        Assert.Equal("K3", r.m_KonturMng.GetKonturs([k1.wwkon])[0].metka);
+    }
 }

@@ -260,6 +260,13 @@ namespace BririNia
 
             int STNKON_bytesAddressPointer = 1;
 
+            //Номера контуров в файле (в порядке записи ниже): по ним при чтении идут указатели WWKON
+            int[] kontur_nom_in_file = new int[konsz];
+            int kontur_nom = 0;
+            for (int i = 1; i < ST_exemplar_elem_id_TO_properties_ids.Count; i++)
+                for (int j = 0; j < ST_exemplar_elem_id_TO_properties_ids[i].Count; j++)
+                    kontur_nom_in_file[ST_exemplar_elem_id_TO_properties_ids[i][j]] = ++kontur_nom;
+
             //Создание в файл сегмента STNKON
             for (int i = 1; i < ST_exemplar_elem_id_TO_properties_ids.Count; i++)
             {
@@ -312,7 +319,8 @@ namespace BririNia
                     METKON_bytesPointer = s_utils.copyByteArrayToByteArray(METKON_val, METKON_bytes, METKON_val.Length, METKON_bytesPointer);
 
                     //Поинтер на следующий контур
-                    WWKON_bytesPointer = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(spm_konturs[kontur_id].wwkon), WWKON_bytes, 4, WWKON_bytesPointer);
+                    int wwkon = spm_konturs[kontur_id].wwkon;
+                    WWKON_bytesPointer = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(wwkon > 0 ? kontur_nom_in_file[wwkon] : wwkon), WWKON_bytes, 4, WWKON_bytesPointer);
 
                     //Гр контур
                     GRKON_bytesPointer = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(spm_konturs[kontur_id].grkon_id), GRKON_bytes, 4, GRKON_bytesPointer);

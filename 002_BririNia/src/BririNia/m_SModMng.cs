@@ -879,8 +879,8 @@ namespace BririNia
 				{
 					// Нужно больше одного int на строку
 					bytes_in_row += 1;
-					// Тк сейчас добавляем к bit_counter +1
-					bit_counter = -1;
+					// Текущий бит -- первый в новом int, сейчас добавляем к bit_counter +1
+					bit_counter = 0;
 				}
 				bit_counter += 1;
 			}
@@ -1009,9 +1009,9 @@ namespace BririNia
 			for (int i = 1; i <= elem_num; i++)
 			{
 				List<string> line = new List<string>();
+				int element_id = 1;
 				for (int j = 0; j < bytes_in_row; j++)
 				{
-					int element_id = 1;
 					BitArray bits = new BitArray(matr_ints.GetRange(current_row, 1).ToArray());
 					for(int k = 0; k < bits.Count; k++)
 					{
@@ -1084,18 +1084,18 @@ namespace BririNia
 			string[] constr_metki_element= new string[DictMetkaToElemIDs.Count];
 			DictMetkaToElemIDs.Keys.CopyTo(constr_metki_element, 0);
 
-			int bytes_in_row = 0;
+			int bytes_in_row = 1;
 			int bit_counter = 0;
 			// Каждая строка
 			for (int j = 0; j < constr_metki_element.Length; j++)
 			{
 				// Обработка для каждого бита
-				if (bit_counter > 32)
+				if (bit_counter >= 32)
 				{
 					// Нужно больше одного int на строку
 					bytes_in_row += 1;
-					// Тк сейчас добавляем к bit_counter +1
-					bit_counter = -1;
+					// Текущий бит -- первый в новом int, сейчас добавляем к bit_counter +1
+					bit_counter = 0;
 				}
 				bit_counter += 1;
 			}
@@ -1123,10 +1123,16 @@ namespace BririNia
 						{
 							bit_list.Add(false);
 						}
-						if (bit_list.Count > 8)
+						if (bit_list.Count == 8)
 						{
 							row.Add(s_utils.convertBitArrayToOneByte(new BitArray( bit_list.ToArray())));
+							bit_list = new List<bool>();
 						}
+					}
+					// Неполный последний байт
+					if (bit_list.Count > 0)
+					{
+						row.Add(s_utils.convertBitArrayToOneByte(new BitArray( bit_list.ToArray())));
 					}
 				}
 				// Нормализация матрицы: все строки в матрице должны иметь одинаковую длину
