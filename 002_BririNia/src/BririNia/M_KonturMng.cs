@@ -475,6 +475,8 @@ namespace BririNia
             vsegmCS.TSegmBase w_segm;
             // spm.spb
             vsegmCS.VBaz.baz_wklbz(out w_segm, 4, filename);
+            try
+            {
 
             //Читаем экземпляры контуров.
                 int r_STKON_Size = s_utils.getRazdelItemsCount("STKON", w_segm) * 8;
@@ -575,8 +577,6 @@ namespace BririNia
 
                     r_OPKON_bytes = null;
 
-            //A	Вот это == Очистка
-            vsegmCS.VBaz.baz_wykbz(w_segm);
             GC.Collect();
 
             //A	И теперь программно два источника нового формата
@@ -663,6 +663,12 @@ namespace BririNia
 
                 }
 
+            }
+            }
+            finally
+            {
+                //A	Вот это == Очистка
+                vsegmCS.VBaz.baz_wykbz(w_segm);
             }
         }
 

@@ -237,6 +237,8 @@ namespace BririNia
             vsegmCS.TSegmBase tsg = null;
             vsegmCS.VBaz.baz_wklbz(out tsg, 4, filename);
             GC.Collect();
+            try
+            {
 
             int stms_lenght_bytes = s_utils.getRazdelItemsCount("STMS", tsg) * 8;
             List<s_utils.ST> list_stms = new List<s_utils.ST>();
@@ -315,7 +317,6 @@ namespace BririNia
             internal_ORIENT.TrimExcess();
             Message("-Считали ORIENT (" + (length_ORIENT * recordLength_ORIENT).ToString() + " байт, " + length_ORIENT.ToString() + " элементов)", 85);
 
-            vsegmCS.VBaz.baz_wykbz(tsg);
             GC.Collect();
 
             // Тут связи
@@ -358,6 +359,11 @@ namespace BririNia
             list_wwpms.TrimExcess();
             list_parms.Clear();
             list_parms.TrimExcess();
+            }
+            finally
+            {
+                vsegmCS.VBaz.baz_wykbz(tsg);
+            }
             Message("Конец метода чтения разделов с данными по связям 3-го порядка", 80);
         }
 
