@@ -105,6 +105,16 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
     }
 
     [Fact]
+    public void Legacy_ChangeParent_ToTheSameParent_KeepsTheLastChild()
+    {
+        string file = exported.Copy();
+        BririNia.BririNia m = ExportedModel.Open(file);
+        new BririNiaLegacy().ChangeParent(m, 4, 1);          // E3 уже последний у корня
+        Assert.Equal(["E1", "E2", "E3"], Children(m, 1));
+        Assert.Equal(["E1", "E2", "E3"], Children(SaveAndReopen(m, file), 1));
+    }
+
+    [Fact]
     public void Legacy_CloneElem_CopiesTheSubtree()
     {
         string file = exported.Copy();

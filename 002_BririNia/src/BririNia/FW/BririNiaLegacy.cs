@@ -8,7 +8,9 @@ namespace BririNia.FW {
         public void ChangeParent(BririNia data, int id, int new_parent) {
             int last_el_in_new_parent = -1;
             for (int i = data.GetElem(new_parent).sled; i > 0; i = data.GetElem(i).spsled) {
-                last_el_in_new_parent = i;
+                if (i != id) { // сам элемент (если он уже у нового родителя) не может стать своим предыдущим
+                    last_el_in_new_parent = i;
+                }
             }
 
             i_Element iel = data.GetElem(id);
