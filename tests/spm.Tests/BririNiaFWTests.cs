@@ -50,6 +50,19 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
         }
     }
 
+    [Fact]
+    public void Decomp_GivesEveryChildOfAnElementWithMoreThan1000()
+    {
+        string ini = exported.Spm.Path("decomp.ini");
+        File.WriteAllText(ini, "[BririNiaDecomp]\ndo_elements=1\n");
+        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
+        for (int i = 1; i <= 1002; i++)
+            m.GetElem(m.AddElem("Деталь", "rod", 4)).metka = "D" + i;
+        string rod = new BririNiaDecomp(m, new dataSettings(ini)).DoDecomp(4);
+        Assert.Equal(1002, rod.Split(@"{\cf6\bЭЛЕМЕНТ}=").Length - 1);
+        Assert.Contains(@"{\cf6\bЭЛЕМЕНТ}=D1001;", rod);
+    }
+
     // BririNiaSort
 
     [Fact]

@@ -275,6 +275,7 @@ namespace BririNia.FW {
                         if (limit1000) {
                             _log.Warn("В объекте " + el.name + " (" + el.spec + ") более 1000 эелементов!");
                             haveFalseLimit = true;
+                            continue; // этот элемент выводится на следующем проходе, как и все за ним
                         }
                     }
                     cl = bririnia.GetElem(cl).spsled;
