@@ -26,7 +26,9 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
     {
         string ini = exported.Spm.Path("decomp.ini");
         File.WriteAllText(ini, "[BririNiaDecomp]\ndo_params=1\ndo_elements=1\ndo_formuls=1\ndo_links=1\n");
-        BririNiaDecomp decomp = new BririNiaDecomp(ExportedModel.Open(exported.Copy()), new dataSettings(ini));
+        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
+        m.GetPar(m.GetElem(3).AparameterID["о2"]).value = "";   // не определено
+        BririNiaDecomp decomp = new BririNiaDecomp(m, new dataSettings(ini));
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;   // культура, где ',' - разделитель групп
         try
@@ -35,6 +37,7 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
             Assert.Contains(@"{\cf6\bКОД}=box; {\cf6\bИМЯ}=Ящик 1; {\cf6\bТИП}=k;", box);
             Assert.Contains(@"{\cf12 о1}=100;{\par}   {\cf12 о2}=20;{\par}   {\cf12 о3}=30.5;", box);
             Assert.Contains(@"о3=о1+о2;", box);
+            Assert.Contains(@"{\cf12 о1}=50;{\par}   {\cf12 о2}=;{\par}", decomp.DoDecomp(3));
 
             string root = decomp.DoDecomp(1);
             Assert.Contains(@"{\cf6\bЭЛЕМЕНТ}=E1; {\cf6\bКОД}=box; {\cf6\bИМЯ}=Ящик 1;", root);
