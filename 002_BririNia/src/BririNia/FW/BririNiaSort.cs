@@ -114,7 +114,7 @@ namespace BririNia.FW {
 
             i_Element parent = bririnia.GetElem(selected_id);
             List<int> childs = parent.AchildID;
-            SortedList<int, int> srtList = new SortedList<int, int>();
+            SortedList<int, List<int>> srtList = new SortedList<int, List<int>>();
 
             for (int i = 0; i < childs.Count; i++) {
                 int pos = untouchedVal;
@@ -134,17 +134,18 @@ namespace BririNia.FW {
                         break;
                     }
                 }
-                if (srtList.ContainsKey(pos)) {
-                    pos = getMaxKey(srtList.Keys) + 1;
+                if (srtList.ContainsKey(pos)) { // равные значения - рядом, в прежнем порядке
+                    srtList[pos].Add(childs[i]);
+                } else {
+                    srtList.Add(pos, new List<int>() { childs[i] });
                 }
-                srtList.Add(pos, childs[i]);
             }
             if (srtList.Count > 0) {
                 childs.Clear();
                 int[] keys_array = new int[srtList.Count];
                 srtList.Keys.CopyTo(keys_array, 0);
                 for (int i = 0; i < keys_array.Length; i++) {
-                    childs.Add(srtList[keys_array[i]]);
+                    childs.AddRange(srtList[keys_array[i]]);
                 }
 
                 if (childs.Count > 1) {
