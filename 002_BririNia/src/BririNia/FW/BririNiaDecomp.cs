@@ -50,7 +50,7 @@ namespace BririNia.FW {
                 newName = newName.Replace("  ", " ");
             }
             retVal += @"{\cf2\b+ОБЪЕКТ;}{\par}";
-            retVal += string.Format("  {{\\cf6\\bКОД}}={0}; {{\\cf6\\bИМЯ}}={1}; {{\\cf6\\bТИП}}={2};{{\\par}}", metka, newName, type);
+            retVal += string.Format("  {{\\cf6\\bКОД}}={0}; {{\\cf6\\bИМЯ}}={1}; {{\\cf6\\bТИП}}={2};{{\\par}}", rtfText(metka), rtfText(newName), type);
 
             if (do_insert_comment_assemblyScheme && el.nomstm > 0) {
                 i_SMod mdl = bririnia.GetSMod(el.nomstm);
@@ -80,7 +80,7 @@ namespace BririNia.FW {
                         konturForGroup[item.group_name].Add(item.metka.Trim());
                     } else {
                         List<string> lst = new List<string>();
-                        lst.Add(item.metka);
+                        lst.Add(item.metka.Trim());
 
                         konturForGroup.Add(item.group_name, lst);
                     }
@@ -213,9 +213,9 @@ namespace BririNia.FW {
                             clname = clname.Replace('\r', ' ');
                             clname = clname.Replace("  ", " ");
                         }
-                        phr += @"  {\cf6\bЭЛЕМЕНТ}=" + clmetka +
-                                @"; {\cf6\bКОД}=" + clspec +
-                                @"; {\cf6\bИМЯ}=" + clname + ";";
+                        phr += @"  {\cf6\bЭЛЕМЕНТ}=" + rtfText(clmetka) +
+                                @"; {\cf6\bКОД}=" + rtfText(clspec) +
+                                @"; {\cf6\bИМЯ}=" + rtfText(clname) + ";";
                         if (do_elementsType) {
                             phr += @" {\cf6\bТИП}=" + cltype.ToString() + ";";
                         }
@@ -254,7 +254,7 @@ namespace BririNia.FW {
 
                                     float psr_num = -1;
                                     if (par.type != 4) {
-                                        psr_num = obdera.tools.ParseManager.ParseFloat(psr_num, psr);
+                                        psr_num = obdera.tools.ParseManager.ParseFloat(1234.567f, psr); // нечисловое значение - как не определенное
                                     }
 
                                     float untouchedVal = 1234.567f;
@@ -355,6 +355,11 @@ namespace BririNia.FW {
             return retVal;
         }
 
+        /// <summary> Текст с экранированными для RTF символами \ { } </summary>
+        static string rtfText(string text) {
+            return text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
+        }
+
         public string wrapString(string inputStr, int maxLenght) {
             string retVal = string.Empty;
             int MAX_LENGTH = maxLenght;
@@ -366,7 +371,9 @@ namespace BririNia.FW {
                 if ((cur_line.Length + word.Length) < MAX_LENGTH) {
                     cur_line = cur_line + word + ' ';
                 } else {
-                    splitted_lines.Add(cur_line);
+                    if (cur_line.Length > 0) { // пустую строку (первое слово не короче MAX_LENGTH) не добавляем
+                        splitted_lines.Add(cur_line);
+                    }
                     cur_line = word + ' ';
                 }
             }
