@@ -137,12 +137,15 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
         BririNia.BririNia m = ExportedModel.Open(file);
         m.AddElem("Деталь", "rod", 2);
         int clone = new BririNiaLegacy().CloneElem(m, 2, 1);
+        int inner = new BririNiaLegacy().CloneElem(m, 4, 4);   // копия в самого себя
         BririNia.BririNia r = SaveAndReopen(m, file);
         i_Element c = r.GetElem(clone);
         Assert.Equal(clone, r.GetElem(1).AchildID[3]);
         Assert.Equal(("box", "Ящик 1", 'k'), (c.spec, c.name, c.type));
         Assert.Equal(["о1", "о2", "о3"], c.AparameterID.Keys);
         Assert.Equal(("rod", "Деталь"), (r.GetElem(c.sled).spec, r.GetElem(c.sled).name));
+        Assert.Equal([inner], r.GetElem(4).AchildID);
+        Assert.Empty(r.GetElem(inner).AchildID);
     }
 
     // BririNiaFixStuff

@@ -50,7 +50,7 @@ namespace BririNia.FW {
             i_Element clone = data.GetElem(new_id);
             clone.type = orig.type;
             clone.telo = orig.telo;
-            for (int i = orig.sled; i > 0; i = data.GetElem(i).spsled) {
+            foreach (int i in orig.AchildID) { // дочерние до добавления копии (копия в самого себя не копируется снова)
                 CloneElem(data, i, new_id);
             }
 
