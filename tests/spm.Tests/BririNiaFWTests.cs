@@ -26,7 +26,9 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
     {
         string ini = exported.Spm.Path("decomp.ini");
         File.WriteAllText(ini, "[BririNiaDecomp]\ndo_params=1\ndo_elements=1\ndo_formuls=1\ndo_links=1\n");
-        BririNiaDecomp decomp = new BririNiaDecomp(ExportedModel.Open(exported.Copy()), new dataSettings(ini));
+        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
+        m.GetPar(m.GetElem(3).AparameterID["о2"]).value = "";   // не определено
+        BririNiaDecomp decomp = new BririNiaDecomp(m, new dataSettings(ini));
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;   // культура, где ',' - разделитель групп
         try
@@ -35,6 +37,7 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
             Assert.Contains(@"{\cf6\bКОД}=box; {\cf6\bИМЯ}=Ящик 1; {\cf6\bТИП}=k;", box);
             Assert.Contains(@"{\cf12 о1}=100;{\par}   {\cf12 о2}=20;{\par}   {\cf12 о3}=30.5;", box);
             Assert.Contains(@"о3=о1+о2;", box);
+            Assert.Contains(@"{\cf12 о1}=50;{\par}   {\cf12 о2}=;{\par}", decomp.DoDecomp(3));
 
             string root = decomp.DoDecomp(1);
             Assert.Contains(@"{\cf6\bЭЛЕМЕНТ}=E1; {\cf6\bКОД}=box; {\cf6\bИМЯ}=Ящик 1;", root);
@@ -48,6 +51,19 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
         {
             CultureInfo.CurrentCulture = culture;
         }
+    }
+
+    [Fact]
+    public void Decomp_GivesEveryChildOfAnElementWithMoreThan1000()
+    {
+        string ini = exported.Spm.Path("decomp.ini");
+        File.WriteAllText(ini, "[BririNiaDecomp]\ndo_elements=1\n");
+        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
+        for (int i = 1; i <= 1002; i++)
+            m.GetElem(m.AddElem("Деталь", "rod", 4)).metka = "D" + i;
+        string rod = new BririNiaDecomp(m, new dataSettings(ini)).DoDecomp(4);
+        Assert.Equal(1002, rod.Split(@"{\cf6\bЭЛЕМЕНТ}=").Length - 1);
+        Assert.Contains(@"{\cf6\bЭЛЕМЕНТ}=D1001;", rod);
     }
 
     // BririNiaSort
@@ -105,18 +121,31 @@ public class BririNiaFWTests(ExportedModel exported) : IClassFixture<ExportedMod
     }
 
     [Fact]
+    public void Legacy_ChangeParent_ToTheSameParent_KeepsTheLastChild()
+    {
+        string file = exported.Copy();
+        BririNia.BririNia m = ExportedModel.Open(file);
+        new BririNiaLegacy().ChangeParent(m, 4, 1);          // E3 уже последний у корня
+        Assert.Equal(["E1", "E2", "E3"], Children(m, 1));
+        Assert.Equal(["E1", "E2", "E3"], Children(SaveAndReopen(m, file), 1));
+    }
+
+    [Fact]
     public void Legacy_CloneElem_CopiesTheSubtree()
     {
         string file = exported.Copy();
         BririNia.BririNia m = ExportedModel.Open(file);
         m.AddElem("Деталь", "rod", 2);
         int clone = new BririNiaLegacy().CloneElem(m, 2, 1);
+        int inner = new BririNiaLegacy().CloneElem(m, 4, 4);   // копия в самого себя
         BririNia.BririNia r = SaveAndReopen(m, file);
         i_Element c = r.GetElem(clone);
         Assert.Equal(clone, r.GetElem(1).AchildID[3]);
         Assert.Equal(("box", "Ящик 1", 'k'), (c.spec, c.name, c.type));
         Assert.Equal(["о1", "о2", "о3"], c.AparameterID.Keys);
         Assert.Equal(("rod", "Деталь"), (r.GetElem(c.sled).spec, r.GetElem(c.sled).name));
+        Assert.Equal([inner], r.GetElem(4).AchildID);
+        Assert.Empty(r.GetElem(inner).AchildID);
     }
 
     // BririNiaFixStuff

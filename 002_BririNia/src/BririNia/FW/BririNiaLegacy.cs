@@ -8,7 +8,9 @@ namespace BririNia.FW {
         public void ChangeParent(BririNia data, int id, int new_parent) {
             int last_el_in_new_parent = -1;
             for (int i = data.GetElem(new_parent).sled; i > 0; i = data.GetElem(i).spsled) {
-                last_el_in_new_parent = i;
+                if (i != id) { // сам элемент (если он уже у нового родителя) не может стать своим предыдущим
+                    last_el_in_new_parent = i;
+                }
             }
 
             i_Element iel = data.GetElem(id);
@@ -48,7 +50,7 @@ namespace BririNia.FW {
             i_Element clone = data.GetElem(new_id);
             clone.type = orig.type;
             clone.telo = orig.telo;
-            for (int i = orig.sled; i > 0; i = data.GetElem(i).spsled) {
+            foreach (int i in orig.AchildID) { // дочерние до добавления копии (копия в самого себя не копируется снова)
                 CloneElem(data, i, new_id);
             }
 
