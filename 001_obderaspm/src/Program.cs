@@ -139,6 +139,11 @@ namespace obdera.spm
             if (args[0].ToLower() == "print")
             {
                 string dataFilePath = GetSPDFilePath();
+                if (dataFilePath == string.Empty)
+                {
+                    SayError("Не правильный путь до файла с базой");
+                    return;
+                }
 
                 if (args.Length > 1)
                 {
@@ -268,6 +273,11 @@ namespace obdera.spm
             if(args[0].ToLower() == "list")
             {
                 string dataFilePath = GetSPDFilePath();
+                if (dataFilePath == string.Empty)
+                {
+                    SayError("Не правильный путь до файла с базой");
+                    return;
+                }
 
                 if (args.Length > 1)
                 {
@@ -339,6 +349,11 @@ namespace obdera.spm
             if(args[0].ToLower() == "par") // запуск параметрического расчета
             {
                 string dataFilePath = GetSPDFilePath();
+                if (dataFilePath == string.Empty)
+                {
+                    SayError("Не правильный путь до файла с базой");
+                    return;
+                }
                 SayInfo("Загрузка файла: " + dataFilePath);
                 spmDB data = spmDBManager.ReadFromBinaryFile(dataFilePath);
                 SayInfo("Загрузка файла завершена");
@@ -366,6 +381,11 @@ namespace obdera.spm
                 if (args[0].ToLower() == "exp" && args[1] == "spb")
                 {
                     string dataFilePath = GetSPDFilePath();
+                    if (dataFilePath == string.Empty)
+                    {
+                        SayError("Не правильный путь до файла с базой");
+                        return;
+                    }
                     SayInfo("Загрузка файла: " + dataFilePath);
                     spmDB data = spmDBManager.ReadFromBinaryFile(dataFilePath);
                     SayInfo("Загрузка файла завершена");
@@ -383,6 +403,11 @@ namespace obdera.spm
                     string importFileName = args[2];
                     StepImporter importManager = new StepImporter();
                     var importedData = StepImporter.ImportData(importFileName);
+                    if (importedData == null)
+                    {
+                        SayError("Не удалось прочитать файл " + importFileName);
+                        return;
+                    }
                     spmDB db = new spmDB();
                     
                     db.DataBaseName = Path.GetFileNameWithoutExtension(importFileName);
@@ -558,7 +583,7 @@ namespace obdera.spm
         {
             DateTime time = DateTime.Now;
             string kStr = $"[--TOOLS-->{time.Hour:00}:{time.Minute:00}:{time.Second:00}.{time.Millisecond:000}] {"        Ошибка"}: {msg}";
-            _log.Info(kStr);
+            _log.Error(kStr);
             Console.WriteLine(kStr);
         }
 

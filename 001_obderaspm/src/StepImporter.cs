@@ -200,8 +200,8 @@ namespace obdera.spm
         /// Import STEP-01 format function
         /// </summary>
         /// <param name="filePath">Path to file</param>
-        /// <returns>STEP-format dictionary</returns>
-        public static Dictionary<string, SingleEntityInstance> ImportData(string filePath)
+        /// <returns>STEP-format dictionary, null if the file could not be read</returns>
+        public static Dictionary<string, SingleEntityInstance>? ImportData(string filePath)
         {
             Dictionary<string, SingleEntityInstance> importedData = new Dictionary<string, SingleEntityInstance>();
             try
@@ -209,6 +209,7 @@ namespace obdera.spm
                 using StreamReader sr = new StreamReader(filePath);
                 bool dataSectionFlag = false;
                 string? currentLine;
+                string entity = string.Empty; // instance may span several lines
                 while ((currentLine = sr.ReadLine()) != null)
                 {
                     if (currentLine.StartsWith("DATA"))
@@ -225,13 +226,19 @@ namespace obdera.spm
 
                     if (dataSectionFlag)
                     {
-                        importedData.Add(currentLine[..currentLine.IndexOf('=')], new SingleEntityInstance(currentLine));
+                        entity += currentLine.Trim();
+                        if (entity.EndsWith(';'))
+                        {
+                            importedData.Add(entity[..entity.IndexOf('=')], new SingleEntityInstance(entity));
+                            entity = string.Empty;
+                        }
                     }
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                return null;
             }
             return importedData;
         }

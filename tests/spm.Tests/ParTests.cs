@@ -1,3 +1,4 @@
+using obdera.spm.db;
 using obdera.tools;
 
 namespace spm.Tests;
@@ -34,6 +35,19 @@ public class ParTests
         r.Run("trn", "model.spm");
         Assert.Contains("не принесла результата", r.Run("par"));
         Assert.Contains("PARUNDEF\t2\tTrue", r.Run("print", "PARUNDEF"));
+    }
+
+    [Fact]
+    public void Par_FormulaWithoutEqualsSkipped()
+    {
+        using var r = new SpmRunner();
+        r.Write("model.spm", "+объект; код=model; тип=0; имя=Модель;\n+параметры; a=2; b=; c=;\n+формулы; b=a*2; c=a+1;\n");
+        r.Run("trn", "model.spm");
+        spmDB db = spmDBManager.ReadFromBinaryFile(r.Path("spd/model.spd"));
+        spmDBManager.SetStringValue(db, "FOR", 1, "a*2");
+        spmDBManager.WriteToBinaryFile(r.Path("spd/model.spd"), db);
+        Assert.DoesNotContain("Unhandled exception", r.Run("par"));
+        Assert.Contains("PAR\t3\t3", r.Run("print", "PAR"));  // c
     }
 
     [Theory]

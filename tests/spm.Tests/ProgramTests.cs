@@ -128,11 +128,18 @@ public class ProgramTests
         Assert.Contains("Имя базы: model", info);
     }
 
-    [Fact]
-    public void Info_ReportsMissingBase()
+    [Theory]
+    [InlineData("info")]
+    [InlineData("print", "PAR")]
+    [InlineData("list", "razdel")]
+    [InlineData("par")]
+    [InlineData("exp", "spb")]
+    public void Commands_ReportMissingBase(params string[] args)
     {
         using var spm = new SpmRunner();
-        Assert.Contains("Не правильный путь до файла с базой", spm.Run("info"));
+        string output = spm.Run(args);
+        Assert.Contains("Не правильный путь до файла с базой", output);
+        Assert.DoesNotContain("Unhandled exception", output);
     }
 
     [Fact]
@@ -160,5 +167,21 @@ public class ProgramTests
         string sled = spm.Run("print", "SLED");
         Assert.Contains("SLED\t3\t2", sled);
         Assert.Contains("SLED\t2\t1", sled);
+    }
+
+    [Fact]
+    public void ImpStep_EntityOnSeveralLines_UnreadableFileReported()
+    {
+        using var spm = new SpmRunner();
+        spm.Write("part.stp", "ISO-10303-21;\nHEADER;\nENDSEC;\nDATA;\n#1=PRODUCT('P1','Деталь','',\n  (#2));\n\n"
+            + "#2=PRODUCT_CONTEXT('',#3,'mechanical');\n#3=APPLICATION_CONTEXT('design');\nENDSEC;\nEND-ISO-10303-21;\n");
+        spm.Run("imp", "step", "part.stp");
+        spm.Write("spmProject.json", """{ "RootModelCode": "part", "SPBaseDirectory": "" }""");
+        string names = spm.Run("print", "NAME");
+        Assert.Contains("NAME\t1\tInstance name: #1; Entity name: PRODUCT; References: #2", names);
+        Assert.Contains("NAME\t3\tInstance name: #3; Entity name: APPLICATION_CONTEXT", names);
+
+        Assert.Contains("Не удалось прочитать файл none.stp", spm.Run("imp", "step", "none.stp"));
+        Assert.False(File.Exists(spm.Path("none.spd")));
     }
 }

@@ -61,6 +61,8 @@ public class WviewTests
             Assert.Contains($"fetch(\"{url}getgeometry\")", Get(port, "/view.html"));
             // файл вне webclient не отдаётся
             Assert.Contains("Статистика", Get(port, "/../spm.dll"));
+            // путь запроса выводится в ответ как текст, а не разметка
+            Assert.Contains("Ваш запрос, \"/&lt;b&gt;x&lt;/b&gt;\"", Get(port, "/<b>x</b>"));
 
             p.StandardInput.WriteLine();
             Assert.True(p.WaitForExit(10000));

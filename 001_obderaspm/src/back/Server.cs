@@ -109,7 +109,7 @@ namespace obdera.spm.back
         private void GetContextCallback(IAsyncResult ar)
         {
 
-            _requestCount++;
+            int requestNumber = Interlocked.Increment(ref _requestCount);
             HttpListenerContext context = null;
             try
             {
@@ -129,72 +129,84 @@ namespace obdera.spm.back
             
             string responseText = "text/html;charset=\"utf-8\"";
             string answer = String.Format("<html><head><title>Статистика</title></head><body>Ваш запрос, \"{0}\", был получен.<br /> Номер запроса: #{1}."
-                    , context.Request.RawUrl, _requestCount);
+                    , WebUtility.HtmlEncode(context.Request.RawUrl), requestNumber);
 
 
-            string urlPath = context.Request.RawUrl;
-            _log.Trace(String.Format("RawUrl: {0}", urlPath));
+            string urlPath = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
+            _log.Trace(String.Format("RawUrl: {0}", context.Request.RawUrl));
 
             string sessionId = context.Request.Headers["X-deep-session"];
 
-            requestText = GetRequestText(context);
-
-
-            if(urlPath=="/") { urlPath = "/index.html"; }
-
-            if(urlPath== "/getgeometry")
+            try
             {
-                spmGeometry geometry = new spmGeometry();
-                DTOforRender nextData = geometry.CompileItemsForRender(_db, _rootDir, _doCSG);
-                    nextData.doCSG = _doCSG;
-                    nextData.doStereo = _doStereo;
+                requestText = GetRequestText(context);
 
-                string str_send = ObjectConverterManager.GetJSONStringFromObject(nextData);
-                responseText = "application/json;charset=\"utf-8\"";
-                answer = str_send;
-            } else {
-                // / является стартовой страницей
-                string webclient_dir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar.ToString()+"webclient");
-                string file_path = Path.GetFullPath(webclient_dir + urlPath);
-                FileInfo fi = new FileInfo(file_path);
-                bool insideWebclient = file_path.StartsWith(webclient_dir + Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal);
-                if (insideWebclient && fi.Exists)
+
+                if(urlPath=="/") { urlPath = "/index.html"; }
+
+                if(urlPath== "/getgeometry")
                 {
-                    string ret_string = string.Empty;
-                    if (fi.Extension.ToLower()== ".html")
+                    spmGeometry geometry = new spmGeometry();
+                    DTOforRender nextData = geometry.CompileItemsForRender(_db, _rootDir, _doCSG);
+                        nextData.doCSG = _doCSG;
+                        nextData.doStereo = _doStereo;
+
+                    string str_send = ObjectConverterManager.GetJSONStringFromObject(nextData);
+                    responseText = "application/json;charset=\"utf-8\"";
+                    answer = str_send;
+                } else {
+                    // / является стартовой страницей
+                    string webclient_dir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar.ToString()+"webclient");
+                    string file_path = Path.GetFullPath(webclient_dir + urlPath);
+                    FileInfo fi = new FileInfo(file_path);
+                    bool insideWebclient = file_path.StartsWith(webclient_dir + Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal);
+                    if (insideWebclient && fi.Exists)
                     {
-                        responseText = "text/html";
-                        ret_string = File.ReadAllText(file_path); ;
-                        if (urlPath== "/view.html")
+                        string ret_string = string.Empty;
+                        if (fi.Extension.ToLower()== ".html")
                         {
-                            ret_string = ret_string.Replace("[SPMSERVERURL]", _prefix_listening);
+                            responseText = "text/html";
+                            ret_string = File.ReadAllText(file_path); ;
+                            if (urlPath== "/view.html")
+                            {
+                                ret_string = ret_string.Replace("[SPMSERVERURL]", _prefix_listening);
+                            }
+
+
+                        }
+                        if (fi.Extension.ToLower() == ".css")
+                        {
+                            responseText = "text/css";
+                            ret_string = File.ReadAllText(file_path);
+                        }
+                        if (fi.Extension.ToLower() == ".js")
+                        {
+                            responseText = "text/javascript";
+                            ret_string = File.ReadAllText(file_path);
                         }
 
 
-                    }
-                    if (fi.Extension.ToLower() == ".css")
-                    {
-                        responseText = "text/css";
-                        ret_string = File.ReadAllText(file_path);
-                    }
-                    if (fi.Extension.ToLower() == ".js")
-                    {
-                        responseText = "text/javascript";
-                        ret_string = File.ReadAllText(file_path);
-                    }
 
-
-
-                    if(ret_string == string.Empty)
+                        if(ret_string == string.Empty)
+                        {
+                            byte[] buf_file = File.ReadAllBytes(file_path);
+                            responseText = "application/octet-stream";
+                            buffer = buf_file;
+                        } else
+                        {
+                            answer = ret_string;
+                        }
+                    }
+                    else
                     {
-                        byte[] buf_file = File.ReadAllBytes(file_path);
-                        responseText = "application/octet-stream";
-                        buffer = buf_file;
-                    } else
-                    {
-                        answer = ret_string;
+                        rc = 404;
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                rc = 500;
+                _log.Error(ex, "Ошибка обработки запроса");
             }
 
 

@@ -135,6 +135,10 @@ namespace obdera.spm.geo
                                             int p2 = (int)dict_plast["top" + (itop + 1)];
                                             int p3 = (int)dict_plast["top" + (itop + 2)];
                                             int p4 = (int)dict_plast["top" + (itop + 3)];
+                                            if (!new[] { p2, p3, p4 }.All(p => dict_plast.ContainsKey("x" + p) && dict_plast.ContainsKey("y" + p) && dict_plast.ContainsKey("z" + p)))
+                                            {
+                                                continue;
+                                            }
                                             var v1 = new Csg.Vertex(new(dict_plast["x" + p2], dict_plast["y" + p2], dict_plast["z" + p2]), new(0, 0));
                                             vertices.Add(v1);
                                             var v2 = new Csg.Vertex(new(dict_plast["x" + p3], dict_plast["y" + p3], dict_plast["z" + p3]), new(0, 0));
@@ -847,12 +851,15 @@ namespace obdera.spm.geo
                             {
                                 SayError("Не получилось найти элемент через STMS");
                             }
-                            var pl = spmDBManager.GetIntArrayValue(db, "STPAR", l);
-                            int ri = pl[1] + v1 - 1;
-                            value = spmDBManager.GetFloatValue(db, "PAR", ri);
-                            if (negate)
+                            else
                             {
-                                value *= -1;
+                                var pl = spmDBManager.GetIntArrayValue(db, "STPAR", l);
+                                int ri = pl[1] + v1 - 1;
+                                value = spmDBManager.GetFloatValue(db, "PAR", ri);
+                                if (negate)
+                                {
+                                    value *= -1;
+                                }
                             }
                         }
                         SpaceAction sparm = new SpaceAction();
@@ -1069,7 +1076,7 @@ namespace obdera.spm.geo
         {
             DateTime dt = DateTime.Now;
             string txt = string.Format("[GEOMETRY->{0:00}:{1:00}:{2:00}.{3:000}] {4}: {5}", dt.Hour, dt.Minute, dt.Second, dt.Millisecond, "        Ошибка", msg);
-            _log.Info(txt);
+            _log.Error(txt);
             Console.WriteLine(txt);
         }
     }

@@ -38,7 +38,7 @@ namespace obdera.spm.par
             string res_msg = String.Format("[----PAR-->{0:00}:{1:00}:{2:00}.{3:000}] {4}: {5}",
                 dt.Hour, dt.Minute, dt.Second, dt.Millisecond,
                     "        Ошибка", msg);
-            _log.Info(res_msg);
+            _log.Error(res_msg);
             Console.WriteLine(res_msg);
         }
 
@@ -255,6 +255,7 @@ namespace obdera.spm.par
             if(stpar[0] != starn[0] )
             {
                 SayError( "Количество параметров в описаниях по разделам STPAR и STPRAN не сходится");
+                failed.Add(start_id, new List<int>());
                 return failed;
             }
 
@@ -266,9 +267,9 @@ namespace obdera.spm.par
                     if (_debug) { Console.WriteLine("Пытаемся: " + formula); }
 
                 string[] s1 = formula.Split('=');
-                if (s1.Length>2)
+                if (s1.Length != 2)
                 {
-                    _log.Error("Ошибка описания формулы, найдено более одного знака равенства");
+                    _log.Error("Ошибка описания формулы, должен быть один знак равенства");
                     continue;
                 }
                 FormulaItem fi= new FormulaItem();
