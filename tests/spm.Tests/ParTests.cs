@@ -38,15 +38,17 @@ public class ParTests
     }
 
     [Fact]
-    public void Par_FormulaWithoutEqualsSkipped()
+    public void Par_BadFormulaSkippedOthersCalculated()
     {
         using var r = new SpmRunner();
-        r.Write("model.spm", "+объект; код=model; тип=0; имя=Модель;\n+параметры; a=2; b=; c=;\n+формулы; b=a*2; c=a+1;\n");
+        r.Write("model.spm", "+объект; код=model; тип=0; имя=Модель;\n+параметры; a=2; b=; c=; d=;\n+формулы; b=a*2; d=a*x; c=a+1;\n");
         r.Run("trn", "model.spm");
         spmDB db = spmDBManager.ReadFromBinaryFile(r.Path("spd/model.spd"));
-        spmDBManager.SetStringValue(db, "FOR", 1, "a*2");
+        spmDBManager.SetStringValue(db, "FOR", 1, "a*2");  // формула без '='
         spmDBManager.WriteToBinaryFile(r.Path("spd/model.spd"), db);
-        Assert.DoesNotContain("Unhandled exception", r.Run("par"));
+        string par = r.Run("par");
+        Assert.DoesNotContain("Unhandled exception", par);
+        Assert.Contains("Ошибка вычисления формулы \"d=a*x\"", par);  // x - нет такого параметра
         Assert.Contains("PAR\t3\t3", r.Run("print", "PAR"));  // c
     }
 

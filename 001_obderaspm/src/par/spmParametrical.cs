@@ -328,7 +328,16 @@ namespace obdera.spm.par
                         SayInfo(fi.Value);
                     }
                     ReversePolishNotation rpn = new ReversePolishNotation(_debug);
-                    decimal calc_result = rpn.GetResult(fi.Value, parsVals);
+                    decimal calc_result;
+                    try
+                    {
+                        calc_result = rpn.GetResult(fi.Value, parsVals);
+                    }
+                    catch (Exception ex)
+                    {
+                        SayError(String.Format("Ошибка вычисления формулы \"{0}\": {1}", formula, ex.Message));
+                        continue;
+                    }
 
                     if (_debug) { SayInfo(String.Format("calc_result={0};", calc_result)); }
 
