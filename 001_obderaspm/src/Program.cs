@@ -405,7 +405,7 @@ namespace obdera.spm
                     var importedData = StepImporter.ImportData(importFileName);
                     if (importedData == null)
                     {
-                        SayError("Не удалось прочитать файл " + importFileName);
+                        SayError("Ошибка импорта файла " + importFileName);
                         return;
                     }
                     spmDB db = new spmDB();

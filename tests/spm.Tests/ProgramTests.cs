@@ -181,7 +181,7 @@ public class ProgramTests
         Assert.Contains("NAME\t1\tInstance name: #1; Entity name: PRODUCT; References: #2", names);
         Assert.Contains("NAME\t3\tInstance name: #3; Entity name: APPLICATION_CONTEXT", names);
 
-        Assert.Contains("Не удалось прочитать файл none.stp", spm.Run("imp", "step", "none.stp"));
+        Assert.Contains("Ошибка импорта файла none.stp", spm.Run("imp", "step", "none.stp"));
         Assert.False(File.Exists(spm.Path("none.spd")));
     }
 }
