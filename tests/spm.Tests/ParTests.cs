@@ -1,3 +1,4 @@
+using obdera.spm.db;
 using obdera.tools;
 
 namespace spm.Tests;
@@ -34,6 +35,21 @@ public class ParTests
         r.Run("trn", "model.spm");
         Assert.Contains("не принесла результата", r.Run("par"));
         Assert.Contains("PARUNDEF\t2\tTrue", r.Run("print", "PARUNDEF"));
+    }
+
+    [Fact]
+    public void Par_BadFormulaSkippedOthersCalculated()
+    {
+        using var r = new SpmRunner();
+        r.Write("model.spm", "+объект; код=model; тип=0; имя=Модель;\n+параметры; a=2; b=; c=; d=;\n+формулы; b=a*2; d=a*x; c=a+1;\n");
+        r.Run("trn", "model.spm");
+        spmDB db = spmDBManager.ReadFromBinaryFile(r.Path("spd/model.spd"));
+        spmDBManager.SetStringValue(db, "FOR", 1, "a*2");  // формула без '='
+        spmDBManager.WriteToBinaryFile(r.Path("spd/model.spd"), db);
+        string par = r.Run("par");
+        Assert.DoesNotContain("Unhandled exception", par);
+        Assert.Contains("Ошибка вычисления формулы \"d=a*x\"", par);  // x - нет такого параметра
+        Assert.Contains("PAR\t3\t3", r.Run("print", "PAR"));  // c
     }
 
     [Theory]
