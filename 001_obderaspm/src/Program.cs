@@ -78,7 +78,11 @@ namespace obdera.spm
                         // start server
                         obdera.spm.back.Server srv = new obdera.spm.back.Server(host, data, csgCalc, stereo, dataFile.DirectoryName);
 
-                        srv.Start(); 
+                        if (!srv.Start())
+                        {
+                            SayError("Сервер не запущен: " + host);
+                            return;
+                        }
 
                         Console.WriteLine($"Сервер доступен по адресу: {host}view.html");
                         Console.WriteLine("Нажмите ENTER по окончанию.");

@@ -73,6 +73,26 @@ public class WviewTests
         }
     }
 
+    [Fact]
+    public void Wview_BusyPortReported()
+    {
+        using var r = new SpmRunner();
+        r.Write("model.spm", Model);
+        r.Run("trn", "model.spm");
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        try
+        {
+            string output = r.Run("wview", $"http://localhost:{((IPEndPoint)l.LocalEndpoint).Port}/");
+            Assert.Contains("Сервер не запущен", output);
+            Assert.DoesNotContain("Сервер доступен", output);
+        }
+        finally
+        {
+            l.Stop();
+        }
+    }
+
     /// <summary>Тело ответа на запрос GET с путём как есть (без нормализации "..")</summary>
     private static string Get(int port, string path)
     {

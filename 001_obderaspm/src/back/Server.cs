@@ -55,13 +55,14 @@ namespace obdera.spm.back
         /// <summary>
         /// Запуск сервера
         /// </summary>
-        public void Start()
+        /// <returns>true, если сервер запущен</returns>
+        public bool Start()
         {
             if (!HttpListener.IsSupported)
             {
                 _log.Error("HttpListener не поддерживается данной платформой");
                 _log.Info("Сервер НЕ запущен");
-                return;
+                return false;
             }
             _listener = new HttpListener();
             _listener.Prefixes.Add(_prefix_listening);
@@ -82,6 +83,7 @@ namespace obdera.spm.back
                 _listener.BeginGetContext(GetContextCallback, null);
                 _log.Info("Сервер запущен");
             }
+            return started;
         }
 
         /// <summary>
@@ -139,69 +141,69 @@ namespace obdera.spm.back
 
             try
             {
-                requestText = GetRequestText(context);
+            requestText = GetRequestText(context);
 
 
-                if(urlPath=="/") { urlPath = "/index.html"; }
+            if(urlPath=="/") { urlPath = "/index.html"; }
 
-                if(urlPath== "/getgeometry")
+            if(urlPath== "/getgeometry")
+            {
+                spmGeometry geometry = new spmGeometry();
+                DTOforRender nextData = geometry.CompileItemsForRender(_db, _rootDir, _doCSG);
+                    nextData.doCSG = _doCSG;
+                    nextData.doStereo = _doStereo;
+
+                string str_send = ObjectConverterManager.GetJSONStringFromObject(nextData);
+                responseText = "application/json;charset=\"utf-8\"";
+                answer = str_send;
+            } else {
+                // / является стартовой страницей
+                string webclient_dir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar.ToString()+"webclient");
+                string file_path = Path.GetFullPath(webclient_dir + urlPath);
+                FileInfo fi = new FileInfo(file_path);
+                bool insideWebclient = file_path.StartsWith(webclient_dir + Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal);
+                if (insideWebclient && fi.Exists)
                 {
-                    spmGeometry geometry = new spmGeometry();
-                    DTOforRender nextData = geometry.CompileItemsForRender(_db, _rootDir, _doCSG);
-                        nextData.doCSG = _doCSG;
-                        nextData.doStereo = _doStereo;
-
-                    string str_send = ObjectConverterManager.GetJSONStringFromObject(nextData);
-                    responseText = "application/json;charset=\"utf-8\"";
-                    answer = str_send;
-                } else {
-                    // / является стартовой страницей
-                    string webclient_dir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar.ToString()+"webclient");
-                    string file_path = Path.GetFullPath(webclient_dir + urlPath);
-                    FileInfo fi = new FileInfo(file_path);
-                    bool insideWebclient = file_path.StartsWith(webclient_dir + Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal);
-                    if (insideWebclient && fi.Exists)
+                    string ret_string = string.Empty;
+                    if (fi.Extension.ToLower()== ".html")
                     {
-                        string ret_string = string.Empty;
-                        if (fi.Extension.ToLower()== ".html")
+                        responseText = "text/html";
+                        ret_string = File.ReadAllText(file_path); ;
+                        if (urlPath== "/view.html")
                         {
-                            responseText = "text/html";
-                            ret_string = File.ReadAllText(file_path); ;
-                            if (urlPath== "/view.html")
-                            {
-                                ret_string = ret_string.Replace("[SPMSERVERURL]", _prefix_listening);
-                            }
-
-
-                        }
-                        if (fi.Extension.ToLower() == ".css")
-                        {
-                            responseText = "text/css";
-                            ret_string = File.ReadAllText(file_path);
-                        }
-                        if (fi.Extension.ToLower() == ".js")
-                        {
-                            responseText = "text/javascript";
-                            ret_string = File.ReadAllText(file_path);
+                            ret_string = ret_string.Replace("[SPMSERVERURL]", _prefix_listening);
                         }
 
 
-
-                        if(ret_string == string.Empty)
-                        {
-                            byte[] buf_file = File.ReadAllBytes(file_path);
-                            responseText = "application/octet-stream";
-                            buffer = buf_file;
-                        } else
-                        {
-                            answer = ret_string;
-                        }
                     }
-                    else
+                    if (fi.Extension.ToLower() == ".css")
                     {
-                        rc = 404;
+                        responseText = "text/css";
+                        ret_string = File.ReadAllText(file_path);
+                    }
+                    if (fi.Extension.ToLower() == ".js")
+                    {
+                        responseText = "text/javascript";
+                        ret_string = File.ReadAllText(file_path);
+                    }
+
+
+
+                    if(ret_string == string.Empty)
+                    {
+                        byte[] buf_file = File.ReadAllBytes(file_path);
+                        responseText = "application/octet-stream";
+                        buffer = buf_file;
+                    } else
+                    {
+                        answer = ret_string;
                     }
                 }
+                else
+                {
+                    rc = 404;
+                }
+            }
             }
             catch (Exception ex)
             {
