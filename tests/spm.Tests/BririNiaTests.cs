@@ -163,6 +163,53 @@ public class BririNiaTests(ExportedModel exported) : IClassFixture<ExportedModel
     }
 
     [Fact]
+    public void DelElem_KeepsParametersAndFormulasOfLaterElements()
+    {
+        string file = exported.Copy();
+        BririNia.BririNia m = ExportedModel.Open(file);
+        m.GetElem(2).addPar("h", "7", 1, "", -1, false, true);   // E1 и E2: значения с номерами больше, чем у E3
+        m.GetElem(4).addFor("в=д*20");
+        m.GetElem(2).addFor("о2=о1*2");                          // формула box после формулы rod
+        m.m_ElemMng.DelElem(3);                                  // E2
+        Assert.Equal([5f, 100f], m.GetElem(1, 2).AparameterID.Values.Select(id => Value(m, id)));
+        m.m_ElemMng.DelElem(2);                                  // E1: последний экземпляр box
+        m.saveToSPB(file);
+
+        BririNia.BririNia r = ExportedModel.Open(file);
+        i_Element rod = r.GetElem(1, 1);
+        Assert.Equal(["д", "в"], rod.AparameterID.Keys);
+        Assert.Equal([5f, 100f], rod.AparameterID.Values.Select(id => Value(r, id)));
+        Assert.Equal(["в=д*20"], rod.Aformula.Keys);
+    }
+
+    [Fact]
+    public void DelElem_KeepsContoursAndLinksOfLaterElements()
+    {
+        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
+        m.GetElem(4).addKontur("K3", "Контур E3", "Группа", true, false, false);
+        m.m_MS.GetMS(m.GetElem(4).addMS(4, 2)).addPMS(1, 0, 7f);
+        m.GetElem(3).addKontur("K2", "Контур E2", "Группа", true, false, false);
+        m.GetElem(3).addMS(3, 2);
+        m.m_ElemMng.DelElem(3);
+
+        Assert.Equal("K3", Assert.Single(m.GetKonturs(3)).metka);
+        i_MS link = m.m_MS.GetMS(Assert.Single(m.m_ElemMng.GetST_exemplar_elem_id_TO_ms_ids()[3]));
+        Assert.Equal(2, link.id_to);
+        Assert.Equal(7f, Assert.Single(m.m_MS.GetPMS(link.id)).value);
+    }
+
+    [Fact]
+    public void DelElem_LastOfAnAnalog_KeepsStructureModelOfLaterAnalog()
+    {
+        BririNia.BririNia m = ExportedModel.Open(exported.Copy());
+        int smod = m.CreateSMod();
+        m.GetElem(4).nomstm = smod;                              // структурная модель rod
+        m.m_ElemMng.DelElem(3);
+        m.m_ElemMng.DelElem(2);                                  // box больше нет, номер аналога rod уменьшился
+        Assert.Equal("E3", m.m_ElemMng.GetElem(smod, m_ElemMng.GetElemHint.byNomStModID).metka);
+    }
+
+    [Fact]
     public void SaveAndReopen_SectionGrownPastOneSegmentIsIntact()
     {
         string file = exported.Copy();

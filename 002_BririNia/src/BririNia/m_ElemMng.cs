@@ -569,6 +569,7 @@ namespace BririNia
                 {
                     for (int i = 0; i < par_value_ids_list.Count; i++)
                     {
+                        int par_value_id = par_value_ids_list[i];
                         eNeedToDeleteParValue(par_value_ids_list[i]);
 
                         // Перекидываем ссылки
@@ -576,13 +577,13 @@ namespace BririNia
                         {
                             for (int k = 0; k < ST_exemplar_elem_id_TO_par_values[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_par_values[j][k] == par_value_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_par_values[j][k] == par_value_id)
                                     ST_exemplar_elem_id_TO_par_values[j][k] = 0;
                             }
 
                             for (int k = 0; k < ST_exemplar_elem_id_TO_par_values[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_par_values[j][k] > par_value_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_par_values[j][k] > par_value_id)
                                     ST_exemplar_elem_id_TO_par_values[j][k] = ST_exemplar_elem_id_TO_par_values[j][k] - 1;
                             }
                         }
@@ -598,6 +599,7 @@ namespace BririNia
                 {
                     for (int i = 0; i < property_ids_list.Count; i++)
                     {
+                        int property_id = property_ids_list[i];
                         eNeedToDeleteKontur(property_ids_list[i]);
 
                         // Перекидываем ссылки
@@ -605,13 +607,13 @@ namespace BririNia
                         {
                             for (int k = 0; k < ST_exemplar_elem_id_TO_properties[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_properties[j][k] == property_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_properties[j][k] == property_id)
                                     ST_exemplar_elem_id_TO_properties[j][k] = 0;
                             }
 
                             for (int k = 0; k < ST_exemplar_elem_id_TO_properties[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_properties[j][k] > property_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_properties[j][k] > property_id)
                                     ST_exemplar_elem_id_TO_properties[j][k] = ST_exemplar_elem_id_TO_properties[j][k] - 1;
                             }
                         }
@@ -627,6 +629,7 @@ namespace BririNia
                 {
                     for (int i = 0; i < ms_ids_list.Count; i++)
                     {
+                        int ms_id = ms_ids_list[i];
                         eNeedToDeleteMS(ms_ids_list[i]);
 
                         // Перекидываем ссылки
@@ -634,13 +637,13 @@ namespace BririNia
                         {
                             for (int k = 0; k < ST_exemplar_elem_id_TO_ms_ids[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] == ms_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] == ms_id)
                                     ST_exemplar_elem_id_TO_ms_ids[j][k] = 0;
                             }
 
                             for (int k = 0; k < ST_exemplar_elem_id_TO_ms_ids[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] > ms_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] > ms_id)
                                     ST_exemplar_elem_id_TO_ms_ids[j][k] = ST_exemplar_elem_id_TO_ms_ids[j][k] - 1;
                             }
                         }
@@ -749,6 +752,13 @@ namespace BririNia
                         if (spm_objects_common[ST_id_to_spec[i]].id > analog_elem_id)
                             spm_objects_common[ST_id_to_spec[i]].id = spm_objects_common[ST_id_to_spec[i]].id - 1;
                     }
+                    foreach (int nomstm in new List<int>(ST_NomStMod_id_TO_analog_elem_id.Keys))
+                    {
+                        if (ST_NomStMod_id_TO_analog_elem_id[nomstm] == analog_elem_id)
+                            ST_NomStMod_id_TO_analog_elem_id[nomstm] = 0;
+                        if (ST_NomStMod_id_TO_analog_elem_id[nomstm] > analog_elem_id)
+                            ST_NomStMod_id_TO_analog_elem_id[nomstm] = ST_NomStMod_id_TO_analog_elem_id[nomstm] - 1;
+                    }
                     spm_objects_common.Remove(common_spec);
 
                     List<int> par_iden_ids_list = ST_analog_elem_id_TO_par_idens[analog_elem_id];
@@ -756,6 +766,7 @@ namespace BririNia
                     {
                         for (int i = 0; i < par_iden_ids_list.Count; i++)
                         {
+                            int par_iden_id = par_iden_ids_list[i];
                             eNeedToDeleteParIden(par_iden_ids_list[i]);
 
                             // Перекидываем ссылки
@@ -763,13 +774,13 @@ namespace BririNia
                             {
                                 for (int k = 0; k < ST_analog_elem_id_TO_par_idens[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_par_idens[j][k] == par_iden_ids_list[i])
+                                    if (ST_analog_elem_id_TO_par_idens[j][k] == par_iden_id)
                                         ST_analog_elem_id_TO_par_idens[j][k] = 0;
                                 }
 
                                 for (int k = 0; k < ST_analog_elem_id_TO_par_idens[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_par_idens[j][k] > par_iden_ids_list[i])
+                                    if (ST_analog_elem_id_TO_par_idens[j][k] > par_iden_id)
                                         ST_analog_elem_id_TO_par_idens[j][k] = ST_analog_elem_id_TO_par_idens[j][k] - 1;
                                 }
                             }
@@ -784,6 +795,7 @@ namespace BririNia
                     {
                         for (int i = 0; i < formula_ids_list.Count; i++)
                         {
+                            int formula_id = formula_ids_list[i];
                             eNeedToDeleteFormula(formula_ids_list[i]);
 
                             // Перекидываем ссылки
@@ -791,13 +803,13 @@ namespace BririNia
                             {
                                 for (int k = 0; k < ST_analog_elem_id_TO_formula_ids[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_formula_ids[j][k] == formula_ids_list[i])
+                                    if (ST_analog_elem_id_TO_formula_ids[j][k] == formula_id)
                                         ST_analog_elem_id_TO_formula_ids[j][k] = 0;
                                 }
 
                                 for (int k = 0; k < ST_analog_elem_id_TO_formula_ids[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_formula_ids[j][k] > formula_ids_list[i])
+                                    if (ST_analog_elem_id_TO_formula_ids[j][k] > formula_id)
                                         ST_analog_elem_id_TO_formula_ids[j][k] = ST_analog_elem_id_TO_formula_ids[j][k] - 1;
                                 }
                             }
