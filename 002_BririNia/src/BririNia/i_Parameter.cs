@@ -48,7 +48,7 @@ namespace BririNia
             {
                 float temp = 1234.567f;
                 temp = ParseManager.ParseFloat(temp, value);
-                if (added == false && _parameter_value[_par_id].value_f != temp) modified = true;
+                if (added == false && (_parameter_iden[_par_iden_id].type == 4 ? _parameter_value[_par_id].value_t != value.Trim() : _parameter_value[_par_id].value_f != temp)) modified = true;
                 
                 if (_parameter_iden[_par_iden_id].type == 4) {
                     _parameter_value[_par_id].value_t = value.Trim();
