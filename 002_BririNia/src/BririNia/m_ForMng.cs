@@ -104,7 +104,8 @@ namespace BririNia
                 if (formula_id >= this.spm_formuls.Count)
                 {
                     //Пустой объект описания формулы
-                    return formuls;
+                    formuls.Add(formul);
+                    continue;
                 }
                 formul = new i_Formula(this.spm_formuls[formula_id], formula_id);
                 formuls.Add(formul);
