@@ -346,7 +346,7 @@ namespace BririNia
             {
                 for (int j = 0; j < ST_exemplar_elem_id_TO_par_values[i].Count; j++)
                 {
-                    if (ST_exemplar_elem_id_TO_par_values[i].Contains(0))
+                    while (ST_exemplar_elem_id_TO_par_values[i].Contains(0))
                         ST_exemplar_elem_id_TO_par_values[i].Remove(0);
                 }
             }
@@ -355,7 +355,7 @@ namespace BririNia
             {
                 for (int j = 0; j < ST_analog_elem_id_TO_par_idens[i].Count; j++)
                 {
-                    if (ST_analog_elem_id_TO_par_idens[i].Contains(0))
+                    while (ST_analog_elem_id_TO_par_idens[i].Contains(0))
                         ST_analog_elem_id_TO_par_idens[i].Remove(0);
                 }
             }
