@@ -199,6 +199,19 @@ public class BririNiaTests(ExportedModel exported) : IClassFixture<ExportedModel
     }
 
     [Fact]
+    public void DelElem_DropsLinksToTheDeletedElement_AndRenumbersTheOthers()
+    {
+        string file = exported.Copy();
+        BririNia.BririNia m = ExportedModel.Open(file);
+        m.m_ElemMng.DelElem(3);                                  // E2: связь E1-E2 теряет смысл, связь 0-E3 остается
+        m.saveToSPB(file);
+
+        BririNia.BririNia r = ExportedModel.Open(file);
+        Assert.Equal([(0, 3), (1, 2)], r.m_ElemMng.GetST_exemplar_elem_id_TO_ms_ids()[1].Select(r.m_MS.GetMS).Select(x => (x.id_to, x.id_from)));
+        Assert.Equal("E3", r.GetElem(3).metka);
+    }
+
+    [Fact]
     public void DelElem_LastOfAnAnalog_KeepsStructureModelOfLaterAnalog()
     {
         BririNia.BririNia m = ExportedModel.Open(exported.Copy());

@@ -729,6 +729,34 @@ namespace BririNia
                         td.resh = td.resh - 1;
                 }
 
+                // Связи с удаленным элементом удаляем, в остальных связях перебиваем номера элементов
+                BririNia bririnia = return_elem_eWhantToGetBririNia();
+                if (bririnia != null)
+                {
+                    List<c_MS> links = bririnia.m_MS.spm_MS;
+                    for (int i = links.Count - 1; i > 0; i--)
+                    {
+                        if (links[i].id_from == exemplar_elem_id || links[i].id_to == exemplar_elem_id)
+                        {
+                            bririnia.m_MS.DeleteMS(i);
+                            for (int j = 1; j < ST_exemplar_elem_id_TO_ms_ids.Count; j++)
+                            {
+                                ST_exemplar_elem_id_TO_ms_ids[j].Remove(i);
+                                for (int k = 0; k < ST_exemplar_elem_id_TO_ms_ids[j].Count; k++)
+                                {
+                                    if (ST_exemplar_elem_id_TO_ms_ids[j][k] > i)
+                                        ST_exemplar_elem_id_TO_ms_ids[j][k] = ST_exemplar_elem_id_TO_ms_ids[j][k] - 1;
+                                }
+                            }
+                            continue;
+                        }
+                        if (links[i].id_from > exemplar_elem_id)
+                            links[i].id_from = links[i].id_from - 1;
+                        if (links[i].id_to > exemplar_elem_id)
+                            links[i].id_to = links[i].id_to - 1;
+                    }
+                }
+
                 // Если это был последний представитель класса AN,
                 // требуется удалить информацию об AN
                 if (is_last_examplar)
