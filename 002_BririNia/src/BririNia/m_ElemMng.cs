@@ -346,7 +346,7 @@ namespace BririNia
             {
                 for (int j = 0; j < ST_exemplar_elem_id_TO_par_values[i].Count; j++)
                 {
-                    if (ST_exemplar_elem_id_TO_par_values[i].Contains(0))
+                    while (ST_exemplar_elem_id_TO_par_values[i].Contains(0))
                         ST_exemplar_elem_id_TO_par_values[i].Remove(0);
                 }
             }
@@ -355,7 +355,7 @@ namespace BririNia
             {
                 for (int j = 0; j < ST_analog_elem_id_TO_par_idens[i].Count; j++)
                 {
-                    if (ST_analog_elem_id_TO_par_idens[i].Contains(0))
+                    while (ST_analog_elem_id_TO_par_idens[i].Contains(0))
                         ST_analog_elem_id_TO_par_idens[i].Remove(0);
                 }
             }
@@ -569,6 +569,7 @@ namespace BririNia
                 {
                     for (int i = 0; i < par_value_ids_list.Count; i++)
                     {
+                        int par_value_id = par_value_ids_list[i];
                         eNeedToDeleteParValue(par_value_ids_list[i]);
 
                         // Перекидываем ссылки
@@ -576,13 +577,13 @@ namespace BririNia
                         {
                             for (int k = 0; k < ST_exemplar_elem_id_TO_par_values[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_par_values[j][k] == par_value_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_par_values[j][k] == par_value_id)
                                     ST_exemplar_elem_id_TO_par_values[j][k] = 0;
                             }
 
                             for (int k = 0; k < ST_exemplar_elem_id_TO_par_values[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_par_values[j][k] > par_value_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_par_values[j][k] > par_value_id)
                                     ST_exemplar_elem_id_TO_par_values[j][k] = ST_exemplar_elem_id_TO_par_values[j][k] - 1;
                             }
                         }
@@ -598,6 +599,7 @@ namespace BririNia
                 {
                     for (int i = 0; i < property_ids_list.Count; i++)
                     {
+                        int property_id = property_ids_list[i];
                         eNeedToDeleteKontur(property_ids_list[i]);
 
                         // Перекидываем ссылки
@@ -605,13 +607,13 @@ namespace BririNia
                         {
                             for (int k = 0; k < ST_exemplar_elem_id_TO_properties[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_properties[j][k] == property_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_properties[j][k] == property_id)
                                     ST_exemplar_elem_id_TO_properties[j][k] = 0;
                             }
 
                             for (int k = 0; k < ST_exemplar_elem_id_TO_properties[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_properties[j][k] > property_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_properties[j][k] > property_id)
                                     ST_exemplar_elem_id_TO_properties[j][k] = ST_exemplar_elem_id_TO_properties[j][k] - 1;
                             }
                         }
@@ -627,6 +629,7 @@ namespace BririNia
                 {
                     for (int i = 0; i < ms_ids_list.Count; i++)
                     {
+                        int ms_id = ms_ids_list[i];
                         eNeedToDeleteMS(ms_ids_list[i]);
 
                         // Перекидываем ссылки
@@ -634,13 +637,13 @@ namespace BririNia
                         {
                             for (int k = 0; k < ST_exemplar_elem_id_TO_ms_ids[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] == ms_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] == ms_id)
                                     ST_exemplar_elem_id_TO_ms_ids[j][k] = 0;
                             }
 
                             for (int k = 0; k < ST_exemplar_elem_id_TO_ms_ids[j].Count; k++)
                             {
-                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] > ms_ids_list[i])
+                                if (ST_exemplar_elem_id_TO_ms_ids[j][k] > ms_id)
                                     ST_exemplar_elem_id_TO_ms_ids[j][k] = ST_exemplar_elem_id_TO_ms_ids[j][k] - 1;
                             }
                         }
@@ -726,6 +729,34 @@ namespace BririNia
                         td.resh = td.resh - 1;
                 }
 
+                // Связи с удаленным элементом удаляем, в остальных связях перебиваем номера элементов
+                BririNia bririnia = return_elem_eWhantToGetBririNia();
+                if (bririnia != null)
+                {
+                    List<c_MS> links = bririnia.m_MS.spm_MS;
+                    for (int i = links.Count - 1; i > 0; i--)
+                    {
+                        if (links[i].id_from == exemplar_elem_id || links[i].id_to == exemplar_elem_id)
+                        {
+                            bririnia.m_MS.DeleteMS(i);
+                            for (int j = 1; j < ST_exemplar_elem_id_TO_ms_ids.Count; j++)
+                            {
+                                ST_exemplar_elem_id_TO_ms_ids[j].Remove(i);
+                                for (int k = 0; k < ST_exemplar_elem_id_TO_ms_ids[j].Count; k++)
+                                {
+                                    if (ST_exemplar_elem_id_TO_ms_ids[j][k] > i)
+                                        ST_exemplar_elem_id_TO_ms_ids[j][k] = ST_exemplar_elem_id_TO_ms_ids[j][k] - 1;
+                                }
+                            }
+                            continue;
+                        }
+                        if (links[i].id_from > exemplar_elem_id)
+                            links[i].id_from = links[i].id_from - 1;
+                        if (links[i].id_to > exemplar_elem_id)
+                            links[i].id_to = links[i].id_to - 1;
+                    }
+                }
+
                 // Если это был последний представитель класса AN,
                 // требуется удалить информацию об AN
                 if (is_last_examplar)
@@ -749,6 +780,13 @@ namespace BririNia
                         if (spm_objects_common[ST_id_to_spec[i]].id > analog_elem_id)
                             spm_objects_common[ST_id_to_spec[i]].id = spm_objects_common[ST_id_to_spec[i]].id - 1;
                     }
+                    foreach (int nomstm in new List<int>(ST_NomStMod_id_TO_analog_elem_id.Keys))
+                    {
+                        if (ST_NomStMod_id_TO_analog_elem_id[nomstm] == analog_elem_id)
+                            ST_NomStMod_id_TO_analog_elem_id[nomstm] = 0;
+                        if (ST_NomStMod_id_TO_analog_elem_id[nomstm] > analog_elem_id)
+                            ST_NomStMod_id_TO_analog_elem_id[nomstm] = ST_NomStMod_id_TO_analog_elem_id[nomstm] - 1;
+                    }
                     spm_objects_common.Remove(common_spec);
 
                     List<int> par_iden_ids_list = ST_analog_elem_id_TO_par_idens[analog_elem_id];
@@ -756,6 +794,7 @@ namespace BririNia
                     {
                         for (int i = 0; i < par_iden_ids_list.Count; i++)
                         {
+                            int par_iden_id = par_iden_ids_list[i];
                             eNeedToDeleteParIden(par_iden_ids_list[i]);
 
                             // Перекидываем ссылки
@@ -763,13 +802,13 @@ namespace BririNia
                             {
                                 for (int k = 0; k < ST_analog_elem_id_TO_par_idens[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_par_idens[j][k] == par_iden_ids_list[i])
+                                    if (ST_analog_elem_id_TO_par_idens[j][k] == par_iden_id)
                                         ST_analog_elem_id_TO_par_idens[j][k] = 0;
                                 }
 
                                 for (int k = 0; k < ST_analog_elem_id_TO_par_idens[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_par_idens[j][k] > par_iden_ids_list[i])
+                                    if (ST_analog_elem_id_TO_par_idens[j][k] > par_iden_id)
                                         ST_analog_elem_id_TO_par_idens[j][k] = ST_analog_elem_id_TO_par_idens[j][k] - 1;
                                 }
                             }
@@ -784,6 +823,7 @@ namespace BririNia
                     {
                         for (int i = 0; i < formula_ids_list.Count; i++)
                         {
+                            int formula_id = formula_ids_list[i];
                             eNeedToDeleteFormula(formula_ids_list[i]);
 
                             // Перекидываем ссылки
@@ -791,13 +831,13 @@ namespace BririNia
                             {
                                 for (int k = 0; k < ST_analog_elem_id_TO_formula_ids[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_formula_ids[j][k] == formula_ids_list[i])
+                                    if (ST_analog_elem_id_TO_formula_ids[j][k] == formula_id)
                                         ST_analog_elem_id_TO_formula_ids[j][k] = 0;
                                 }
 
                                 for (int k = 0; k < ST_analog_elem_id_TO_formula_ids[j].Count; k++)
                                 {
-                                    if (ST_analog_elem_id_TO_formula_ids[j][k] > formula_ids_list[i])
+                                    if (ST_analog_elem_id_TO_formula_ids[j][k] > formula_id)
                                         ST_analog_elem_id_TO_formula_ids[j][k] = ST_analog_elem_id_TO_formula_ids[j][k] - 1;
                                 }
                             }
