@@ -1188,6 +1188,8 @@ namespace BririNia
             vsegmCS.TSegmBase sf = null;
             // Чтение разделов содержащих параметры элементов
             vsegmCS.VBaz.baz_wklbz(out sf, 4, filename);
+            try
+            {
             System.GC.Collect();
 
             int er_total = getRazdelItemsCount("METEL", sf);
@@ -1315,7 +1317,6 @@ namespace BririNia
             telo.AddRange(getCharFromBinary(getBytesFromSPBRazdel("TELO", 1, telo_total, sf)));
             Message($"-Считали TELO ({telo_total} байт, {telo_total} элементов)", 85);
 
-            vsegmCS.VBaz.baz_wykbz(sf);
             System.GC.Collect();
 
             Dictionary<int, int> substitution_dictionary = new Dictionary<int, int>();
@@ -1410,6 +1411,11 @@ namespace BririNia
 
             System.GC.Collect();
             Message("Конец метода чтения разделов с данными по элементам", 80);
+            }
+            finally
+            {
+                vsegmCS.VBaz.baz_wykbz(sf);
+            }
         }
         public void saveElemToSPB(string filename)
         {

@@ -174,6 +174,8 @@ namespace BririNia
             vsegmCS.TSegmBase oEG_SPS = null;
             //Открываем бинарный файл NPZ ствола на чтение
             vsegmCS.VBaz.baz_wklbz(out oEG_SPS, 4, filename);
+            try
+            {
             System.GC.Collect();
 
             //Создание объектов без указания названия
@@ -199,8 +201,6 @@ namespace BririNia
             p_STZFOR.TrimExcess();
 
 
-            //Закроем
-            vsegmCS.VBaz.baz_wykbz(oEG_SPS);
             System.GC.Collect();
 
             //Теперь остаётся связать формулы с элементами
@@ -234,6 +234,12 @@ namespace BririNia
             p_FOR.TrimExcess();
 
             Message("Конец метода чтения разделов с данными по формулам", 80);
+            }
+            finally
+            {
+                //Закроем
+                vsegmCS.VBaz.baz_wykbz(oEG_SPS);
+            }
         }
 
         //Функция записи файла c# (m_ForMng) в SPF бинарный сегмент с указанным именем
@@ -245,6 +251,8 @@ namespace BririNia
             vsegmCS.TSegmBase oEG_SPS = null;
             //Открываем бинарный файл NPZ ствола на запись
             vsegmCS.VBaz.baz_wklbz(out oEG_SPS, 4, filename);
+            try
+            {
 
             //Размерность массива структур для ST
             int p_STFOR_lenght = ST_elem_id_TO_formula_ids.Count * 8;
@@ -315,7 +323,11 @@ namespace BririNia
             p_FOR = new byte[0];
             Message("-Записали FOR (" + lenght_step_p_FOR.ToString() + " байт, " + (lenght_step_p_FOR / 1).ToString() + " элементов)", 85);
 
-            vsegmCS.VBaz.baz_wykbz(oEG_SPS);
+            }
+            finally
+            {
+                vsegmCS.VBaz.baz_wykbz(oEG_SPS);
+            }
             System.GC.Collect();
             Message("Конец метода записи разделов с данными по формулам", 80);
         }

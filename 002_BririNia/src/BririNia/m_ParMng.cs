@@ -587,6 +587,8 @@ namespace BririNia
             this.Message("Начало метода записи разделов с данными по параметрам", 81);
             TSegmBase SPB = null;
             VBaz.baz_wklbz(out SPB, 4, filename);
+            try
+            {
 
             #region[STPRAN,KONPAR,TPPAR,IDEN,...]
             this.Message("Генерация словаря соответствия идентификаторов параметра", 85);
@@ -831,8 +833,12 @@ namespace BririNia
             svSZPR = new byte[0];
             this.Message("-Записали svSZPR (" + svstzparBytes.ToString() + " байт, " + ((int)(svstzparBytes / 8)).ToString() + " элементов)", 85);
 
-            //закрытие раздела бинарного файла
-            VBaz.baz_wykbz(SPB);
+            }
+            finally
+            {
+                //закрытие раздела бинарного файла
+                VBaz.baz_wykbz(SPB);
+            }
 
             GC.Collect();
             #endregion
