@@ -103,4 +103,55 @@ public class ExportTests
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void SegmStream_FreeList_GivesEachFreedSegmentOnceAndGrowsAfterClearAndPack()
+    {
+        // повторное удаление того же сегмента не вносит его в список свободных второй раз
+        TSegmStream s = new TSegmStream(new MemoryStream(), 512);
+        for (int i = 0; i < 4; i++) s.AddSegment();
+        s.SetPosition(1);
+        s.DeleteSegment();
+        s.DeleteSegment();
+        List<int> added = [];
+        for (int i = 0; i < 2; i++) { s.AddSegment(); added.Add(s.Position()); }
+        Assert.Equal([1, 4], added);
+
+        // после взятия первого из двух свободных Pack отсекает второй с конца, и поток растет дальше
+        s.SetPosition(2);
+        s.DeleteSegment();
+        s.SetPosition(4);
+        s.DeleteSegment();
+        s.AddSegment();
+        s.Pack();
+        added.Clear();
+        for (int i = 0; i < 2; i++) { s.AddSegment(); added.Add(s.Position()); }
+        Assert.Equal([4, 5], added);
+
+        // после Clear сегменты добавляются с нулевого
+        s.Clear();
+        for (int i = 0; i < 2; i++) s.AddSegment();
+        Assert.Equal(2, s.SegmentCount());
+    }
+
+    [Fact]
+    public void SegmBase_AttributesReachCaller_ReadPastListedSegmentsThrows_FortranStringHasNoNul()
+    {
+        TSegmBase b = new TSegmBase(new MemoryStream());
+        b.AddRazdel("A", 'S', 4);
+        b.AddRazdel("B", 'W', 8);
+        Assert.Equal(0, VBaz.baz_zapbzb(b, "B", 1, 3, new byte[24]));
+        int nomrzd = -1, tip = 0, rel = 0, nel = 0, maxel = 0, npz = 0;
+        Assert.Equal(0, VBaz.baz_atrrzd(b, "B", ref nomrzd, ref tip, ref rel, ref nel, ref maxel, ref npz));
+        Assert.Equal([1, 'W', 8, 3, 3, 1], [nomrzd, tip, rel, nel, maxel, npz]);
+
+        b.SetActiveRazdel("A");
+        b.Write(new byte[8], 8);
+        b.ActiveRazdel.iPos = 600;   // раздел занимает один сегмент (500 байт данных)
+        Assert.Throws<ArgumentOutOfRangeException>(() => b.Read(new byte[4], 4));
+
+        Assert.Equal("ABC", VBaz.ConvertFromFortranString("ABC  ", 5));
+        VBaz.ConvertFromFortranString("ABCDE", out string to, 5);
+        Assert.Equal("ABCDE", to);
+    }
 }

@@ -509,8 +509,7 @@ namespace vsegmCS
         /// <summary>
         /// Writes count bytes from buffer into the active section at byte offset iPos. It then
         /// moves iPos and iWritePos past the written bytes and raises Count if the write went
-        /// beyond it. Exceptions inside the write are logged and swallowed, so callers see no
-        /// error; only a failure fetching ActiveRazdel escapes.
+        /// beyond it. Exceptions inside the write are logged and thrown on to the caller.
         /// </summary>
         public void Write(byte[] buffer, int count)
         {
@@ -572,13 +571,14 @@ namespace vsegmCS
                 {
                     _log.Error(e, "");
                 }
+                throw;
             }
         }
 
         /// <summary>
         /// Copies count bytes of the active section, starting at iPos, into buffer. Unlike Write,
-        /// it does not advance iPos, and it swallows every exception, so a failed read gives the
-        /// caller no signal.
+        /// it does not advance iPos. An exception, such as a read beyond the listed segments,
+        /// reaches the caller.
         /// </summary>
         public void Read(byte[] buffer, int count)
         {
@@ -600,6 +600,7 @@ namespace vsegmCS
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -680,13 +681,18 @@ namespace vsegmCS
         }
 
         /// <summary>
-        /// Empties the active section and removes it from the list. The active index is not
-        /// changed, so it then refers to the following section, or past the end if the last section
-        /// was removed.
+        /// Empties the active section, frees its index chain and removes it from the list. The
+        /// active index is not changed, so it then refers to the following section, or past the
+        /// end if the last section was removed.
         /// </summary>
         public void DeleteRazdel()
         {
             this.ClearRazdel();
+            if (this.ActiveRazdel.iFirstIndexSegment != -1)
+            {
+                base.SetPosition(this.ActiveRazdel.iFirstIndexSegment);
+                base.DeleteList();
+            }
             this.ActiveRazdel = null;
             this.FRazdels.RemoveAt(this.ActiveRazdelIndex);
         }

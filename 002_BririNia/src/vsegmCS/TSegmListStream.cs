@@ -169,6 +169,7 @@ namespace vsegmCS
             if (header.iType == 0)
             {
                 _log.Error("попытка удаления уже удаленного сегмента");
+                return;
             }
 
             if (header.iPrior != -1)

@@ -162,6 +162,7 @@ namespace vsegmCS
             if ((Value < 0) || (Value >= SegmentCount()))
             {
                 _log.Error("TSegmStream::SetPosition : range check error");
+                throw new ESegmStream("TSegmStream::SetPosition : range check error");
             }
             FPosition = Value;
         }
@@ -208,6 +209,12 @@ namespace vsegmCS
 
                 ReadSegmentHeader(header, Position());
                 iFirstFree = header.iNext;
+                if (iFirstFree != -1)
+                { // новый первый свободный теряет ссылку на занятый сегмент
+                    ReadSegmentHeader(header, iFirstFree);
+                    header.iPrior = -1;
+                    WriteSegmentHeader(header, iFirstFree);
+                }
 
                 ReadSegmentHeader(header, 0);
                 header.iPrior = iFirstFree;
@@ -215,7 +222,7 @@ namespace vsegmCS
             }
 
             header.iType = 1;
-            header.iPrior = -1;
+            header.iPrior = (Position() == 0) ? iFirstFree : -1; // у нулевого сегмента здесь хранится первый свободный
             header.iNext = -1;
             byte[] data = new byte[DataSize()];
             for (int i = 0; i < DataSize(); i++)
@@ -233,6 +240,7 @@ namespace vsegmCS
             if ((FPosition < 0) || (FPosition >= SegmentCount()))
             {
                 _log.Error("TSegmStream::DeleteSegment : range check error");
+                throw new ESegmStream("TSegmStream::DeleteSegment : range check error");
             }
 
             TSegmentHeader header = new TSegmentHeader();
@@ -242,6 +250,7 @@ namespace vsegmCS
             if (header.iType == 0)
             {
                 _log.Error("TSegmStream::DeleteSegment : segment is already deleted");
+                return;
             }
 
             header.iType = 0;
@@ -303,8 +312,8 @@ namespace vsegmCS
         public void Clear()
         {
             FStream.SetLength(0);
-            iFirstFree = 0;
-            FPosition = 0;
+            iFirstFree = -1;
+            FPosition = -1;// -1 признак не установленной позиции
         }
 
         public void Pack()

@@ -20,7 +20,7 @@ namespace vsegmCS
         /// Returns 1 when no section has the name and 0 otherwise. Element counts here use integer
         /// division by ElementSize; for example, iWritePos 100 with ElementSize 8 gives 12.
         /// </summary>
-        public static int baz_atrrzd(TSegmBase tbbz, string nammas, int nomrzd, int tip, int rel, int nel, int maxel, int npz)
+        public static int baz_atrrzd(TSegmBase tbbz, string nammas, ref int nomrzd, ref int tip, ref int rel, ref int nel, ref int maxel, ref int npz)
         {
             TSegmBase localB = tbbz;
             string localS = nammas;
@@ -67,6 +67,7 @@ namespace vsegmCS
             }
             catch (IOException)
             {
+                stream.Close();
                 return 1;
             }
             List<SpmBzLine> spmBzLines = new List<SpmBzLine>();
@@ -232,6 +233,7 @@ namespace vsegmCS
             }
             catch
             {
+                LocalFileStream.Close();
                 return 1;
             }
             return 0;
@@ -414,7 +416,8 @@ namespace vsegmCS
 
         /// <summary>
         /// Builds the result with StringFunctions.ChangeCharacter from the characters of s before
-        /// its first space, at most count of them, then places '\0' at the stop position and trims.
+        /// its first space, at most count of them, then places '\0' at the stop position and trims it
+        /// off together with whitespace.
         /// s must have at least count characters unless a space comes earlier, or indexing throws.
         /// </summary>
         public static string ConvertFromFortranString(string s, int count)
@@ -426,10 +429,10 @@ namespace vsegmCS
                 temp = StringFunctions.ChangeCharacter(temp, i, s[i]);
             }
             temp = StringFunctions.ChangeCharacter(temp, i, '\0');
-            return temp.Trim();
+            return temp.Trim(new char[1]).Trim();
         }
 
-        public static void ConvertFromFortranString(string sFrom, string sTo, int count)
+        public static void ConvertFromFortranString(string sFrom, out string sTo, int count)
         {
             sTo = ConvertFromFortranString(sFrom, count);
         }
