@@ -58,36 +58,36 @@ namespace obdera.spm.utils
             vsegmCS.VBaz.baz_wklbz(out SPkernel, 4, specifFilePath);
             try
             {
-                List<string> EXT = new List<string>();
-                EXT.Add("");
-                EXT.AddRange(bazUtils.getStringFromBinaryBySize(bazUtils.getBytesFromSPBRazdel("EXT", 1, bazUtils.getRazdelItemsCount("EXT", SPkernel) * 10, SPkernel), 10));
-                List<string> NAME = new List<string>();
-                NAME.Add("");
-                NAME.AddRange(bazUtils.getStringFromBinaryBySize(bazUtils.getBytesFromSPBRazdel("NAME", 1, bazUtils.getRazdelItemsCount("NAME", SPkernel) * 256, SPkernel), 256));
-                for (int i = 0; i < EXT.Count; i++)
+            List<string> EXT = new List<string>();
+            EXT.Add("");
+            EXT.AddRange(bazUtils.getStringFromBinaryBySize(bazUtils.getBytesFromSPBRazdel("EXT", 1, bazUtils.getRazdelItemsCount("EXT", SPkernel) * 10, SPkernel), 10));
+            List<string> NAME = new List<string>();
+            NAME.Add("");
+            NAME.AddRange(bazUtils.getStringFromBinaryBySize(bazUtils.getBytesFromSPBRazdel("NAME", 1, bazUtils.getRazdelItemsCount("NAME", SPkernel) * 256, SPkernel), 256));
+            for (int i = 0; i < EXT.Count; i++)
+            {
+                // Every matching code gets the new path, not only the first. An unknown code
+                // changes no path, but the file is still rewritten.
+                if (EXT[i].Trim() == pathTypeName.Trim())
                 {
-                    // Every matching code gets the new path, not only the first. An unknown code
-                    // changes no path, but the file is still rewritten.
-                    if (EXT[i].Trim() == pathTypeName.Trim())
-                    {
-                        NAME[i] = pathValue;
-                    }
+                    NAME[i] = pathValue;
                 }
-                //fill buffer
-                for (int i = 1; i <= 8; i++)
-                {
-                    //create sZ input byte array
-                    byte[] dirByteline = System.Text.Encoding.GetEncoding(1251).GetBytes(bazUtils.EndWithNull(bazUtils.fillStringWithSpaces(NAME[i], 256)));
-                    // Only entries 1 to 8 are written back, each passed through fillStringWithSpaces
-                    // with 256 and EndWithNull and then encoded in code page 1251. NAME must hold at
-                    // least nine items, counting the leading empty one, or indexing throws.
-                    // bytenamecount carries the write position and ends as the byte length handed to
-                    // bbb_zapbzb.
-                    bytenamecount = bazUtils.copyByteArrayToByteArray(dirByteline, buff, dirByteline.Length, bytenamecount);
-                }
-                // Writes the filled buffer into the NAME section starting at entry 1, then closes the
-                // kernel.
-                vsegmCS.VBaz.bbb_zapbzb(SPkernel, "NAME", 1, bytenamecount, buff);
+            }
+            //fill buffer
+            for (int i = 1; i <= 8; i++)
+            {
+                //create sZ input byte array
+                byte[] dirByteline = System.Text.Encoding.GetEncoding(1251).GetBytes(bazUtils.EndWithNull(bazUtils.fillStringWithSpaces(NAME[i], 256)));
+                // Only entries 1 to 8 are written back, each passed through fillStringWithSpaces
+                // with 256 and EndWithNull and then encoded in code page 1251. NAME must hold at
+                // least nine items, counting the leading empty one, or indexing throws.
+                // bytenamecount carries the write position and ends as the byte length handed to
+                // bbb_zapbzb.
+                bytenamecount = bazUtils.copyByteArrayToByteArray(dirByteline, buff, dirByteline.Length, bytenamecount);
+            }
+            // Writes the filled buffer into the NAME section starting at entry 1, then closes the
+            // kernel.
+            vsegmCS.VBaz.bbb_zapbzb(SPkernel, "NAME", 1, bytenamecount, buff);
             }
             finally
             {
