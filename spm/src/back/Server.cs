@@ -37,7 +37,7 @@ namespace obdera.spm.back
             _db = db;
             _doCSG = doCSG;
             _doStereo = doStereo;
-            _server(prefix_listening);
+            InitServer(prefix_listening);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace obdera.spm.back
         /// Устанавливается _prefix_listening
         /// </summary>
         /// <param name="prefix_listening"></param>
-        private void _server(string prefix_listening)
+        private void InitServer(string prefix_listening)
         {
             _requestCount = 0;
             _log = new LogMessagesManager(typeof(Server));
@@ -127,17 +127,15 @@ namespace obdera.spm.back
 
             byte[] buffer = new byte[0];
             string requestText = String.Empty;
-            int rc = 200;
+            int statusCode = 200;
             
-            string responseText = "text/html;charset=\"utf-8\"";
+            string contentType = "text/html;charset=\"utf-8\"";
             string answer = String.Format("<html><head><title>Статистика</title></head><body>Ваш запрос, \"{0}\", был получен.<br /> Номер запроса: #{1}."
                     , WebUtility.HtmlEncode(context.Request.RawUrl), requestNumber);
 
 
             string urlPath = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
             _log.Trace(String.Format("RawUrl: {0}", context.Request.RawUrl));
-
-            string sessionId = context.Request.Headers["X-deep-session"];
 
             try
             {
@@ -153,9 +151,8 @@ namespace obdera.spm.back
                     nextData.doCSG = _doCSG;
                     nextData.doStereo = _doStereo;
 
-                string str_send = ObjectConverterManager.GetJSONStringFromObject(nextData);
-                responseText = "application/json;charset=\"utf-8\"";
-                answer = str_send;
+                contentType = "application/json;charset=\"utf-8\"";
+                answer = ObjectConverterManager.GetJSONStringFromObject(nextData);
             } else {
                 // / является стартовой страницей
                 string webclient_dir = Path.GetFullPath(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Path.DirectorySeparatorChar.ToString()+"webclient");
@@ -167,7 +164,7 @@ namespace obdera.spm.back
                     string ret_string = string.Empty;
                     if (fi.Extension.ToLower()== ".html")
                     {
-                        responseText = "text/html";
+                        contentType = "text/html";
                         ret_string = File.ReadAllText(file_path); ;
                         if (urlPath== "/view.html")
                         {
@@ -178,12 +175,12 @@ namespace obdera.spm.back
                     }
                     if (fi.Extension.ToLower() == ".css")
                     {
-                        responseText = "text/css";
+                        contentType = "text/css";
                         ret_string = File.ReadAllText(file_path);
                     }
                     if (fi.Extension.ToLower() == ".js")
                     {
-                        responseText = "text/javascript";
+                        contentType = "text/javascript";
                         ret_string = File.ReadAllText(file_path);
                     }
 
@@ -191,9 +188,8 @@ namespace obdera.spm.back
 
                     if(ret_string == string.Empty)
                     {
-                        byte[] buf_file = File.ReadAllBytes(file_path);
-                        responseText = "application/octet-stream";
-                        buffer = buf_file;
+                        contentType = "application/octet-stream";
+                        buffer = File.ReadAllBytes(file_path);
                     } else
                     {
                         answer = ret_string;
@@ -201,24 +197,24 @@ namespace obdera.spm.back
                 }
                 else
                 {
-                    rc = 404;
+                    statusCode = 404;
                 }
             }
             }
             catch (Exception ex)
             {
-                rc = 500;
+                statusCode = 500;
                 _log.Error(ex, "Ошибка обработки запроса");
             }
 
 
             HttpListenerResponse response = context.Response;
-            response.StatusCode = rc;
+            response.StatusCode = statusCode;
             if (buffer.Length == 0)
             {
                 buffer = System.Text.Encoding.UTF8.GetBytes(answer);
             }
-            response.ContentType = responseText;
+            response.ContentType = contentType;
             response.ContentLength64 = buffer.Length;
             try {
                 response.OutputStream.Write(buffer, 0, buffer.Length);
