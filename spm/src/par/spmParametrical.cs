@@ -42,13 +42,13 @@ namespace obdera.spm.par
             Console.WriteLine(res_msg);
         }
 
-        private void ColectAllLinks(spmDB db)
+        private void CollectAllLinks(spmDB db)
         {
             List<ParameterLink> links = new List<ParameterLink>();
             int max_razdel = spmDBManager.GetRazdelMaxIndex(db, "NRAN");
             for (int i = 1; i <= max_razdel; i++)
             {
-                links.AddRange(ColectParameterLinks(db, i));
+                links.AddRange(CollectParameterLinks(db, i));
             }
             _par_links = links;
         }
@@ -102,12 +102,12 @@ namespace obdera.spm.par
         {
             bool repeat = true;
             int counter = 1;
-            int prev_rs_cnt = -1;
+            int prev_links_cnt = -1;
             int prev_spd_cnt = -1;
-            ColectAllLinks(db);
+            CollectAllLinks(db);
             while (repeat)
             {
-                if (prev_rs_cnt != 0)
+                if (prev_links_cnt != 0)
                 {
                     PerformBalanceParLinks(db);
                 }
@@ -122,22 +122,22 @@ namespace obdera.spm.par
                 {
                     repeat = false;
                 }
-                if (repeat && _par_links.Count == prev_rs_cnt && unresolved_spd.Keys.Count == prev_spd_cnt)
+                if (repeat && _par_links.Count == prev_links_cnt && unresolved_spd.Keys.Count == prev_spd_cnt)
                 {
                     repeat = false;
                     SayError(String.Format("Итерация {0} не принесла результата, завершаем", counter));
                 }
-                prev_rs_cnt = _par_links.Count;
+                prev_links_cnt = _par_links.Count;
                 prev_spd_cnt = unresolved_spd.Keys.Count;
                 counter++;
             }
             SayInfo("Расчет завершен");
         }
 
-        private List<int> SearchChild(int parentParID)
+        private List<int> SearchChild(int parentElemID)
         {
             List<int> ret = new List<int>();
-            var s = _par_links.Where(e => e.ParentElemID == parentParID);
+            var s = _par_links.Where(e => e.ParentElemID == parentElemID);
             foreach ( var parlink in s )
             {
                 ret.Add( parlink.ChildParID );
@@ -187,23 +187,20 @@ namespace obdera.spm.par
             }
         }
 
-        private List<FormulaLink> ColectFormulaLinks(spmDB db, int itemGloabalID)
+        private List<FormulaLink> CollectFormulaLinks(spmDB db, int itemGlobalID)
         {
             List<FormulaLink> ret = new List<FormulaLink>();
-
-
-            int globalRANIndex = spmDBManager.GetIntValue(db, "NRAN", itemGloabalID);
 
             return ret;
         }
 
 
-        private List<ParameterLink> ColectParameterLinks(spmDB db, int itemGloabalID)
+        private List<ParameterLink> CollectParameterLinks(spmDB db, int itemGlobalID)
         {
             List<ParameterLink> ret = new List<ParameterLink>();
 
-            int globalPRANIndex = spmDBManager.GetIntValue(db, "PRED", itemGloabalID);
-            List<int> stpar = spmDBManager.GetIntArrayValue(db, "STPAR", itemGloabalID);
+            int parentElemID = spmDBManager.GetIntValue(db, "PRED", itemGlobalID);
+            List<int> stpar = spmDBManager.GetIntArrayValue(db, "STPAR", itemGlobalID);
             if (stpar[0] > 0)
             {
                 for (int i = 0; i < stpar[0]; i++)
@@ -214,9 +211,9 @@ namespace obdera.spm.par
                     {
                         ParameterLink nl = new ParameterLink();
                         nl.ParentParID = parValue;
-                        nl.ParentElemID = globalPRANIndex;
+                        nl.ParentElemID = parentElemID;
                         nl.ChildParID = parElemID;
-                        nl.ChildElemID = itemGloabalID;
+                        nl.ChildElemID = itemGlobalID;
 
                         ret.Add(nl);
                     }
@@ -250,9 +247,9 @@ namespace obdera.spm.par
                 return failed;
             }
             List<int> stfor = spmDBManager.GetIntArrayValue(db, "STFOR", spd_id);
-            List<int> starn = spmDBManager.GetIntArrayValue(db, "STPRAN", spd_id);
+            List<int> stpran = spmDBManager.GetIntArrayValue(db, "STPRAN", spd_id);
             List<int> stpar = spmDBManager.GetIntArrayValue(db, "STPAR", start_id);
-            if(stpar[0] != starn[0] )
+            if(stpar[0] != stpran[0] )
             {
                 SayError( "Количество параметров в описаниях по разделам STPAR и STPRAN не сходится");
                 failed.Add(start_id, new List<int>());
@@ -266,19 +263,18 @@ namespace obdera.spm.par
 
                     if (_debug) { Console.WriteLine("Пытаемся: " + formula); }
 
-                string[] s1 = formula.Split('=');
-                if (s1.Length != 2)
+                string[] formulaSides = formula.Split('=');
+                if (formulaSides.Length != 2)
                 {
                     _log.Error("Ошибка описания формулы, должен быть один знак равенства");
                     continue;
                 }
                 FormulaItem fi= new FormulaItem();
-                fi.LeftPar = s1[0].Trim();
-                fi.Value= s1[1].Trim();
+                fi.LeftPar = formulaSides[0].Trim();
+                fi.Value= formulaSides[1].Trim();
 
-                string seach_param = fi.Value;
                 // -+*/^() и пробел
-                string[] paramsInFormula = seach_param.Split(new char[] { '-', '+', '*', '/', '(', ')', '^', ' ' });
+                string[] paramsInFormula = fi.Value.Split(new char[] { '-', '+', '*', '/', '(', ')', '^', ' ' });
 
                 bool noval = false;
                 Dictionary<string,string> parsVals = new Dictionary<string,string>();
@@ -286,7 +282,7 @@ namespace obdera.spm.par
                 for (int p = 0; p < stpar[0]; p++ )
                 {
                     int iPAR = stpar[1]+p;
-                    int iPRAN = starn[1]+p;
+                    int iPRAN = stpran[1]+p;
 
                     string paramName = spmDBManager.GetStringValue(db, "IDEN", iPRAN);
                     float fVal =  spmDBManager.GetFloatValue(db, "PAR", iPAR);
@@ -344,10 +340,9 @@ namespace obdera.spm.par
                     for (int p = 0; p < stpar[0]; p++)
                     {
                         int iPAR = stpar[1] + p;
-                        int iPRAN = starn[1] + p;
+                        int iPRAN = stpran[1] + p;
 
                         string paramName = spmDBManager.GetStringValue(db, "IDEN", iPRAN);
-                        float fVal = spmDBManager.GetFloatValue(db, "PAR", iPAR);
                         if (paramName == fi.LeftPar)
                         {
                             spmDBManager.SetFloatValue(db, "PAR",iPAR, (float)calc_result);
