@@ -28,8 +28,7 @@ namespace obdera.spm.trn {
                 Console.WriteLine(_message);
                 return newDB;
             }
-            string _dbName = Path.GetFileNameWithoutExtension(_fi.FullName);
-            newDB.DataBaseName = _dbName;
+            newDB.DataBaseName = Path.GetFileNameWithoutExtension(_fi.FullName);
 
             // Среди "корневой" папки и дополнительных указанных папок
             // ищем файлы с расширением spm и строим "карту" путей к файлам
@@ -173,10 +172,10 @@ namespace obdera.spm.trn {
                         for (int k = 0; k < _keys.Length; k++) {
                             if (sObj.Children[i].Parameters[j].Name == _keys[k]) {
                                 string _valueAsIs = sObj.ChildrenParLinks[sObj.Children[i].Metka][_keys[k]].Trim();
-                                double _dubleValue = 0;
+                                double _doubleValue = 0;
                                 if (double.TryParse(_valueAsIs.Replace(',', '.'), System.Globalization.NumberStyles.Float, 
-                                    CultureInfo.InvariantCulture, out _dubleValue)) {
-                                    sObj.Children[i].Parameters[j].ValueFloat = (float)_dubleValue;
+                                    CultureInfo.InvariantCulture, out _doubleValue)) {
+                                    sObj.Children[i].Parameters[j].ValueFloat = (float)_doubleValue;
                                     sObj.Children[i].Parameters[j].ValueUndefined = false;
                                 } else {
                                     // поищем этот параметр среди родительских
@@ -262,10 +261,8 @@ namespace obdera.spm.trn {
             if (sObj.Positions.Count > 0) {
                 for (int i = 0; i < sObj.Positions.Count; i++) {
                     if (sObj.Positions[i].ToElementID <= 0 && sObj.Positions[i].FromElementID <= 0) {
-                        int _ToID = SearchSpmObjectByChain(sObj, sObj.Positions[i].ToElement).IDexemplar;
-                        sObj.Positions[i].ToElementID = _ToID;
-                        int _FromID = SearchSpmObjectByChain(sObj, sObj.Positions[i].FromElement).IDexemplar;
-                        sObj.Positions[i].FromElementID = _FromID;
+                        sObj.Positions[i].ToElementID = SearchSpmObjectByChain(sObj, sObj.Positions[i].ToElement).IDexemplar;
+                        sObj.Positions[i].FromElementID = SearchSpmObjectByChain(sObj, sObj.Positions[i].FromElement).IDexemplar;
                     }
                 }
             }
@@ -277,35 +274,35 @@ namespace obdera.spm.trn {
         }
 
         static spmObject SearchSpmObjectByChain(spmObject startObject, string searchRule) {
-            spmObject tmpRsl = new spmObject();
+            spmObject result = new spmObject();
 
-            string[] _splrule = new string[0];
+            string[] _ruleParts = new string[0];
             if (searchRule.Contains(">")) {
-                _splrule = searchRule.Split('>');
+                _ruleParts = searchRule.Split('>');
             } else {
-                _splrule = new string[1];
-                _splrule[0] = searchRule;
+                _ruleParts = new string[1];
+                _ruleParts[0] = searchRule;
             }
 
             for (int i = 0; i < startObject.Children.Count; i++) {
-                if (startObject.Children[i].Metka == _splrule[0]) {
-                    if (_splrule.Length > 1) {
+                if (startObject.Children[i].Metka == _ruleParts[0]) {
+                    if (_ruleParts.Length > 1) {
                         string _ruleValue = string.Empty;
-                        for (int j = 1; j < _splrule.Length; j++) {
-                            _ruleValue += _splrule[j];
-                            if (j < _splrule.Length - 1) {
+                        for (int j = 1; j < _ruleParts.Length; j++) {
+                            _ruleValue += _ruleParts[j];
+                            if (j < _ruleParts.Length - 1) {
                                 _ruleValue += ">";
                             }
                         }
-                        tmpRsl = SearchSpmObjectByChain(startObject.Children[i], _ruleValue);
+                        result = SearchSpmObjectByChain(startObject.Children[i], _ruleValue);
                         break;
                     } else {
-                        tmpRsl = startObject.Children[i];
+                        result = startObject.Children[i];
                         break;
                     }
                 }
             }
-            return tmpRsl;
+            return result;
         }
 
         static int LoadSTL(spmDB db, int stlstartindex, string filePath, 
@@ -482,7 +479,6 @@ namespace obdera.spm.trn {
         public static spmObject Convert(FileInfo fi, Dictionary<string, FileInfo> fileMap, ref Dictionary<string, spmObject> cachedObjs,
             System.Text.Encoding enc) {
 
-            spmObject m = new spmObject();
             Say(0, 0, "Файл " + fi.FullName, MsgType.Info);
             List<string> lines = new List<string>();
             StreamReader newReader = new StreamReader(fi.FullName, enc);
@@ -490,7 +486,7 @@ namespace obdera.spm.trn {
                 lines.Add(newReader.ReadLine());
             }
             newReader.Close();
-            m = _alternateConvert(lines);
+            spmObject m = _parseModelLines(lines);
 
             for (int i = 0; i < m.Children.Count; i++) {
                 if (m.Children[i].Code != string.Empty) {
@@ -537,13 +533,12 @@ namespace obdera.spm.trn {
             }
         }
 
-        private static void Say(int l, int p, string msg, MsgType mt) {
-            string t = string.Empty;
-            t = "     Сообщение";
+        private static void Say(int line, int pos, string msg, MsgType mt) {
+            string t = "     Сообщение";
             if (mt == MsgType.Error) { t = "        Ошибка"; }
             if (mt == MsgType.Warning) { t = "Предупреждение"; }
             if (mt == MsgType.Info) { t = "    Информация"; }
-            string m = string.Format("[Стр.: {0:0000}, Поз.: {1:0000}] {2}: {3}", l, p, t, msg);
+            string m = string.Format("[Стр.: {0:0000}, Поз.: {1:0000}] {2}: {3}", line, pos, t, msg);
             if (mt == MsgType.Info) {
                 DateTime dtn = DateTime.Now;
                 m = string.Format("[----TRN-->{0:00}:{1:00}:{2:00}.{3:000}] {4}: {5}", dtn.Hour, dtn.Minute, dtn.Second, dtn.Millisecond, t, msg);
@@ -592,43 +587,43 @@ namespace obdera.spm.trn {
 
         private static List<string> _prepareDirectives(string[] splitted_directives) {
             List<string> rsl = new List<string>();
-            string __buf = string.Empty;
+            string _directive = string.Empty;
             bool _inQuotes = false;
             for (int i = 0; i < splitted_directives.Length; i++) {
                 // внутри кавычек возвращаем ';' на место
                 if (_inQuotes) {
-                    __buf += ";";
+                    _directive += ";";
                 }
                 if (splitted_directives[i].Contains("'") && _countSymbolInString(splitted_directives[i], '\'') < 2) {
                     if (_inQuotes) { _inQuotes = false; } else { _inQuotes = true; }
-                    __buf += splitted_directives[i];
+                    _directive += splitted_directives[i];
                 } else {
-                    __buf += splitted_directives[i];
+                    _directive += splitted_directives[i];
                 }
                 if (!_inQuotes) {
-                    rsl.Add(__buf);
-                    __buf = string.Empty;
+                    rsl.Add(_directive);
+                    _directive = string.Empty;
                 }
             }
             return rsl;
         }
 
-        private static spmObject _alternateConvert(List<string> inputLines) {
+        private static spmObject _parseModelLines(List<string> inputLines) {
             // нужно убрать комменты
             for (int i = 0; i < inputLines.Count; i++) {
                 inputLines[i] = _removeComment(inputLines[i]);
             }
             // Нужно пересобрать строки базы
-            string __temp = string.Empty;
+            string _allText = string.Empty;
             List<int> intLines = new List<int>(); // накопленное количество символов по строкам
             int _charsCount = 0; // Количество символов
             for (int i = 0; i < inputLines.Count; i++) {
                 _charsCount += inputLines[i].Length;
                 intLines.Add(_charsCount); // добавляем количество прочитанных символов
-                __temp += inputLines[i];
+                _allText += inputLines[i];
             }
             // Разбиваем на структурные директивы 
-            List<string> directives = _prepareDirectives(__temp.Split(';'));
+            List<string> directives = _prepareDirectives(_allText.Split(';'));
 
             // Далее сканируем и переносим в обьекты
             spmObject rsl = new spmObject();
@@ -638,58 +633,58 @@ namespace obdera.spm.trn {
 
             for (int i = 0; i < directives.Count; i++) {
                 //  Тут все вычисляется индексы положения обработки строки в файле
-                string stc = directives[i].TrimStart().TrimEnd();
-                if (stc == string.Empty) { continue; } // Skip empty 
-                int l = 0;
-                int ii = intLines.Count - 1; // директива доходит до конца файла
+                string directive = directives[i].TrimStart().TrimEnd();
+                if (directive == string.Empty) { continue; } // Skip empty 
+                int pos = 0;
+                int lineIndex = intLines.Count - 1; // директива доходит до конца файла
                 for (int j = 0; j <= i; j++) {
-                    l += directives[j].Length;
-                    if (directives[j].Trim() != string.Empty) { l++; }
+                    pos += directives[j].Length;
+                    if (directives[j].Trim() != string.Empty) { pos++; }
                 }
                 for (int j = 0; j < intLines.Count; j++) {
-                    if (intLines[j] > l) {
-                        ii = j - 1;
+                    if (intLines[j] > pos) {
+                        lineIndex = j - 1;
                         break;
                     }
                 }
-                if (ii < 0) { ii = 0; }
-                l = intLines[ii] - l;
+                if (lineIndex < 0) { lineIndex = 0; }
+                pos = intLines[lineIndex] - pos;
 
-                if (stc.StartsWith("+")) {
+                if (directive.StartsWith("+")) {
                     // Переключение режимов разбора
                     if (current_pcase == ParseCase.Elements && currentChild != null) { rsl.Children.Add(currentChild); }
                     if (current_pcase == ParseCase.Position && currentMS != null) { rsl.Positions.Add(currentMS); }
-                    if (stc.ToLower().Trim() == "+объект" || stc.ToLower().Trim() == "+об\"ект" || stc.ToLower().Trim() == "+object") {
+                    if (directive.ToLower().Trim() == "+объект" || directive.ToLower().Trim() == "+об\"ект" || directive.ToLower().Trim() == "+object") {
                         current_pcase = ParseCase.Object;
                     }
-                    if (stc.ToLower().Trim() == "+элементы" || stc.ToLower().Trim() == "+elements") {
+                    if (directive.ToLower().Trim() == "+элементы" || directive.ToLower().Trim() == "+elements") {
                         current_pcase = ParseCase.Elements;
                     }
-                    if (stc.ToLower().Trim() == "+положение" || stc.ToLower().Trim() == "+position") {
+                    if (directive.ToLower().Trim() == "+положение" || directive.ToLower().Trim() == "+position") {
                         current_pcase = ParseCase.Position;
                     }
-                    if (stc.ToLower().Trim() == "+параметры" || stc.ToLower().Trim() == "+parameters") {
+                    if (directive.ToLower().Trim() == "+параметры" || directive.ToLower().Trim() == "+parameters") {
                         current_pcase = ParseCase.Parameters;
                     }
-                    if (stc.ToLower().Trim() == "+формулы" || stc.ToLower().Trim() == "+formulas" || stc.ToLower().Trim() == "+formulae") {
+                    if (directive.ToLower().Trim() == "+формулы" || directive.ToLower().Trim() == "+formulas" || directive.ToLower().Trim() == "+formulae") {
                         current_pcase = ParseCase.Formulas;
                     }
-                    if (stc.ToLower().Trim() == "+структура" || stc.ToLower().Trim() == "+structure") {
+                    if (directive.ToLower().Trim() == "+структура" || directive.ToLower().Trim() == "+structure") {
                         current_pcase = ParseCase.Structure;
                     }
-                    if (stc.ToLower().Trim() == "+таблица" || stc.ToLower().Trim() == "+table") {
+                    if (directive.ToLower().Trim() == "+таблица" || directive.ToLower().Trim() == "+table") {
                         current_pcase = ParseCase.Table;
                     }
                     continue; //Next
                 }
-                if (!stc.Contains("=")) {
-                    if (!stc.StartsWith("+")) {
-                        Say(ii + 1, l, @"Не найден символ '='", MsgType.Error);
+                if (!directive.Contains("=")) {
+                    if (!directive.StartsWith("+")) {
+                        Say(lineIndex + 1, pos, @"Не найден символ '='", MsgType.Error);
                     }
                     continue;
                 }
                 // Выделим левую и правую часть разделенную символом '='
-                string[] splitL_R = stc.Split('=');
+                string[] splitL_R = directive.Split('=');
                 if (splitL_R.Length > 2) {
                     for (int j = 2; j < splitL_R.Length; j++) {
                         splitL_R[1] += @"=" + splitL_R[j];
@@ -720,33 +715,33 @@ namespace obdera.spm.trn {
                         // Метка элемента не должна содержать символ '-'
                         // если он есть, то нужно ругнуться и убрать
                         if (fieldValue.Contains("-")) {
-                            Say(ii + 1, l, @"Нельзя использовать символ '-' в значении метки элемента", MsgType.Warning);
+                            Say(lineIndex + 1, pos, @"Нельзя использовать символ '-' в значении метки элемента", MsgType.Warning);
                             fieldValue = fieldValue.Split('-')[0];
                         }
                         currentChild.Metka = fieldValue; continue;
                     }
                     if (_dField == "код" || _dField == "code") {
-                        if (currentChild == null) { Say(ii + 1, l, "Элемент не объявлен!", MsgType.Error); continue; }
+                        if (currentChild == null) { Say(lineIndex + 1, pos, "Элемент не объявлен!", MsgType.Error); continue; }
                         currentChild.Code = fieldValue; continue;
                     }
                     if (_dField == "имя" || _dField == "name") {
-                        if (currentChild == null) { Say(ii + 1, l, "Элемент не объявлен!", MsgType.Error); continue; }
+                        if (currentChild == null) { Say(lineIndex + 1, pos, "Элемент не объявлен!", MsgType.Error); continue; }
                         currentChild.Name = fieldValue; continue;
                     }
                     if (_dField == "тип" || _dField == "type") {
-                        if (currentChild == null) { Say(ii + 1, l, "Элемент не объявлен!", MsgType.Error); continue; }
+                        if (currentChild == null) { Say(lineIndex + 1, pos, "Элемент не объявлен!", MsgType.Error); continue; }
                         currentChild.Type = fieldValue; continue;
                     }
                     if (_dField == "тело" || _dField == "solid") {
-                        if (currentChild == null) { Say(ii + 1, l, "Элемент не объявлен!", MsgType.Error); continue; }
+                        if (currentChild == null) { Say(lineIndex + 1, pos, "Элемент не объявлен!", MsgType.Error); continue; }
                         currentChild.Solid = fieldValue; continue;
                     }
                     if (_dField == "свойства" || _dField == "properties" || _dField == "property") {
-                        if (currentChild == null) { Say(ii + 1, l, "Элемент не объявлен!", MsgType.Error); continue; }
+                        if (currentChild == null) { Say(lineIndex + 1, pos, "Элемент не объявлен!", MsgType.Error); continue; }
                         continue;
                     }
                     // Проверка внешней сцепки, например, Земля40000!2='File:BigSphere.stl'
-                    if (currentChild == null) { Say(ii + 1, l, "Элемент не объявлен!", MsgType.Error); continue; }
+                    if (currentChild == null) { Say(lineIndex + 1, pos, "Элемент не объявлен!", MsgType.Error); continue; }
                     if (rsl.ChildrenParLinks.ContainsKey(currentChild.Metka)) {
                         if (rsl.ChildrenParLinks[currentChild.Metka].ContainsKey(field)) {
                             rsl.ChildrenParLinks[currentChild.Metka][field] = fieldValue;
@@ -803,7 +798,7 @@ namespace obdera.spm.trn {
                         try {
                             _valueFloat = float.Parse(fieldValue.Replace(',', '.'), CultureInfo.InvariantCulture);
                         } catch (Exception e) {
-                            Say(ii, l, string.Format("Ошибка установки значения для параметра \"{0}\" типа {1}: {2}",
+                            Say(lineIndex, pos, string.Format("Ошибка установки значения для параметра \"{0}\" типа {1}: {2}",
                                 _parName, _parType, e.Message), MsgType.Error);
                             _undefined = true;
                         }
@@ -818,11 +813,8 @@ namespace obdera.spm.trn {
                     continue;
                 }
                 if (current_pcase == ParseCase.Formulas) {
-                    string pName = field.Trim();
-                    string pValue = fieldValue.Trim();
-                    string fullValue = pName + "=" + pValue;
                     spmFormula newf = new spmFormula();
-                    newf.Formula = fullValue;
+                    newf.Formula = field.Trim() + "=" + fieldValue.Trim();
                     rsl.Formulas.Add(newf);
                     continue;
                 }
@@ -835,13 +827,13 @@ namespace obdera.spm.trn {
                         currentMS = new spmMS();
                         currentMS.ReferenceAsIS = fieldValue;
                         if (!fieldValue.Contains("-")) {
-                            Say(ii + 1, l, "Отсутствует символ '-' в описании связи", MsgType.Error); continue;
+                            Say(lineIndex + 1, pos, "Отсутствует символ '-' в описании связи", MsgType.Error); continue;
                         }
                         string[] sp = fieldValue.Split('-');
                         currentMS.ToElement = sp[0];
                         currentMS.FromElement = sp[1]; continue;
                     }
-                    if (currentMS == null) { Say(ii + 1, l, "Связь не описана!", MsgType.Error); continue; }
+                    if (currentMS == null) { Say(lineIndex + 1, pos, "Связь не описана!", MsgType.Error); continue; }
                     spmMSitem nitem = new spmMSitem();
                     nitem.Action = spmMSaction.undefined;
                     if (_dField == "x" || _dField == "х") { nitem.Action = spmMSaction.shiftX; } // английская x - русская x
@@ -852,10 +844,8 @@ namespace obdera.spm.trn {
                     if (_dField == "uz") { nitem.Action = spmMSaction.rotateZ; }
                     nitem.ValueAsIs = fieldValue;
                     if (fieldValue.StartsWith("-")) { nitem.ValueParSign = "-"; }
-                    float _sval = 0;
                     try {
-                        _sval = float.Parse(fieldValue.Replace(',', '.'), CultureInfo.InvariantCulture);
-                        nitem.Value = _sval;
+                        nitem.Value = float.Parse(fieldValue.Replace(',', '.'), CultureInfo.InvariantCulture);
                     } catch (Exception) {
                         // Выцепляем значение, как параметр
                         nitem.ValueParName = fieldValue;
