@@ -64,7 +64,7 @@ namespace obdera.spm.geo
                                 {
                                     var tcount = STL.getTrianglesCount(buffer);
                                     var triangles = STL.getTriangles(buffer, tcount);
-                                    var polygons2 = new List<Csg.Polygon>();
+                                    var polygons = new List<Csg.Polygon>();
                                     for (var itri = 0; itri < triangles.Count; itri++)
                                     {
                                         var poly = new Csg.Polygon(new List<Csg.Vertex>
@@ -73,9 +73,9 @@ namespace obdera.spm.geo
                                             new Csg.Vertex(new(triangles[itri].Point2.X, triangles[itri].Point2.Y, triangles[itri].Point2.Z), new(0, 0)),
                                             new Csg.Vertex(new(triangles[itri].Point3.X, triangles[itri].Point3.Y, triangles[itri].Point3.Z), new(0, 0))
                                         });
-                                        polygons2.Add(poly);
+                                        polygons.Add(poly);
                                     }
-                                    var sld = Solid.FromPolygons(polygons2);
+                                    var sld = Solid.FromPolygons(polygons);
                                     sld.ID = i;
                                     if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                                     {
@@ -115,7 +115,6 @@ namespace obdera.spm.geo
                             {
                                 dict_plast.Add(iden, z);
                             }
-                            if (iden.Trim().ToLower() == "n") { float view_to_n = spmDBManager.GetFloatValue(db, "PAR", j); }
                             if (iden.Trim().ToLower() == "ntop") { ntop = spmDBManager.GetFloatValue(db, "PAR", j); }
                         }
 
@@ -180,7 +179,6 @@ namespace obdera.spm.geo
                         {
                             dict_plast.Add(iden, z);
                         }
-                        if (iden.Trim().ToLower() == "n") { float view_to_n = spmDBManager.GetFloatValue(db, "PAR", j); }
                         if (iden.Trim().ToLower() == "ntop") { ntop = spmDBManager.GetFloatValue(db, "PAR", j); }
                     }
 
@@ -234,9 +232,9 @@ namespace obdera.spm.geo
 
                     if (spec.Trim().ToLower() == "paral")
                     {
-                        float lenghtX = 0;
-                        float lenghtY = 0;
-                        float lenghtZ = 0;
+                        float lengthX = 0;
+                        float lengthY = 0;
+                        float lengthZ = 0;
                         for (int k = 0; k < params_[0]; k++)
                         {
                             int j = params_[1] + k;
@@ -244,34 +242,34 @@ namespace obdera.spm.geo
                             string z = spmDBManager.GetStringValue(db, "IDEN", j1);
                             if (z.Trim().ToLower() == "о1")
                             {
-                                lenghtX = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthX = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "о2")
                             {
-                                lenghtY = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthY = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "о3")
                             {
-                                lenghtZ = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthZ = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                         }
-                        var cube = Csg.Solids.Cube(new(lenghtX, lenghtY, lenghtZ), new Vector3D(lenghtX / 2, 0, 0));
-                        cube.ID = i;
+                        var solid = Csg.Solids.Cube(new(lengthX, lengthY, lengthZ), new Vector3D(lengthX / 2, 0, 0));
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
                     if (spec.Trim().ToLower() == "kub")
                     {
-                        float lenghtX = 0;
-                        float lenghtY = 0;
-                        float lenghtZ = 0;
+                        float lengthX = 0;
+                        float lengthY = 0;
+                        float lengthZ = 0;
                         for (int k = 0; k < params_[0]; k++)
                         {
                             int j = params_[1] + k;
@@ -279,34 +277,34 @@ namespace obdera.spm.geo
                             string z = spmDBManager.GetStringValue(db, "IDEN", j1);
                             if (z.Trim().ToLower() == "p")
                             {
-                                lenghtX = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthX = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "a")
                             {
-                                lenghtX = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthX = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "а")
                             {
-                                lenghtX = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthX = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "р")
                             {
-                                lenghtX = spmDBManager.GetFloatValue(db, "PAR", j);
+                                lengthX = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                         }
-                        lenghtY = lenghtX;
-                        lenghtZ = lenghtX;
-                        var cube = Csg.Solids.Cube(new(lenghtX, lenghtY, lenghtZ), new Vector3D(lenghtX / 2, 0, 0));
-                        cube.ID = i;
+                        lengthY = lengthX;
+                        lengthZ = lengthX;
+                        var solid = Csg.Solids.Cube(new(lengthX, lengthY, lengthZ), new Vector3D(lengthX / 2, 0, 0));
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
                     if (spec.Trim().ToLower() == "sfera")
                     {
@@ -321,22 +319,22 @@ namespace obdera.spm.geo
                                 radius = spmDBManager.GetFloatValue(db, "PAR", j)/2;
                             }
                         }
-                        var cube = Csg.Solids.Sphere(new SphereOptions { Center = new(0, 0, 0), Radius = radius});
-                        cube.ID = i;
+                        var solid = Csg.Solids.Sphere(new SphereOptions { Center = new(0, 0, 0), Radius = radius});
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
                     if (spec.Trim().ToLower() == "cilindr")
                     {
                         float radius = 0;
-                        float lenght = 0;
+                        float length = 0;
                         int ogr = 24;
                         for (int k = 0; k < params_[0]; k++)
                         {
@@ -349,7 +347,7 @@ namespace obdera.spm.geo
                             }
                             if (z.Trim().ToLower() == "в")
                             {
-                                lenght = spmDBManager.GetFloatValue(db, "PAR", j);
+                                length = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "ogr")
                             {
@@ -357,31 +355,31 @@ namespace obdera.spm.geo
                                 if (ogr == 0) { ogr = 24; }
                             }
                         }
-                        var cube = Csg.Solids.Cylinder(new CylinderOptions { 
+                        var solid = Csg.Solids.Cylinder(new CylinderOptions { 
                             RadiusStart = radius,
                             RadiusEnd = radius,
                             Start = new(0, 0, 0),
-                            End = new(lenght, 0, 0),
+                            End = new(length, 0, 0),
                             Resolution = ogr,
                             SectorAngle = 360.0
                         });
-                        cube.ID = i;
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
 
                     if (spec.Trim().ToLower() == "konus")
                     {
                         float radius1 = 0;
                         float radius2 = 0;
-                        float lenght = 0;
+                        float length = 0;
                         int ogr = 24;
                         for (int k = 0; k < params_[0]; k++)
                         {
@@ -398,7 +396,7 @@ namespace obdera.spm.geo
                             }
                             if (z.Trim().ToLower() == "в")
                             {
-                                lenght = spmDBManager.GetFloatValue(db, "PAR", j);
+                                length = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "ogr")
                             {
@@ -406,32 +404,32 @@ namespace obdera.spm.geo
                                 if (ogr == 0) { ogr = 24; }
                             }
                         }
-                        var cube = Csg.Solids.Cylinder(new CylinderOptions
+                        var solid = Csg.Solids.Cylinder(new CylinderOptions
                         {
                             RadiusStart = radius1,
                             RadiusEnd = radius2,
                             Start = new(0, 0, 0),
-                            End = new(lenght, 0, 0),
+                            End = new(length, 0, 0),
                             Resolution = ogr,
                             SectorAngle = 360.0
                         });
-                        cube.ID = i;
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
 
                     if (spec.Trim().ToLower() == "piramida")
                     {
                         float radius1 = 0;
                         float radius2 = 0;
-                        float lenght = 0;
+                        float length = 0;
                         int ogr = 6;
                         for (int k = 0; k < params_[0]; k++)
                         {
@@ -448,7 +446,7 @@ namespace obdera.spm.geo
                             }
                             if (z.Trim().ToLower() == "в")
                             {
-                                lenght = spmDBManager.GetFloatValue(db, "PAR", j);
+                                length = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                             if (z.Trim().ToLower() == "кгр")
                             {
@@ -456,31 +454,31 @@ namespace obdera.spm.geo
                                 if (ogr == 0) { ogr = 6; }
                             }
                         }
-                        var cube = Csg.Solids.Cylinder(new CylinderOptions
+                        var solid = Csg.Solids.Cylinder(new CylinderOptions
                         {
                             RadiusStart = radius1,
                             RadiusEnd = radius2,
                             Start = new(0, 0, 0),
-                            End = new(lenght, 0, 0),
+                            End = new(length, 0, 0),
                             Resolution = ogr,
                             SectorAngle = 360.0
                         });
-                        cube.ID = i;
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
 
                     if (spec.Trim().ToLower() == "priz6")
                     {
                         float cl = 0;
-                        float radius = 0;
+                        float height = 0;
                         for (int k = 0; k < params_[0]; k++)
                         {
                             int j = params_[1] + k;
@@ -492,10 +490,10 @@ namespace obdera.spm.geo
                             }
                             if (z.Trim().ToLower() == "в")
                             {
-                                radius = spmDBManager.GetFloatValue(db, "PAR", j);
+                                height = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                         }
-                        var cube = Csg.Solids.PlastZY(new List<Csg.Vertex>
+                        var solid = Csg.Solids.PlastZY(new List<Csg.Vertex>
                         {
                             new Csg.Vertex(new(0, (cl/Math.Sqrt(3)), 0), new(0, 0)),
                             new Csg.Vertex(new(0, (cl/Math.Sqrt(3))/2, cl/2), new(0, 0)),
@@ -504,22 +502,22 @@ namespace obdera.spm.geo
                             new Csg.Vertex(new(0, -(cl/Math.Sqrt(3))/2, -cl/2), new(0, 0)),
                             new Csg.Vertex(new(0, (cl/Math.Sqrt(3))/2, -cl/2), new(0, 0))
 
-                        }, radius);
-                        cube.ID = i;
+                        }, height);
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
 
                     if (spec.Trim().ToLower() == "priz8")
                     {
-                        float radius = 0;
+                        float height = 0;
                         float cl = 0;
                         for (int k = 0; k < params_[0]; k++)
                         {
@@ -532,10 +530,10 @@ namespace obdera.spm.geo
                             }
                             if (z.Trim().ToLower() == "в")
                             {
-                                radius = spmDBManager.GetFloatValue(db, "PAR", j);
+                                height = spmDBManager.GetFloatValue(db, "PAR", j);
                             }
                         }
-                        var cube = Csg.Solids.PlastZY(new List<Csg.Vertex>
+                        var solid = Csg.Solids.PlastZY(new List<Csg.Vertex>
                         {
                             new Csg.Vertex(new(0, cl/2, cl/((1+Math.Sqrt(2))*2)  ), new(0, 0)),
                             new Csg.Vertex(new(0, cl/((1+Math.Sqrt(2))*2), cl/2  ), new(0, 0)),
@@ -547,25 +545,25 @@ namespace obdera.spm.geo
                             new Csg.Vertex(new(0, cl/((1+Math.Sqrt(2))*2), -cl/2 ), new(0, 0)),
                             new Csg.Vertex(new(0, cl/2, -cl/((1+Math.Sqrt(2))*2) ), new(0, 0)),
 
-                        }, radius);
-                        cube.ID = i;
+                        }, height);
+                        solid.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
-                            cube.Operation = "subtract";
+                            solid.Operation = "subtract";
                         }
                         else
                         {
-                            cube.Operation = "union";
+                            solid.Operation = "union";
                         }
-                        solids.Add(cube.ID, cube);
+                        solids.Add(solid.ID, solid);
                     }
 
                     if (spec.Trim().ToLower().StartsWith("plast"))
                     {
-                        float radius = 0;
+                        float height = 0;
                         Dictionary<string, float> parameters = spmUtils.GetParametersFloatValues(db, i, false);
-                        if (parameters.ContainsKey("в")) { radius = parameters["в"]; }
-                        if (parameters.ContainsKey("В")) { radius = parameters["В"]; }
+                        if (parameters.ContainsKey("в")) { height = parameters["в"]; }
+                        if (parameters.ContainsKey("В")) { height = parameters["В"]; }
 
 
                         List<Csg.Vertex> vertexes = new List<Csg.Vertex>();
@@ -579,7 +577,7 @@ namespace obdera.spm.geo
                                 vertexes.Add(new (new(0, y, z), new(0, 0)));
                             }
                         }
-                        var _plast = Csg.Solids.PlastZY(vertexes, radius);
+                        var _plast = Csg.Solids.PlastZY(vertexes, height);
                         _plast.ID = i;
                         if (spmDBManager.GetStringValue(db, "TELO", i).Trim() == "-")
                         {
@@ -603,19 +601,19 @@ namespace obdera.spm.geo
                 }
             }
 
-            int[] sk = new int[solids.Keys.Count];
-            solids.Keys.CopyTo(sk, 0);
+            int[] solidIDs = new int[solids.Keys.Count];
+            solids.Keys.CopyTo(solidIDs, 0);
             SayInfo("Проход по всем БЭФ (всего=" + solids.Count.ToString() + ")");
-            for (int i2 =0; i2 < sk.Length; i2++)
+            for (int i2 =0; i2 < solidIDs.Length; i2++)
             {
-                var actions = GetReverseMSActionsChain(db, solids[sk[i2]].ID);
-                SayInfo(string.Format("{0}: actions.Count = {1}", solids[sk[i2]].ID, actions.Count));
+                var actions = GetReverseMSActionsChain(db, solids[solidIDs[i2]].ID);
+                SayInfo(string.Format("{0}: actions.Count = {1}", solids[solidIDs[i2]].ID, actions.Count));
                 Matrix4x4 matrix = null;
                 for (int k = 0; k < actions.Count; k++)
                 {
-                    if (actions[k].ActionType == 1)
+                    if (actions[k].ActionType == (int)spmMSaction.shiftX)
                     {
-                        SayInfo(string.Format("{0}: Будем сдвигать по X на {1}", solids[sk[i2]].ID, actions[k].ActionValue));
+                        SayInfo(string.Format("{0}: Будем сдвигать по X на {1}", solids[solidIDs[i2]].ID, actions[k].ActionValue));
                         if (matrix == null)
                         {
                             matrix = Matrix4x4.Translation(new(actions[k].ActionValue, 0, 0));
@@ -625,9 +623,9 @@ namespace obdera.spm.geo
                             matrix = Matrix4x4.Translation(new(actions[k].ActionValue, 0, 0)) * matrix;
                         }
                     }
-                    if (actions[k].ActionType == 2)
+                    if (actions[k].ActionType == (int)spmMSaction.shiftY)
                     {
-                        SayInfo(string.Format("{0}: Будем сдвигать по Y на {1}", solids[sk[i2]].ID, actions[k].ActionValue));
+                        SayInfo(string.Format("{0}: Будем сдвигать по Y на {1}", solids[solidIDs[i2]].ID, actions[k].ActionValue));
                         if (matrix == null)
                         {
                             matrix = Matrix4x4.Translation(new(0, actions[k].ActionValue, 0));
@@ -637,9 +635,9 @@ namespace obdera.spm.geo
                             matrix = Matrix4x4.Translation(new(0, actions[k].ActionValue, 0)) * matrix;
                         }
                     }
-                    if (actions[k].ActionType == 3)
+                    if (actions[k].ActionType == (int)spmMSaction.shiftZ)
                     {
-                        SayInfo(string.Format("{0}: Будем сдвигать по Z на {1}", solids[sk[i2]].ID, actions[k].ActionValue));
+                        SayInfo(string.Format("{0}: Будем сдвигать по Z на {1}", solids[solidIDs[i2]].ID, actions[k].ActionValue));
                         if (matrix == null)
                         {
                             matrix = Matrix4x4.Translation(new(0, 0, actions[k].ActionValue));
@@ -649,9 +647,9 @@ namespace obdera.spm.geo
                             matrix = Matrix4x4.Translation(new(0, 0, actions[k].ActionValue)) * matrix;
                         }
                     }
-                    if (actions[k].ActionType == 4)
+                    if (actions[k].ActionType == (int)spmMSaction.rotateX)
                     {
-                        SayInfo(string.Format("{0}: Будем вращать по X на {1}", solids[sk[i2]].ID, actions[k].ActionValue));
+                        SayInfo(string.Format("{0}: Будем вращать по X на {1}", solids[solidIDs[i2]].ID, actions[k].ActionValue));
                         if (matrix == null)
                         {
                             matrix = Matrix4x4.RotationX(actions[k].ActionValue);
@@ -661,9 +659,9 @@ namespace obdera.spm.geo
                             matrix = Matrix4x4.RotationX(actions[k].ActionValue) * matrix;
                         }
                     }
-                    if (actions[k].ActionType == 5)
+                    if (actions[k].ActionType == (int)spmMSaction.rotateY)
                     {
-                        SayInfo(string.Format("{0}: Будем вращать по Y на {1}", solids[sk[i2]].ID, actions[k].ActionValue));
+                        SayInfo(string.Format("{0}: Будем вращать по Y на {1}", solids[solidIDs[i2]].ID, actions[k].ActionValue));
                         if (matrix == null)
                         {
                             matrix = Matrix4x4.RotationY(actions[k].ActionValue);
@@ -673,9 +671,9 @@ namespace obdera.spm.geo
                             matrix = Matrix4x4.RotationY(actions[k].ActionValue) * matrix;
                         }
                     }
-                    if (actions[k].ActionType == 6)
+                    if (actions[k].ActionType == (int)spmMSaction.rotateZ)
                     {
-                        SayInfo(string.Format("{0}: Будем вращать по Z на {1}", solids[sk[i2]].ID, actions[k].ActionValue));
+                        SayInfo(string.Format("{0}: Будем вращать по Z на {1}", solids[solidIDs[i2]].ID, actions[k].ActionValue));
                         if (matrix == null)
                         {
                             matrix = Matrix4x4.RotationZ(actions[k].ActionValue);
@@ -688,7 +686,7 @@ namespace obdera.spm.geo
                 }
                 if (matrix != null)
                 {
-                    solids[sk[i2]] = solids[sk[i2]].Transform(matrix);
+                    solids[solidIDs[i2]] = solids[solidIDs[i2]].Transform(matrix);
                 }
             }
 
@@ -707,12 +705,12 @@ namespace obdera.spm.geo
             }
             else
             {
-                for (int i2 = 0; i2 < sk.Length; i2++)
+                for (int i2 = 0; i2 < solidIDs.Length; i2++)
                 {
                     RenderItem res = new RenderItem();
-                    res.ID = solids[sk[i2]].ID;
-                    res.Operation = solids[sk[i2]].Operation;
-                    res.Polygons = GetPolygons(solids[sk[i2]]);
+                    res.ID = solids[solidIDs[i2]].ID;
+                    res.Operation = solids[solidIDs[i2]].Operation;
+                    res.Polygons = GetPolygons(solids[solidIDs[i2]]);
                     result.Items.Add(res);
                 }
             }
@@ -722,23 +720,21 @@ namespace obdera.spm.geo
 
         public Solid DoOperation(spmDB db, int id, Dictionary<int, Solid> solids)
         {
-            Solid r = null;
-            int i = spmDBManager.GetIntValue(db, "SLED", id);
-            int j = spmDBManager.GetIntValue(db, "SPSLED", id);
-            for (j = id; j > 0; j = spmDBManager.GetIntValue(db, "SPSLED", j))
+            Solid result = null;
+            for (int j = id; j > 0; j = spmDBManager.GetIntValue(db, "SPSLED", j))
             {
-                string tipsrav = spmDBManager.GetStringValue(db, "TELO", j);
-                int prv = spmDBManager.GetIntValue(db, "SLED", j);
-                if (r == null && solids.ContainsKey(j))
+                string telo = spmDBManager.GetStringValue(db, "TELO", j);
+                int firstChild = spmDBManager.GetIntValue(db, "SLED", j);
+                if (result == null && solids.ContainsKey(j))
                 {
-                    r = solids[j];
+                    result = solids[j];
                 }
                 else
                 {
                     Solid sld = null;
-                    if (prv > 0)
+                    if (firstChild > 0)
                     {
-                        sld = DoOperation(db, prv, solids);
+                        sld = DoOperation(db, firstChild, solids);
                     }
                     else if (solids.ContainsKey(j))
                     {
@@ -746,22 +742,22 @@ namespace obdera.spm.geo
                     }
                     if (sld != null)
                     {
-                        if (r == null && sld != null)
+                        if (result == null && sld != null)
                         {
-                            r = sld;
+                            result = sld;
                         }
-                        else if(tipsrav.Trim()=="-")
+                        else if(telo.Trim()=="-")
                         {
-                            r = r.Substract(new Solid[] { sld });
+                            result = result.Substract(new Solid[] { sld });
                         }
                         else
                         {
-                            r = r.Union(new Solid[] { sld });
+                            result = result.Union(new Solid[] { sld });
                         }
                     }
                 }
             }
-            return r;
+            return result;
         }
 
         public class SpaceAction
@@ -779,7 +775,6 @@ namespace obdera.spm.geo
                 return result;
             }
             int parentID = -1;
-            var stms = db.IntArrayValues["STMS"];
             var ms = db.IntArrayValues["MS"];
             for (int i = 0; i < ms.Count; i++)
             {
@@ -824,37 +819,37 @@ namespace obdera.spm.geo
                     {
                         result.AddRange(GetReverseMSActionsChain(db, parentID));
                     }
-                    List<int> parName = spmDBManager.GetIntArrayValue(db, "STPMS", i+1);
-                    for (int j = 0; j < parName[0]; j++)
+                    List<int> stpms = spmDBManager.GetIntArrayValue(db, "STPMS", i+1);
+                    for (int j = 0; j < stpms[0]; j++)
                     {
-                        int v = parName[1] + j;
-                        int T = spmDBManager.GetIntValue(db, "TIPPMS", v);
+                        int v = stpms[1] + j;
+                        int actionType = spmDBManager.GetIntValue(db, "TIPPMS", v);
                         float value = spmDBManager.GetFloatValue(db, "PARMS", v);
-                        int v1 = spmDBManager.GetIntValue(db, "WWPMS", v);
-                        bool negate = v1 < 0;
+                        int parIndex = spmDBManager.GetIntValue(db, "WWPMS", v);
+                        bool negate = parIndex < 0;
                         if (negate)
                         {
-                            v1 = v1 * -1;
+                            parIndex = parIndex * -1;
                         }
-                        if (v1 != 0 && parentID != -1)
+                        if (parIndex != 0 && parentID != -1)
                         {
-                            int l = -1;
+                            int elemID = -1;
                             for (int k = 0; k < stms.Count; k++)
                             {
                                 if (i+1 >= stms[k][1] && i+1 < stms[k][1]+stms[k][0])
                                 {
-                                    l = k+1;
+                                    elemID = k+1;
                                     break;
                                 }
                             }
-                            if (l == -1)
+                            if (elemID == -1)
                             {
                                 SayError("Не получилось найти элемент через STMS");
                             }
                             else
                             {
-                                var pl = spmDBManager.GetIntArrayValue(db, "STPAR", l);
-                                int ri = pl[1] + v1 - 1;
+                                var stpar = spmDBManager.GetIntArrayValue(db, "STPAR", elemID);
+                                int ri = stpar[1] + parIndex - 1;
                                 value = spmDBManager.GetFloatValue(db, "PAR", ri);
                                 if (negate)
                                 {
@@ -862,10 +857,10 @@ namespace obdera.spm.geo
                                 }
                             }
                         }
-                        SpaceAction sparm = new SpaceAction();
-                        sparm.ActionType = T;
-                        sparm.ActionValue = value;
-                        result.Add(sparm);
+                        SpaceAction action = new SpaceAction();
+                        action.ActionType = actionType;
+                        action.ActionValue = value;
+                        result.Add(action);
                     }
                     break;
                 }
@@ -902,85 +897,85 @@ namespace obdera.spm.geo
             return result;
         }
 
-        private List<Polygon> GetCilindr(float radius, float lenght, int ng)
+        private List<Polygon> GetCilindr(float radius, float length, int ng)
         {
-            var cube = Csg.Solids.Cylinder(new CylinderOptions
+            var solid = Csg.Solids.Cylinder(new CylinderOptions
             {
                 RadiusStart = radius,
                 RadiusEnd = radius,
                 Start = new(0, 0, 0),
-                End = new(lenght, 0, 0),
+                End = new(length, 0, 0),
                 Resolution = ng,
                 SectorAngle = 360.0
             });
 
-            return GetPolygons(cube);
+            return GetPolygons(solid);
         }
 
-        private List<Polygon> GetKonus(float radius1, float radius2, float lenght, int ng)
+        private List<Polygon> GetKonus(float radius1, float radius2, float length, int ng)
         {
-            var cube = Csg.Solids.Cylinder(new CylinderOptions
+            var solid = Csg.Solids.Cylinder(new CylinderOptions
             {
                 RadiusStart = radius1,
                 RadiusEnd = radius2,
                 Start = new(0, 0, 0),
-                End = new(lenght, 0, 0),
+                End = new(length, 0, 0),
                 Resolution = ng,
                 SectorAngle = 360.0
             });
-            return GetPolygons(cube);
+            return GetPolygons(solid);
         }
 
-        private List<Polygon> GetParal(float lenghtX, float lenghtY, float lenghtZ)
+        private List<Polygon> GetParal(float lengthX, float lengthY, float lengthZ)
         {
             List<Polygon> result = new List<Polygon>();
             //X Y Z
             Polygon p = new Polygon();
-            p.FacePoints.Add(new Vertex(0, lenghtY / 2, (lenghtZ / 2), -1, 0, 0));
-            p.FacePoints.Add(new Vertex(0, -(lenghtY / 2), (lenghtZ / 2), -1, 0, 0));
-            p.FacePoints.Add(new Vertex(0, (lenghtY / 2), -(lenghtZ / 2), -1, 0, 0));
+            p.FacePoints.Add(new Vertex(0, lengthY / 2, (lengthZ / 2), -1, 0, 0));
+            p.FacePoints.Add(new Vertex(0, -(lengthY / 2), (lengthZ / 2), -1, 0, 0));
+            p.FacePoints.Add(new Vertex(0, (lengthY / 2), -(lengthZ / 2), -1, 0, 0));
             result.Add(p);
             Polygon p1 = new Polygon();
-            p1.FacePoints.Add(new Vertex(0, -(lenghtY / 2), (lenghtZ / 2), -1, 0, 0));
-            p1.FacePoints.Add(new Vertex(0, -(lenghtY / 2), -(lenghtZ / 2), -1, 0, 0));
-            p1.FacePoints.Add(new Vertex(0, (lenghtY / 2), -(lenghtZ / 2), -1, 0, 0));
+            p1.FacePoints.Add(new Vertex(0, -(lengthY / 2), (lengthZ / 2), -1, 0, 0));
+            p1.FacePoints.Add(new Vertex(0, -(lengthY / 2), -(lengthZ / 2), -1, 0, 0));
+            p1.FacePoints.Add(new Vertex(0, (lengthY / 2), -(lengthZ / 2), -1, 0, 0));
             result.Add(p1);
 
             Polygon p2 = new Polygon();
-            p2.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), (lenghtZ / 2), 1, 0, 0));
-            p2.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), -(lenghtZ / 2), 1, 0, 0));
-            p2.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), -(lenghtZ / 2), 1, 0, 0));
+            p2.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), (lengthZ / 2), 1, 0, 0));
+            p2.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), -(lengthZ / 2), 1, 0, 0));
+            p2.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), -(lengthZ / 2), 1, 0, 0));
             result.Add(p2);
             Polygon p3 = new Polygon();
-            p3.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), -(lenghtZ / 2), 1, 0, 0));
-            p3.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), (lenghtZ / 2), 1, 0, 0));
-            p3.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), (lenghtZ / 2), 1, 0, 0));
+            p3.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), -(lengthZ / 2), 1, 0, 0));
+            p3.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), (lengthZ / 2), 1, 0, 0));
+            p3.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), (lengthZ / 2), 1, 0, 0));
             result.Add(p3);
 
             Polygon p4 = new Polygon();
-            p4.FacePoints.Add(new Vertex(0, (lenghtY / 2), (lenghtZ / 2), 0, 0, 1));
-            p4.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), (lenghtZ / 2), 0, 0, 1));
-            p4.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), (lenghtZ / 2), 0, 0, 1));
-            p4.FacePoints.Add(new Vertex(0, -(lenghtY / 2), (lenghtZ / 2), 0, 0, 1));
+            p4.FacePoints.Add(new Vertex(0, (lengthY / 2), (lengthZ / 2), 0, 0, 1));
+            p4.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), (lengthZ / 2), 0, 0, 1));
+            p4.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), (lengthZ / 2), 0, 0, 1));
+            p4.FacePoints.Add(new Vertex(0, -(lengthY / 2), (lengthZ / 2), 0, 0, 1));
             result.Add(p4);
             Polygon p5 = new Polygon();
-            p5.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), -(lenghtZ / 2), 0, 0, -1));
-            p5.FacePoints.Add(new Vertex(0, (lenghtY / 2), -(lenghtZ / 2), 0, 0, -1));
-            p5.FacePoints.Add(new Vertex(0, -(lenghtY / 2), -(lenghtZ / 2), 0, 0, -1));
-            p5.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), -(lenghtZ / 2), 0, 0, -1));
+            p5.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), -(lengthZ / 2), 0, 0, -1));
+            p5.FacePoints.Add(new Vertex(0, (lengthY / 2), -(lengthZ / 2), 0, 0, -1));
+            p5.FacePoints.Add(new Vertex(0, -(lengthY / 2), -(lengthZ / 2), 0, 0, -1));
+            p5.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), -(lengthZ / 2), 0, 0, -1));
             result.Add(p5);
 
             Polygon p6 = new Polygon();
-            p6.FacePoints.Add(new Vertex(0, (lenghtY / 2), (lenghtZ / 2), 0, 1, 0));
-            p6.FacePoints.Add(new Vertex(0, (lenghtY / 2), -(lenghtZ / 2), 0, 1, 0));
-            p6.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), -(lenghtZ / 2), 0, 1, 0));
-            p6.FacePoints.Add(new Vertex(lenghtX, (lenghtY / 2), (lenghtZ / 2), 0, 1, 0));
+            p6.FacePoints.Add(new Vertex(0, (lengthY / 2), (lengthZ / 2), 0, 1, 0));
+            p6.FacePoints.Add(new Vertex(0, (lengthY / 2), -(lengthZ / 2), 0, 1, 0));
+            p6.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), -(lengthZ / 2), 0, 1, 0));
+            p6.FacePoints.Add(new Vertex(lengthX, (lengthY / 2), (lengthZ / 2), 0, 1, 0));
             result.Add(p6);
             Polygon p7 = new Polygon();
-            p7.FacePoints.Add(new Vertex(0, -(lenghtY / 2), (lenghtZ / 2), 0, -1, 0));
-            p7.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), (lenghtZ / 2), 0, -1, 0));
-            p7.FacePoints.Add(new Vertex(lenghtX, -(lenghtY / 2), -(lenghtZ / 2), 0, -1, 0));
-            p7.FacePoints.Add(new Vertex(0, -(lenghtY / 2), -(lenghtZ / 2), 0, -1, 0));
+            p7.FacePoints.Add(new Vertex(0, -(lengthY / 2), (lengthZ / 2), 0, -1, 0));
+            p7.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), (lengthZ / 2), 0, -1, 0));
+            p7.FacePoints.Add(new Vertex(lengthX, -(lengthY / 2), -(lengthZ / 2), 0, -1, 0));
+            p7.FacePoints.Add(new Vertex(0, -(lengthY / 2), -(lengthZ / 2), 0, -1, 0));
             result.Add(p7);
 
             foreach (Polygon p8 in result)
