@@ -50,10 +50,9 @@ namespace obdera.spm
                 EntityName = dataSectionLine[startIdx..dataSectionLine.IndexOf('(')];
                 startIdx = dataSectionLine.IndexOf('(') + 1;
                 string[] allAttributes = dataSectionLine[startIdx..dataSectionLine.LastIndexOf(')')].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-                for (startIdx = 0; startIdx < allAttributes.Length; startIdx++)
+                for (int i = 0; i < allAttributes.Length; i++)
                 {
-                    string separateString = allAttributes[startIdx];
-                    Attributes.Add(new Attribute(separateString));
+                    Attributes.Add(new Attribute(allAttributes[i]));
                 }
             }
 
@@ -125,7 +124,7 @@ namespace obdera.spm
             {
                 if (data.ContainsKey("#" + i.ToString()))
                 {
-                    SingleEntityInstance attributes = data["#" + i.ToString()];
+                    SingleEntityInstance instance = data["#" + i.ToString()];
                     spmDBManager.SetStringValue(db, "SPEC", i, $"spec-{i}");
                     spmDBManager.SetIntValue(db, "ADAN", i, i);
                     spmDBManager.SetIntValue(db, "NRAN", i, i);
@@ -134,7 +133,7 @@ namespace obdera.spm
                     spmDBManager.SetStringValue(db, "TELO", i, "+");
                     spmDBManager.SetStringValue(db, "TIP", i, "Д");
 
-                    foreach (var attr in attributes.Attributes)
+                    foreach (var attr in instance.Attributes)
                     {
                         if (attr.IsReference())
                         {
@@ -157,7 +156,7 @@ namespace obdera.spm
                             }
                         }
                     }
-                    spmDBManager.SetStringValue(db, "NAME", i, attributes.ToString());
+                    spmDBManager.SetStringValue(db, "NAME", i, instance.ToString());
                 }
             }
 
