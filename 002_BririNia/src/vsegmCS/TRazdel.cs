@@ -16,7 +16,7 @@ namespace vsegmCS
         public int iFirstIndexSegment; // первый сегмент индекса раздела
         public int iWritePos; // размер записанных данных в раздел
         
-        public string sName = new string((char)0, 23); // Название раздела
+        public string sName = new string((char)0, DefineConstants.RAZDEL_NAME_SIZE); // Название раздела
         /// <summary>
         /// размер заголовка раздела в тайтле
         /// </summary>
@@ -36,11 +36,11 @@ namespace vsegmCS
         public short Version; // версия файла
         public int RazdelCount; // количество разделов в файле
 
-        public string sName = new string((char)0, 19); // Название базы(файла)
-        public byte[] _trash1 = new byte[1]; // отступ в 1 байт
-        public string ModifyDate = new string((char)0, 11); // дата-время посл. модификации
+        public string sName = new string((char)0, DefineConstants.SEGM_BASE_NAME_SIZE); // Название базы(файла)
+        public byte[] _padding1 = new byte[1]; // отступ в 1 байт
+        public string ModifyDate = new string((char)0, DefineConstants.DATE_TEXT_SIZE); // дата-время посл. модификации
 
-        public byte[] _trash2 = new byte[3]; // отступ в 3 байт
+        public byte[] _padding2 = new byte[3]; // отступ в 3 байт
         /// <summary>
         /// размер заголовка сегментного файла в тайтле
         /// </summary>

@@ -72,13 +72,13 @@ namespace vsegmCS
             // Title layout: name in bytes 0-18, one padding byte at 19, Int16 version at 20-21,
             // date text at 22-32, three padding bytes at 33-35, and the Int32 section count at
             // 36-39.
-            baseTitle.sName = TConv.GetStringFromByteArray(this.GetRangeFromByteArray(titleData, 0, 0x13));
-            baseTitle._trash1 = this.GetRangeFromByteArray(titleData, 0x13, 1);
+            baseTitle.sName = TConv.GetStringFromByteArray(this.GetRangeFromByteArray(titleData, 0, DefineConstants.SEGM_BASE_NAME_SIZE));
+            baseTitle._padding1 = this.GetRangeFromByteArray(titleData, 0x13, 1);
             byte[] tempBitConvert = this.GetRangeFromByteArray(titleData, 20, 2);
             // The version is kept only in the local title; nothing compares it.
             baseTitle.Version = BitConverter.ToInt16(tempBitConvert, 0);
-            baseTitle.ModifyDate = TConv.GetStringFromByteArray(this.GetRangeFromByteArray(titleData, 0x16, 11));
-            baseTitle._trash2 = this.GetRangeFromByteArray(titleData, 0x21, 3);
+            baseTitle.ModifyDate = TConv.GetStringFromByteArray(this.GetRangeFromByteArray(titleData, 0x16, DefineConstants.DATE_TEXT_SIZE));
+            baseTitle._padding2 = this.GetRangeFromByteArray(titleData, 0x21, 3);
             tempBitConvert = this.GetRangeFromByteArray(titleData, 0x24, 4);
             baseTitle.RazdelCount = BitConverter.ToInt32(tempBitConvert, 0);
             int iRazdelCount = baseTitle.RazdelCount;
@@ -99,13 +99,12 @@ namespace vsegmCS
             int i = 0;
             while (i < iRazdelCount)
             {
-                byte[] razdelTitleData = new byte[iRazdelTitleSize];
-                razdelTitleData = this.GetRangeFromByteArray(titleData, i * iRazdelTitleSize, iRazdelTitleSize);
+                byte[] razdelTitleData = this.GetRangeFromByteArray(titleData, i * iRazdelTitleSize, iRazdelTitleSize);
                 TRazdelTitle title = new TRazdelTitle();
                 // Section title layout: name in bytes 0-22, type as one byte at 23, then Int32
                 // values for element size at 24, Count at 28, first index segment at 32 and write
                 // position at 36, all in BitConverter's machine byte order.
-                title.sName = TConv.GetStringFromByteArray(this.GetRangeFromByteArray(razdelTitleData, 0, 0x17));
+                title.sName = TConv.GetStringFromByteArray(this.GetRangeFromByteArray(razdelTitleData, 0, DefineConstants.RAZDEL_NAME_SIZE));
                 title.Tip = (char)razdelTitleData[0x17];
                 tempBitConvert = this.GetRangeFromByteArray(razdelTitleData, 0x18, 4);
                 title.ElementSize = BitConverter.ToInt32(tempBitConvert, 0);
@@ -145,18 +144,17 @@ namespace vsegmCS
                         throw new InvalidDataException("Invalid section size in header.");
                     }
                     int iSegmentIndexSize = (int)lSegmentIndexSize;
-                    titleData = new byte[iSegmentIndexSize * 4];
+                    byte[] indexData = new byte[iSegmentIndexSize * 4];
                     // The index chain starts at iFirstIndexSegment and holds one Int32 absolute
                     // segment number per data segment, in section order.
-                    base.ReadData(itemRazdel.iFirstIndexSegment, 0, iSegmentIndexSize * 4, titleData, buffer);
+                    base.ReadData(itemRazdel.iFirstIndexSegment, 0, iSegmentIndexSize * 4, indexData, buffer);
                     for (int j = 0; j < iSegmentIndexSize; j++)
                     {
-                        byte[] destinationArray = new byte[4];
-                        destinationArray = this.GetRangeFromByteArray(titleData, j * 4, 4);
-                        int iSegment = BitConverter.ToInt32(destinationArray, 0);
+                        byte[] indexBytes = this.GetRangeFromByteArray(indexData, j * 4, 4);
+                        int iSegment = BitConverter.ToInt32(indexBytes, 0);
                         itemRazdel.Segments().Add(iSegment);
                     }
-                    titleData = null;
+                    indexData = null;
                 }
                 i++;
             }
@@ -217,7 +215,7 @@ namespace vsegmCS
             baseTitle.sName = this.sBaseName;
             baseTitle.ModifyDate = this.ModifyDate;
             // Always stamps the version constant, whatever version was read.
-            baseTitle.Version = 0x2001;
+            baseTitle.Version = DefineConstants.SEGM_BASE_FILE_VERSION;
             // Fields are copied to the fixed offsets that ReadHeader expects, and bytes not
             // covered by a field stay zero from the new array.
             byte[] segmentTitle = new byte[sizeTitle];
@@ -230,9 +228,9 @@ namespace vsegmCS
             }
             titlepos = 0x13;
             // Padding bytes come from the new TSegmBaseTitle, not from the bytes ReadHeader read.
-            for (int i = 0; i < baseTitle._trash1.Length; i++)
+            for (int i = 0; i < baseTitle._padding1.Length; i++)
             {
-                segmentTitle[titlepos] = baseTitle._trash1[i];
+                segmentTitle[titlepos] = baseTitle._padding1[i];
                 titlepos++;
             }
             titlepos = 20;
@@ -250,9 +248,9 @@ namespace vsegmCS
                 titlepos++;
             }
             titlepos = 0x21;
-            for (int i = 0; i < baseTitle._trash2.Length; i++)
+            for (int i = 0; i < baseTitle._padding2.Length; i++)
             {
-                segmentTitle[titlepos] = baseTitle._trash2[i];
+                segmentTitle[titlepos] = baseTitle._padding2[i];
                 titlepos++;
             }
             titlepos = 0x24;
@@ -265,10 +263,10 @@ namespace vsegmCS
             // The base title goes to offset 0 of segment 0, and the section titles follow at
             // offset sizeTitle.
             base.WriteData(0, 0, segmentTitle.Length, segmentTitle, buffer, ref modifySegments);
-            segmentIndexes = new byte[this.RazdelCount * iRazdelTitleSize];
+            byte[] razdelTitles = new byte[this.RazdelCount * iRazdelTitleSize];
             for (int i = 0; i < this.RazdelCount; i++)
             {
-                TRazdel itemRazdel = (TRazdel)this.FRazdels[i];
+                TRazdel itemRazdel = this.FRazdels[i];
                 TRazdelTitle title = new TRazdelTitle();
                 itemRazdel.FillTitle(title);
                 byte[] razdelTitle = new byte[iRazdelTitleSize];
@@ -319,11 +317,11 @@ namespace vsegmCS
                 }
                 for (int j = 0; j < razdelTitle.Length; j++)
                 {
-                    segmentIndexes[(i * iRazdelTitleSize) + j] = razdelTitle[j];
+                    razdelTitles[(i * iRazdelTitleSize) + j] = razdelTitle[j];
                 }
             }
-            base.WriteData(0, sizeTitle, this.RazdelCount * iRazdelTitleSize, segmentIndexes, buffer, ref modifySegments);
-            segmentIndexes = null;
+            base.WriteData(0, sizeTitle, this.RazdelCount * iRazdelTitleSize, razdelTitles, buffer, ref modifySegments);
+            razdelTitles = null;
             buffer = null;
         }
 
@@ -419,7 +417,7 @@ namespace vsegmCS
         /// </summary>
         public TRazdel Razdels(int index)
         {
-            return (TRazdel)this.FRazdels[index];
+            return this.FRazdels[index];
         }
 
         /// <summary>
@@ -497,7 +495,7 @@ namespace vsegmCS
             sName = sName.Trim(new char[1]).Trim();
             for (int i = 0; i < this.FRazdels.Count; i++)
             {
-                TRazdel razdel = (TRazdel)this.FRazdels[i];
+                TRazdel razdel = this.FRazdels[i];
                 if (razdel.sName.Trim(new char[1]).Trim() == sName)
                 {
                     return i;
@@ -520,7 +518,7 @@ namespace vsegmCS
             try
             {
                 int iSegment = 0;
-                int iCountTained = 0;
+                int iSegmentOffset = 0;
                 if (count > 0)
                 {
                     // An empty section starts a new chain and always writes from offset 0,
@@ -538,12 +536,12 @@ namespace vsegmCS
                         // 0 at offset 500 and iPos 501 gives segment 1 at offset 1. iPos 0 gives
                         // segment 0 at offset 0, because integer division truncates toward zero.
                         iSegment = (razdel.iPos - 1) / this.DataSize();
-                        iCountTained = razdel.iPos - (iSegment * this.DataSize());
+                        iSegmentOffset = razdel.iPos - (iSegment * this.DataSize());
                         this.FindSegment(razdel, iSegment);
                     }
                     // Kept as the chain start in case UpdateSegmentList must seed an empty list.
                     int iAbsSegmentFrom = base.Position();
-                    base.WriteData(base.Position(), iCountTained, count, buffer, razdel.LastSegment, ref modifySegments);
+                    base.WriteData(base.Position(), iSegmentOffset, count, buffer, razdel.LastSegment, ref modifySegments);
                     razdel.iPos += count;
                     razdel.iWritePos = razdel.iPos;
                     // Records the segment WriteData finished on, so a later FindSegment on that
@@ -586,15 +584,15 @@ namespace vsegmCS
             try
             {
                 int iSegment;
-                int iSegmentTained;
+                int iSegmentOffset;
                 if (count > 0)
                 {
                     // No -1 adjustment here, because reading starts at byte iPos itself. With
                     // DataSize() 500, iPos 500 maps to segment 1 at offset 0.
                     iSegment = razdel.iPos / this.DataSize();
-                    iSegmentTained = razdel.iPos - (iSegment * this.DataSize());
+                    iSegmentOffset = razdel.iPos - (iSegment * this.DataSize());
                     this.FindSegment(razdel, iSegment);
-                    base.ReadData(base.Position(), iSegmentTained, count, buffer, razdel.LastSegment, false);
+                    base.ReadData(base.Position(), iSegmentOffset, count, buffer, razdel.LastSegment, false);
                     razdel.iLastSegment = base.Position();
                 }
             }
@@ -658,13 +656,13 @@ namespace vsegmCS
         {
             // Each section is cleared by making it active in turn, then the index that was active
             // before is restored.
-            int Save_FActiveRazdSegment = this.ActiveRazdelIndex;
+            int savedActiveIndex = this.ActiveRazdelIndex;
             for (int i = 0; i < this.FRazdels.Count; i++)
             {
                 this.SetActiveRazdel(i);
                 this.ClearRazdel();
             }
-            this.SetActiveRazdel(Save_FActiveRazdSegment);
+            this.SetActiveRazdel(savedActiveIndex);
         }
 
         /// <summary>
