@@ -22,14 +22,12 @@ namespace vsegmCS
         /// </summary>
         public static int baz_atrrzd(TSegmBase tbbz, string nammas, ref int nomrzd, ref int tip, ref int rel, ref int nel, ref int maxel, ref int npz)
         {
-            TSegmBase localB = tbbz;
-            string localS = nammas;
-            int num = localB.RazdelIndex(localS);
+            int num = tbbz.RazdelIndex(nammas);
             if (num == -1)
             {
                 return 1;
             }
-            TRazdel local = localB.Razdels(num);
+            TRazdel local = tbbz.Razdels(num);
             nomrzd = num;
             tip = local.Tip;
             rel = local.ElementSize;
@@ -139,21 +137,19 @@ namespace vsegmCS
         /// </summary>
         public static int baz_inirzd(TSegmBase tbbz, string namrzd)
         {
-            TSegmBase localTSegmBase = tbbz;
-            string localnamrzd = namrzd;
-            if (localnamrzd.Trim() == "*")
+            if (namrzd.Trim() == "*")
             {
-                localTSegmBase.Clear();
+                tbbz.Clear();
             }
             else
             {
-                int localINT = localTSegmBase.RazdelIndex(localnamrzd);
+                int localINT = tbbz.RazdelIndex(namrzd);
                 if (localINT == -1)
                 {
                     return 1;
                 }
-                localTSegmBase.SetActiveRazdel(localINT);
-                localTSegmBase.ClearRazdel();
+                tbbz.SetActiveRazdel(localINT);
+                tbbz.ClearRazdel();
             }
             return 0;
         }
@@ -168,14 +164,12 @@ namespace vsegmCS
             rel = -1;
             nel = -1;
             maxel = -1;
-            TSegmBase localfilbase = tbbz;
-            string localnammas = nammas;
-            int localINT = localfilbase.RazdelIndex(localnammas);
+            int localINT = tbbz.RazdelIndex(nammas);
             if (localINT == -1)
             {
                 return 1;
             }
-            TRazdel local = localfilbase.Razdels(localINT);
+            TRazdel local = tbbz.Razdels(localINT);
             rel = local.ElementSize;
             nel = local.iWritePos / local.ElementSize;
             maxel = local.Count / local.ElementSize;
@@ -217,11 +211,10 @@ namespace vsegmCS
             {
                 return 2;
             }
-            string LocalSTR = filbaz;
             FileStream LocalFileStream;
             try
             {
-                LocalFileStream = new FileStream(LocalSTR, FileMode.OpenOrCreate);
+                LocalFileStream = new FileStream(filbaz, FileMode.OpenOrCreate);
             }
             catch
             {
@@ -246,15 +239,13 @@ namespace vsegmCS
         /// </summary>
         public static int baz_wybbzb(TSegmBase tbbz, string nammas, int ot, int skolko, byte[] kuda)
         {
-            TSegmBase filbas = tbbz;
-            string nam = nammas;
-            int ind = filbas.RazdelIndex(nam);
+            int ind = tbbz.RazdelIndex(nammas);
             if (ind == -1)
             {
                 return 1;
             }
-            filbas.SetActiveRazdel(ind);
-            TRazdel razsmot = filbas.Razdels(ind);
+            tbbz.SetActiveRazdel(ind);
+            TRazdel razsmot = tbbz.Razdels(ind);
             if (razsmot.Count == 0)
             {
                 return 2;
@@ -273,7 +264,7 @@ namespace vsegmCS
             razsmot.iPos = (ot - 1) * razsmot.ElementSize;
             try
             {
-                filbas.Read(kuda, skolko * razsmot.ElementSize);
+                tbbz.Read(kuda, skolko * razsmot.ElementSize);
             }
             catch
             {
@@ -296,15 +287,13 @@ namespace vsegmCS
         /// </summary>
         public static int baz_zapbzb(TSegmBase tbbz, string nammas, int ot, int skolko, byte[] chto)
         {
-            TSegmBase filbas = tbbz;
-            string nam = nammas;
-            int ind = filbas.RazdelIndex(nam);
+            int ind = tbbz.RazdelIndex(nammas);
             if (ind == -1)
             {
                 return 1;
             }
-            filbas.SetActiveRazdel(ind);
-            TRazdel razsmot = filbas.Razdels(ind);
+            tbbz.SetActiveRazdel(ind);
+            TRazdel razsmot = tbbz.Razdels(ind);
             if (ot <= 0)
             {
                 // For example, Count 80 and ElementSize 8 give ot 11, which is byte offset 80.
@@ -314,12 +303,12 @@ namespace vsegmCS
             // so the write begins right after that padding.
             if ((ot - 1) * razsmot.ElementSize > razsmot.Count)
             {
-                filbas.SetSize((ot - 1) * razsmot.ElementSize);
+                tbbz.SetSize((ot - 1) * razsmot.ElementSize);
             }
             razsmot.iPos = (ot - 1) * razsmot.ElementSize;
             try
             {
-                filbas.Write(chto, skolko * razsmot.ElementSize);
+                tbbz.Write(chto, skolko * razsmot.ElementSize);
             }
             catch
             {
@@ -334,31 +323,29 @@ namespace vsegmCS
         /// </summary>
         public static int bbb_zapbzb(TSegmBase tbbz, string nammas, int ot, int skolko, byte[] chto)
         {
-            TSegmBase filbas = tbbz;
-            string nam = nammas;
-            int ind = filbas.RazdelIndex(nam);
+            int ind = tbbz.RazdelIndex(nammas);
             if (ind == -1)
             {
                 return 1;
             }
-            filbas.SetActiveRazdel(ind);
-            TRazdel razsmot = filbas.Razdels(ind);
+            tbbz.SetActiveRazdel(ind);
+            TRazdel razsmot = tbbz.Razdels(ind);
             if (ot <= 0)
             {
                 ot = (razsmot.Count / razsmot.ElementSize) + 1;
             }
             if ((ot - 1) * razsmot.ElementSize > razsmot.Count)
             {
-                filbas.SetSize((ot - 1) * razsmot.ElementSize);
+                tbbz.SetSize((ot - 1) * razsmot.ElementSize);
             }
             if ((ot - 1) * razsmot.ElementSize + skolko < razsmot.Count)
             {
-                filbas.SetSize((ot - 1) * razsmot.ElementSize + skolko);
+                tbbz.SetSize((ot - 1) * razsmot.ElementSize + skolko);
             }
             razsmot.iPos = (ot - 1) * razsmot.ElementSize;
             try
             {
-                filbas.Write(chto, skolko);
+                tbbz.Write(chto, skolko);
             }
             catch
             {
@@ -374,19 +361,16 @@ namespace vsegmCS
         /// </summary>
         public static int baz_movrzd(TSegmBase tbbz, string nam1, int start, int count, string nam2)
         {
-            TSegmBase filbas = tbbz;
-            string nambas = nam1;
-            string namkuda = nam2;
-            if (filbas.RazdelIndex(nambas) == -1)
+            if (tbbz.RazdelIndex(nam1) == -1)
             {
                 return 1;
             }
-            if (filbas.RazdelIndex(namkuda) == -1)
+            if (tbbz.RazdelIndex(nam2) == -1)
             {
                 return 1;
             }
-            filbas.SetActiveRazdel(nambas);
-            TRazdel razsmot = filbas.ActiveRazdel;
+            tbbz.SetActiveRazdel(nam1);
+            TRazdel razsmot = tbbz.ActiveRazdel;
             // For example, start 3, count 2 and ElementSize 8 select bytes 16 to 31, so nam1 needs
             // a Count of at least 32.
             start = (start - 1) * razsmot.ElementSize;
@@ -399,12 +383,12 @@ namespace vsegmCS
             razsmot.iPos = start;
             try
             {
-                filbas.Read(buffer, count);
-                filbas.SetActiveRazdel(namkuda);
+                tbbz.Read(buffer, count);
+                tbbz.SetActiveRazdel(nam2);
                 // The destination is emptied before the write, so none of its old data survives,
                 // even beyond the copied length.
-                filbas.SetSize(0);
-                filbas.Write(buffer, count);
+                tbbz.SetSize(0);
+                tbbz.Write(buffer, count);
             }
             catch
             {
