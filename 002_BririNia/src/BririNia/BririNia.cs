@@ -38,7 +38,7 @@ namespace BririNia
             m_MS.loadMSFromSPB(filename);
             m_KonturMng.loadKonturFromSPB(filename);
             m_SModMng.loadSModFromSPB(filename);
-            m_TabMng.loadForFromSPB(filename);
+            m_TabMng.loadTabFromSPB(filename);
         }
 
         /// <summary> Записывает модель в файл .spb (разделы файла должны существовать, например в файле, из которого модель прочитана) </summary>
@@ -50,7 +50,7 @@ namespace BririNia
             m_MS.saveMSToSPB(filename, m_ElemMng.GetST_exemplar_elem_id_TO_ms_ids());
             m_KonturMng.saveKonturToSPB(filename, m_ElemMng.GetST_exemplar_elem_id_TO_properties());
             m_SModMng.saveSModToSPB(filename);
-            m_TabMng.saveForToSPB(filename);
+            m_TabMng.saveTabToSPB(filename);
         }
 
         public i_Element GetElem(int id)
@@ -120,8 +120,8 @@ namespace BririNia
             m_ElemMng.eNeededInitializeParValues += m_ParMng.InitializeParValues;
             m_ElemMng.eNeededParDict += m_ParMng.GetParDictForElem;
             m_ElemMng.eNeededTsepList += ElemMng_eNeededTsepList;
-            m_ElemMng.eWhantGetBririNia += ElemMng_eWhantGetBririNia;
-            m_ElemMng.eWhantToSay += Say;
+            m_ElemMng.eWantToGetBririNia += ElemMng_eWantToGetBririNia;
+            m_ElemMng.eWantToSay += Say;
 
             m_ParMng.eNeededCheckParNameInElement += ParMng_eNeededCheckParNameInElement;
             m_ParMng.eNeededElemExemplarIDs += m_ElemMng.GetElemExemplarIDsList;
@@ -137,13 +137,13 @@ namespace BririNia
             m_ForMng.eNeededSetFormulaIDToElemByAnalog += m_ElemMng.SetFormulaIDToElemByAnalogID;
             m_ForMng.eNeededCheckForInElement += ForMng_eNeededCheckForInElement;
             m_ForMng.eNeedToFixST_analog_elem_id_TO_for_after_Delete += m_ElemMng.FixST_analog_elem_id_TO_for_after_Delete;
-            m_ForMng.eWhantToSay += Say;
+            m_ForMng.eWantToSay += Say;
 
             m_MS.eNeededSetMSIDToElemByExemplar += m_ElemMng.SetMSIDToElemByExemplarID;
-            m_MS.eWhantToSay += Say;
+            m_MS.eWantToSay += Say;
 
             m_KonturMng.eNeededSetPropertyIDToElem += m_ElemMng.SetPropertyIDToElemByExemplarID;
-            m_KonturMng.eWhantToSay += Say;
+            m_KonturMng.eWantToSay += Say;
 
             m_SModMng.eNeededSetNomStMIDToElem += m_ElemMng.SetNomStModIDToElem;
             m_SModMng.eNeededElemIDsDict += SModMng_eNeededElemIDsDict;
@@ -152,7 +152,7 @@ namespace BririNia
             m_SModMng.eNeededPropMetkasDict += SModMng_eNeededPropMetkasDict;
             m_SModMng.eWantToSay += Say;
 
-            m_TabMng.eWhantToSay += Say;
+            m_TabMng.eWantToSay += Say;
         }
 
         private void Say(string message)
@@ -160,7 +160,7 @@ namespace BririNia
             _log.Info(message);
         }
 
-        private BririNia ElemMng_eWhantGetBririNia()
+        private BririNia ElemMng_eWantToGetBririNia()
         {
             return this;
         }

@@ -28,8 +28,8 @@ namespace BririNia
                 this.NGrKon = NGrKon;
             }
         }
-        public delegate void eWhantToSayDelegate(string message);
-        public event eWhantToSayDelegate eWhantToSay;
+        public delegate void eWantToSayDelegate(string message);
+        public event eWantToSayDelegate eWantToSay;
 
 
         public int urgent_level { get; set; }
@@ -53,10 +53,10 @@ namespace BririNia
 
         private void Message(string message_text, int message_urgent_level)
         {
-            if (eWhantToSay != null)
+            if (eWantToSay != null)
             {
                 if(message_urgent_level<=urgent_level)
-                    eWhantToSay("[" + message_urgent_level.ToString() + "] " + message_text);
+                    eWantToSay("[" + message_urgent_level.ToString() + "] " + message_text);
             }
         }
 
@@ -530,7 +530,7 @@ namespace BririNia
                 int r_NAMKON_Size = s_utils.getRazdelItemsCount("NAMKON", w_segm);
                 List<string> NAMKON = new List<string>();
                 NAMKON.Add("");
-                NAMKON.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("NAMKON", 1, r_NAMKON_Size, w_segm), STNKON));
+                NAMKON.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("NAMKON", 1, r_NAMKON_Size, w_segm), STNKON));
             Message("-Считали NAMKON (" + (r_NAMKON_Size).ToString() + " байт, " + (r_NAMKON_Size).ToString() + " элементов)", 85);
 
                 int r_GRKON_Size = s_utils.getRazdelItemsCount("GRKON", w_segm) * 4;
@@ -553,7 +553,7 @@ namespace BririNia
                 int r_GRKNAM_Size = s_utils.getRazdelItemsCount ("GRKNAM", w_segm);
                 List<string> GRKNAM = new List<string>();
                 GRKNAM.Add("");
-                GRKNAM.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("GRKNAM", 1, r_GRKNAM_Size, w_segm), GRKSTN));
+                GRKNAM.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("GRKNAM", 1, r_GRKNAM_Size, w_segm), GRKSTN));
             Message("-Считали GRKNAM (" + (r_GRKNAM_Size).ToString() + " байт, " + (r_GRKNAM_Size).ToString() + " элементов)", 85);
 
                 List<t_OPKON> OPKON = new List<t_OPKON>();
@@ -587,7 +587,7 @@ namespace BririNia
 
             for (int i = 1; i < GRK.Count; i++)
             {
-                kon_GRK.Add(new ST_GRK(GRK[i].lenght, GRK[i].adr));
+                kon_GRK.Add(new ST_GRK(GRK[i].length, GRK[i].adr));
             }
 
             //Связываем экземпляры обратно в объекты
@@ -629,14 +629,14 @@ namespace BririNia
                     kont.wwkon = WWKON[i];
                 else Message("Ошибки обработки WWKON", 50);
 
-                kont.value_kontur = s_utils.intTObool(KONTUR [i]);
+                kont.value_kontur = s_utils.intToBool(KONTUR [i]);
 
                 if (i < SAVKON.Count)
-                    kont.value_savkon = s_utils.intTObool(SAVKON[i]);
+                    kont.value_savkon = s_utils.intToBool(SAVKON[i]);
                 else Message("Ошибки обработки SAVKON", 50);
 
                 if(i<SVKNTR.Count)
-                    kont.value_svkntr = s_utils.intTObool(SVKNTR[i]);
+                    kont.value_svkntr = s_utils.intToBool(SVKNTR[i]);
                 else Message("Ошибки обработки SVKNTR", 50);
 
                 spm_konturs.Add(kont);
@@ -647,11 +647,11 @@ namespace BririNia
             for (int i = 1; i < STKON.Count; i++)
             {
                 s_utils.ST st = STKON[i];
-                if (st.lenght > 0)
+                if (st.length > 0)
                 {
                     if (eNeededSetPropertyIDToElem != null)
                     {
-                        for (int j = st.adr; j < st.adr + st.lenght; j++)
+                        for (int j = st.adr; j < st.adr + st.length; j++)
                         {
                             eNeededSetPropertyIDToElem(i, j);
                         }

@@ -16,13 +16,13 @@ namespace BririNia
         public int _id {get; set;}
         public string _spec { get; set; }
         public int _nomstm { get; set; }
-        public int _id_of_first_examplar { get; set; }
+        public int _id_of_first_exemplar { get; set; }
         public float _kolAN { get; set; }
 
         public c_Object_common(int analog_id, string special_name)
         {
             _id = analog_id;
-            _id_of_first_examplar = -1;
+            _id_of_first_exemplar = -1;
             _spec = special_name;
             _kolAN = 0.0f;
             _nomstm = 0;
@@ -44,10 +44,10 @@ namespace BririNia
             set { _id = value; }
         }
 
-        public int id_of_first_examplar
+        public int id_of_first_exemplar
         {
-            get { return _id_of_first_examplar; }
-            set { _id_of_first_examplar = value; }
+            get { return _id_of_first_exemplar; }
+            set { _id_of_first_exemplar = value; }
         }
 
         public float kolAN

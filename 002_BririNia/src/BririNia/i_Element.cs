@@ -42,7 +42,7 @@ namespace BririNia
         #region СВОЙСТВА ДЕРЕВА
         public int id_first_exemplar
         {
-            get { return obj_comm.id_of_first_examplar; }
+            get { return obj_comm.id_of_first_exemplar; }
         }
 
         public float kolAN
@@ -209,11 +209,11 @@ namespace BririNia
 
         #region ---------------------------------------------------------------------
         #region ---Следить за существующими событиями в других классах (у родителя)
-        public event eWhantToGetBririNiaDelegate eWantToGetBririNia;
+        public event eWantToGetBririNiaDelegate eWantToGetBririNia;
         /// <summary>
         /// Делегат для события "запросить BririNia" для плоского массива БД_СПМ
         /// </summary>
-        public delegate BririNia eWhantToGetBririNiaDelegate();
+        public delegate BririNia eWantToGetBririNiaDelegate();
         /// <summary>
         /// Запрос из объекта на получение BririNia
         /// </summary>

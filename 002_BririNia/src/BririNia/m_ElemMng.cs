@@ -107,7 +107,7 @@ namespace BririNia
                 ST_NomStMod_id_TO_analog_elem_id.Add(nomstm_id, elem_analog_id);
         }
 
-        /// <summary> Устанавливает уровень обработки сообщений (если урогень выше, вызывается событие eWhantToSay) </summary> 
+        /// <summary> Устанавливает уровень обработки сообщений (если урогень выше, вызывается событие eWantToSay) </summary> 
         public void SetMessageUrgentLevel(int level)
         {
             urgent_level = level;
@@ -160,11 +160,11 @@ namespace BririNia
         public delegate List<int> eNeededTsepListDelegate(int nomstm_id);
         public event eNeededTsepListDelegate eNeededTsepList;
         /// <summary> Запрашивает, у сервиса работы с БД, текущие данные БД </summary> 
-        public delegate BririNia eWhantGetBririNiaDelegate();
-        public event eWhantGetBririNiaDelegate eWhantGetBririNia;
+        public delegate BririNia eWantToGetBririNiaDelegate();
+        public event eWantToGetBririNiaDelegate eWantToGetBririNia;
         /// <summary> Посылает сообщение в сервис лога </summary> 
-        public delegate void eWhantToSayDelegate(string message);
-        public event eWhantToSayDelegate eWhantToSay;
+        public delegate void eWantToSayDelegate(string message);
+        public event eWantToSayDelegate eWantToSay;
 
         /// <summary> Возвращает список ID экземпляров в дереве, которые относится к одному и тому же элементу </summary> 
         public List<int> GetElemExemplarIDsList(int elem_exemplar_id)
@@ -363,11 +363,11 @@ namespace BririNia
 
 
         // Сервис сообщений
-        /// <summary> Вызывает событие eWhantToSay для печати в сервисе UI</summary> 
+        /// <summary> Вызывает событие eWantToSay для печати в сервисе UI</summary> 
         private void Message(string message_text, int message_urgent_level)
         {
-            if (eWhantToSay != null && message_urgent_level <= urgent_level)
-                eWhantToSay($"[{message_urgent_level}] {message_text}");
+            if (eWantToSay != null && message_urgent_level <= urgent_level)
+                eWantToSay($"[{message_urgent_level}] {message_text}");
         }
 
         /// <summary> Вычисляет таблицу распределения классов ЭЛЕМЕНТОВ в соответствии с распределением NRAN (это нетривиальная задачка) </summary> 
@@ -524,7 +524,7 @@ namespace BririNia
             int analog_elem_id = spm_objects[exemplar_elem_id].nran;
             c_Object_common common_part_of_analog_elem = spm_objects_common[ST_id_to_spec[analog_elem_id]];
             string common_spec = ST_id_to_spec[analog_elem_id];
-            bool is_last_examplar = false;
+            bool is_last_exemplar = false;
 
             List<int> exemplars_ids_list = ST_analog_elem_id_TO_exemplar_ids[analog_elem_id];
             List<int> not_null_exemplar_ids_list = new List<int>();
@@ -533,7 +533,7 @@ namespace BririNia
                     not_null_exemplar_ids_list.Add(exemplars_ids_list[i]);
 
             if (not_null_exemplar_ids_list.Count == 1)
-                is_last_examplar = true;
+                is_last_exemplar = true;
 
             c_TreeStructObject exemplar_elem = spm_objects[exemplar_elem_id];
             if (!donot_edit_brothers)
@@ -678,25 +678,25 @@ namespace BririNia
                     {
                         if (ST_analog_elem_id_TO_exemplar_ids[analog_elem_id][i] != 0)
                         {
-                            common_part_of_analog_elem.id_of_first_examplar = ST_analog_elem_id_TO_exemplar_ids[analog_elem_id][i];
+                            common_part_of_analog_elem.id_of_first_exemplar = ST_analog_elem_id_TO_exemplar_ids[analog_elem_id][i];
                             break;
                         }
                     }
                 }
                 else
                 {
-                    common_part_of_analog_elem.id_of_first_examplar = 0;
+                    common_part_of_analog_elem.id_of_first_exemplar = 0;
                 }
 
                 for (int i = 1; i < spm_objects_common.Count; i++)
                 {
                     if (i != analog_elem_id)
                     {
-                        if (spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar == exemplar_elem_id)
-                            spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar = 0;
+                        if (spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar == exemplar_elem_id)
+                            spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar = 0;
 
-                        if (spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar > exemplar_elem_id)
-                            spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar = spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar - 1;
+                        if (spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar > exemplar_elem_id)
+                            spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar = spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar - 1;
                     }
                 }
 
@@ -730,7 +730,7 @@ namespace BririNia
                 }
 
                 // Связи с удаленным элементом удаляем, в остальных связях перебиваем номера элементов
-                BririNia bririnia = return_elem_eWhantToGetBririNia();
+                BririNia bririnia = return_elem_eWantToGetBririNia();
                 if (bririnia != null)
                 {
                     List<c_MS> links = bririnia.m_MS.spm_MS;
@@ -759,7 +759,7 @@ namespace BririNia
 
                 // Если это был последний представитель класса AN,
                 // требуется удалить информацию об AN
-                if (is_last_examplar)
+                if (is_last_exemplar)
                 {
                     ST_analog_elem_id_TO_exemplar_ids.RemoveAt(analog_elem_id);
                     last_nran_id--;
@@ -871,7 +871,7 @@ namespace BririNia
             {
                 analog_elem_id = last_nran_id;
                 spm_objects_common.Add(special_name, new c_Object_common(analog_elem_id, special_name));
-                spm_objects_common[special_name].id_of_first_examplar = exemplar_elem_id;
+                spm_objects_common[special_name].id_of_first_exemplar = exemplar_elem_id;
                 ST_id_to_spec.Add(special_name);
                 ST_analog_elem_id_TO_exemplar_ids.Add(new List<int>());
                 ST_analog_elem_id_TO_par_idens.Add(new List<int>());
@@ -946,7 +946,7 @@ namespace BririNia
             {
                 if (ST_NomStMod_id_TO_analog_elem_id.ContainsKey(id) && ST_NomStMod_id_TO_analog_elem_id[id] < ST_id_to_spec.Count)
                 {
-                    result = _GetElem(spm_objects_common[ST_id_to_spec[ST_NomStMod_id_TO_analog_elem_id[id]]].id_of_first_examplar);
+                    result = _GetElem(spm_objects_common[ST_id_to_spec[ST_NomStMod_id_TO_analog_elem_id[id]]].id_of_first_exemplar);
                 }
             }
 
@@ -979,7 +979,7 @@ namespace BririNia
         {
             i_Element result = null;
             if (spm_objects_common.ContainsKey(spec))
-                result = _GetElem(spm_objects_common[spec].id_of_first_examplar);
+                result = _GetElem(spm_objects_common[spec].id_of_first_exemplar);
             return result;
         }
 
@@ -1029,22 +1029,22 @@ namespace BririNia
                 result = new i_Element(id, spm_objects[id], spm_objects_common[ST_id_to_spec[nran]], ids, par_dictionary, formula_dictionary, tsep_list);
 
                 // События, которые могут вызывать методы из дочерних объектов представлены в методе ниже
-                result.eWantToChangeSpec += return_elem_eWhantToChangeSpec;
-                result.eWantToChangeNomSTM += return_elem_eWhantToChangeNomSTM;
+                result.eWantToChangeSpec += return_elem_eWantToChangeSpec;
+                result.eWantToChangeNomSTM += return_elem_eWantToChangeNomSTM;
                 result.eAdding_Par += return_elem_eAdding_Par;
                 result.eDeleting_Par += return_elem_eDeleting_Par;
                 result.eAdding_For += return_elem_eAdding_For;
                 result.eDeleting_For += return_elem_eDeleting_For;
                 result.eAdding_MS += return_elem_eAdding_MS;
                 result.eAdding_Kontur += return_elem_eAdding_Kontur;
-                result.eWantToGetBririNia += return_elem_eWhantToGetBririNia;
-                result.eWantToGetAllExemplarsIDs += return_elem_eWhantToGetAllExemplarsIDs;
+                result.eWantToGetBririNia += return_elem_eWantToGetBririNia;
+                result.eWantToGetAllExemplarsIDs += return_elem_eWantToGetAllExemplarsIDs;
             }
             return result;
         }
 
         /// <summary> "Возвращает экземпляры (значения) параметров" от фасада элемента к m_ElemMng (далее к BririNiaManipulator и SPar)) </summary>
-        private List<int> return_elem_eWhantToGetAllExemplarsIDs(int analog_elem_id)
+        private List<int> return_elem_eWantToGetAllExemplarsIDs(int analog_elem_id)
         {
             return ST_analog_elem_id_TO_exemplar_ids[analog_elem_id];
         }
@@ -1067,16 +1067,16 @@ namespace BririNia
         }
 
         /// <summary> "Возвращает данные BririNia (фасад. метод объедения справочных объектов)" от фасада элемента к m_ElemMng (далее к BririNiaManipulator и SPar)) </summary>
-        private BririNia return_elem_eWhantToGetBririNia()
+        private BririNia return_elem_eWantToGetBririNia()
         {
-            if (eWhantGetBririNia != null)
-                return eWhantGetBririNia();
+            if (eWantToGetBririNia != null)
+                return eWantToGetBririNia();
             else
                 return null;
         }
 
         /// <summary> "Изменить код/аналога" от фасада элемента к m_ElemMng (далее к BririNiaManipulator и SPar)) </summary>
-        private c_Object_common return_elem_eWhantToChangeSpec(int exemplar_elem_id, string new_spec)
+        private c_Object_common return_elem_eWantToChangeSpec(int exemplar_elem_id, string new_spec)
         {
             c_Object_common ce = spm_objects_common[ST_id_to_spec[spm_objects[exemplar_elem_id].nran]];
             string old_spec = ce.spec;
@@ -1092,7 +1092,7 @@ namespace BririNia
             return ce;
         }
         /// <summary> "Изменить номер т/схемы" от фасада элемента к m_ElemMng (далее к BririNiaManipulator и SPar)) </summary>
-        private void return_elem_eWhantToChangeNomSTM(int analog_elem_id, int nomstm)
+        private void return_elem_eWantToChangeNomSTM(int analog_elem_id, int nomstm)
         {
             if (!ST_NomStMod_id_TO_analog_elem_id.ContainsKey(nomstm))
                 ST_NomStMod_id_TO_analog_elem_id.Add(nomstm, analog_elem_id);
@@ -1233,7 +1233,7 @@ namespace BririNia
 
             // Чтение наименования элементов
             List<string> namesN = new List<string> { "" };
-            namesN.AddRange(getStringFormBinaryByST(getBytesFromSPBRazdel("NAME", 1, name_total, sf), stnam));
+            namesN.AddRange(getStringFromBinaryByST(getBytesFromSPBRazdel("NAME", 1, name_total, sf), stnam));
             Message($"-Считали NAME ({name_total} байт, {name_total} элементов)", 85);
 
             // Чтение разделов параметрического дерева
@@ -1327,7 +1327,7 @@ namespace BririNia
                 {
                     c_Object_common temp = new c_Object_common(spm_objects_common.Count, dataAN[i])
                     {
-                        id_of_first_examplar = adan[i]
+                        id_of_first_exemplar = adan[i]
                     };
                     if (i < kolAN.Count)
                         temp.kolAN = kolAN[i];
@@ -1449,7 +1449,7 @@ namespace BririNia
             int KWEL_temp_pos = 0;
             for (int i = 1; i < spm_objects_common.Count; i++)
             {
-                int spm_common_exists_ID_AN = spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar;
+                int spm_common_exists_ID_AN = spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar;
                 i_Element common_element = GetElem(spm_common_exists_ID_AN);
 
                 ADAN_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(spm_common_exists_ID_AN), ADAN_temp, adan_size, ADAN_temp_pos);
@@ -1681,12 +1681,12 @@ namespace BririNia
             r += System.Environment.NewLine;
 
             r += "---spm_objects_common (total=" + spm_objects_common.Count + ")" + System.Environment.NewLine;
-            r += "i\tid\tid_of_first_examplar\tnomstm\tspec" + System.Environment.NewLine;
+            r += "i\tid\tid_of_first_exemplar\tnomstm\tspec" + System.Environment.NewLine;
             for (int i = 0; i < spm_objects_common.Count; i++)
             {
                 r += i + "\t" +
                     spm_objects_common[ST_id_to_spec[i]].id + "\t" +
-                    spm_objects_common[ST_id_to_spec[i]].id_of_first_examplar + "\t" +
+                    spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar + "\t" +
                     spm_objects_common[ST_id_to_spec[i]].nomstm + "\t" +
                     spm_objects_common[ST_id_to_spec[i]].spec + System.Environment.NewLine;
             }

@@ -41,9 +41,9 @@ namespace BririNia
 
         #region Делегаты
         #region Функция вывода сообщения
-        public event eWhantToSayDelegate eWhantToSay;
+        public event eWantToSayDelegate eWantToSay;
 
-        public delegate void eWhantToSayDelegate(string message);
+        public delegate void eWantToSayDelegate(string message);
         #endregion
 
         #region Функция установки у базового элемента формулы по ID для выраженного или описываемое формулой значение 
@@ -75,8 +75,8 @@ namespace BririNia
         //Функция вывода сообщения
         private void Message(string message_text, int message_urgent_level)
         {
-            if ((eWhantToSay != null) && (message_urgent_level <= this.urgent_level))
-                eWhantToSay("[" + message_urgent_level.ToString() + "] " + message_text);
+            if ((eWantToSay != null) && (message_urgent_level <= this.urgent_level))
+                eWantToSay("[" + message_urgent_level.ToString() + "] " + message_text);
         }
 
         //Функция получения объекта описания формулы
@@ -180,23 +180,23 @@ namespace BririNia
 
             //Создание объектов без указания названия
             //p_ST_ZFOR
-            int p_STFOR_lenght = s_utils.getRazdelItemsCount("STFOR", oEG_SPS) * 8;
+            int p_STFOR_length = s_utils.getRazdelItemsCount("STFOR", oEG_SPS) * 8;
             List<s_utils.ST> p_ST_FOR = new List<s_utils.ST>();
             //Первый элемент будет фиктивный (как для закладки)
             p_ST_FOR.Add(new s_utils.ST());
-            p_ST_FOR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STFOR", 1, p_STFOR_lenght, oEG_SPS)));
-            Message("-Считали STFOR (" + p_STFOR_lenght.ToString() + " байт, " + (p_STFOR_lenght / 8).ToString() + " элементов)", 85);
+            p_ST_FOR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STFOR", 1, p_STFOR_length, oEG_SPS)));
+            Message("-Считали STFOR (" + p_STFOR_length.ToString() + " байт, " + (p_STFOR_length / 8).ToString() + " элементов)", 85);
 
-            int p_STZFOR_lenght = s_utils.getRazdelItemsCount("STZFOR", oEG_SPS) * 8;
+            int p_STZFOR_length = s_utils.getRazdelItemsCount("STZFOR", oEG_SPS) * 8;
             List<s_utils.ST> p_STZFOR = new List<s_utils.ST>();
-            p_STZFOR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STZFOR", 1, p_STZFOR_lenght, oEG_SPS)));
-            Message("-Считали STZFOR (" + p_STZFOR_lenght.ToString() + " байт, " + (p_STZFOR_lenght / 8).ToString() + " элементов)", 85);
+            p_STZFOR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STZFOR", 1, p_STZFOR_length, oEG_SPS)));
+            Message("-Считали STZFOR (" + p_STZFOR_length.ToString() + " байт, " + (p_STZFOR_length / 8).ToString() + " элементов)", 85);
 
-            int p_FOR_lenght = s_utils.getRazdelItemsCount("FOR", oEG_SPS);
+            int p_FOR_length = s_utils.getRazdelItemsCount("FOR", oEG_SPS);
             List<string> p_FOR = new List<string>();
             p_FOR.Add("");
-            p_FOR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("FOR", 1, p_FOR_lenght, oEG_SPS), p_STZFOR));
-            Message("-Считали FOR (" + p_FOR_lenght.ToString() + " байт, " + p_FOR_lenght.ToString() + " элементов)", 85);
+            p_FOR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("FOR", 1, p_FOR_length, oEG_SPS), p_STZFOR));
+            Message("-Считали FOR (" + p_FOR_length.ToString() + " байт, " + p_FOR_length.ToString() + " элементов)", 85);
             p_STZFOR.Clear();
             p_STZFOR.TrimExcess();
 
@@ -208,7 +208,7 @@ namespace BririNia
             for (int i = 1; i < p_ST_FOR.Count; i++)
             {
                 int position = p_ST_FOR[i].adr;
-                int len = p_ST_FOR[i].lenght;
+                int len = p_ST_FOR[i].length;
                 for (int j = 0; j < len; j++)
                 {
                     int _position = position + j;
@@ -255,27 +255,27 @@ namespace BririNia
             {
 
             //Размерность массива структур для ST
-            int p_STFOR_lenght = ST_elem_id_TO_formula_ids.Count * 8;
-            int lenght_step_STFOR = 0;
+            int p_STFOR_length = ST_elem_id_TO_formula_ids.Count * 8;
+            int length_step_STFOR = 0;
 
             //Информация о формуле - полная
             List<string> p_FOR_list = new List<string>();
             for (int i = 1; i < this.spm_formuls.Count; i++)
                 p_FOR_list.Add(this.spm_formuls[i].formula);
             //Расчитаем размер массива для формул
-            int p_FOR_lenght = s_utils.countLettersInListOfString(p_FOR_list);
-            byte[] p_FOR = new byte[p_FOR_lenght];
-            int lenght_step_p_FOR = 0;
+            int p_FOR_length = s_utils.countLettersInListOfString(p_FOR_list);
+            byte[] p_FOR = new byte[p_FOR_length];
+            int length_step_p_FOR = 0;
             p_FOR_list.Clear();
             p_FOR_list.TrimExcess();
 
             //Информация о смещении и размере буфера формулы в массиве формул
-            int p_STZFOR_lenght = this.spm_formuls.Count * 8;
-            byte[] p_STZFOR = new byte[p_STZFOR_lenght];
-            int lenght_step_p_STZFOR = 0;
+            int p_STZFOR_length = this.spm_formuls.Count * 8;
+            byte[] p_STZFOR = new byte[p_STZFOR_length];
+            int length_step_p_STZFOR = 0;
 
             //Структура ST в массиве p_ST
-            byte[] p_STFOR = new byte[p_STFOR_lenght];
+            byte[] p_STFOR = new byte[p_STFOR_length];
             //При записи ST нужно брать за первый индекс id элемента, так как id формул будут стартовыми - "1"
             int position_step_p_STFOR = 1, position_step_p_STZFOR = 1;
 
@@ -288,8 +288,8 @@ namespace BririNia
                 byte[] buff1 = BitConverter.GetBytes(ST_elem_id_TO_formula_ids[i].Count);
                 byte[] buff2 = BitConverter.GetBytes(position_step_p_STFOR);
                 position_step_p_STFOR = position_step_p_STFOR + ST_elem_id_TO_formula_ids[i].Count;
-                lenght_step_STFOR = s_utils.copyByteArrayToByteArray(buff1, p_STFOR, buff1.Length, lenght_step_STFOR);
-                lenght_step_STFOR = s_utils.copyByteArrayToByteArray(buff2, p_STFOR, buff2.Length, lenght_step_STFOR);
+                length_step_STFOR = s_utils.copyByteArrayToByteArray(buff1, p_STFOR, buff1.Length, length_step_STFOR);
+                length_step_STFOR = s_utils.copyByteArrayToByteArray(buff2, p_STFOR, buff2.Length, length_step_STFOR);
                 //Тут же задаём формулы -
                 //для аналогов слоёв (возможно, всех слоёв), и для самих элементов-экземпляров
                 for (int j = 0; j < ST_elem_id_TO_formula_ids[i].Count; j++)
@@ -301,27 +301,27 @@ namespace BririNia
                     byte[] buff5 = BitConverter.GetBytes(position_step_p_STZFOR);
                     position_step_p_STZFOR = position_step_p_STZFOR + this.spm_formuls[index].formula.Length;
 
-                    lenght_step_p_FOR = s_utils.copyByteArrayToByteArray(buff3, p_FOR, buff3.Length, lenght_step_p_FOR);
-                    lenght_step_p_STZFOR = s_utils.copyByteArrayToByteArray(buff4, p_STZFOR, buff4.Length, lenght_step_p_STZFOR);
-                    lenght_step_p_STZFOR = s_utils.copyByteArrayToByteArray(buff5, p_STZFOR, buff5.Length, lenght_step_p_STZFOR);
+                    length_step_p_FOR = s_utils.copyByteArrayToByteArray(buff3, p_FOR, buff3.Length, length_step_p_FOR);
+                    length_step_p_STZFOR = s_utils.copyByteArrayToByteArray(buff4, p_STZFOR, buff4.Length, length_step_p_STZFOR);
+                    length_step_p_STZFOR = s_utils.copyByteArrayToByteArray(buff5, p_STZFOR, buff5.Length, length_step_p_STZFOR);
                 }
             }
 
 
             //Записываем все разделы
-            vsegmCS.VBaz.bbb_zapbzb(oEG_SPS, "STFOR", 1, lenght_step_STFOR, p_STFOR);
+            vsegmCS.VBaz.bbb_zapbzb(oEG_SPS, "STFOR", 1, length_step_STFOR, p_STFOR);
             //Временно
             p_STFOR = new byte[0];
 
-            Message("-Записали STFOR (" + lenght_step_STFOR.ToString() + " байт, " + (lenght_step_STFOR / 8).ToString() + " элементов)", 85);
-            vsegmCS.VBaz.bbb_zapbzb(oEG_SPS, "STZFOR", 1, lenght_step_p_STZFOR, p_STZFOR);
+            Message("-Записали STFOR (" + length_step_STFOR.ToString() + " байт, " + (length_step_STFOR / 8).ToString() + " элементов)", 85);
+            vsegmCS.VBaz.bbb_zapbzb(oEG_SPS, "STZFOR", 1, length_step_p_STZFOR, p_STZFOR);
             //Временно
             p_STZFOR = new byte[0];
-            Message("-Записали STZFOR (" + lenght_step_p_STZFOR.ToString() + " байт, " + (lenght_step_p_STZFOR / 8).ToString() + " элементов)", 85);
-            vsegmCS.VBaz.bbb_zapbzb(oEG_SPS, "FOR", 1, lenght_step_p_FOR, p_FOR);
+            Message("-Записали STZFOR (" + length_step_p_STZFOR.ToString() + " байт, " + (length_step_p_STZFOR / 8).ToString() + " элементов)", 85);
+            vsegmCS.VBaz.bbb_zapbzb(oEG_SPS, "FOR", 1, length_step_p_FOR, p_FOR);
             //Временно
             p_FOR = new byte[0];
-            Message("-Записали FOR (" + lenght_step_p_FOR.ToString() + " байт, " + (lenght_step_p_FOR / 1).ToString() + " элементов)", 85);
+            Message("-Записали FOR (" + length_step_p_FOR.ToString() + " байт, " + (length_step_p_FOR / 1).ToString() + " элементов)", 85);
 
             }
             finally

@@ -86,14 +86,14 @@ namespace BririNia
         /// уровень может указывать на важность события и стартовать другие действа или как завершать приложение</param>
         void Message(string message_text, int message_urgent_level)
         {
-            if (this.eWhantToSay != null && message_urgent_level <= urgent_level)
+            if (this.eWantToSay != null && message_urgent_level <= urgent_level)
             {
-                this.eWhantToSay("[" + message_urgent_level.ToString() + "] " +  message_text);
+                this.eWantToSay("[" + message_urgent_level.ToString() + "] " +  message_text);
             }
         }
 
-        public delegate void eWhantToSayDelegate(string message);
-        public event eWhantToSayDelegate eWhantToSay;
+        public delegate void eWantToSayDelegate(string message);
+        public event eWantToSayDelegate eWantToSay;
 
 
         public delegate void eNeededSetMSIDToElemByExemplarDelegate(int elem_exemplar_id, int ms_id);
@@ -240,41 +240,41 @@ namespace BririNia
             try
             {
 
-            int stms_lenght_bytes = s_utils.getRazdelItemsCount("STMS", tsg) * 8;
+            int stms_length_bytes = s_utils.getRazdelItemsCount("STMS", tsg) * 8;
             List<s_utils.ST> list_stms = new List<s_utils.ST>();
             list_stms.Add(new s_utils.ST());
-            list_stms.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STMS", 1, stms_lenght_bytes, tsg)));
-            Message("-Считали STMS (" + stms_lenght_bytes.ToString() + " байт, " + (stms_lenght_bytes / 8).ToString() + " элементов)", 85);
+            list_stms.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STMS", 1, stms_length_bytes, tsg)));
+            Message("-Считали STMS (" + stms_length_bytes.ToString() + " байт, " + (stms_length_bytes / 8).ToString() + " элементов)", 85);
 
-            int ms_lenght_bytes = s_utils.getRazdelItemsCount("MS", tsg) * 8;
+            int ms_length_bytes = s_utils.getRazdelItemsCount("MS", tsg) * 8;
             List<s_utils.MS> list_ms = new List<s_utils.MS>();
             list_ms.Add(new s_utils.MS());
-            list_ms.AddRange(s_utils.getMSFromBinary(s_utils.getBytesFromSPBRazdel("MS", 1, ms_lenght_bytes, tsg)));
-            Message("-Считали MS (" + ms_lenght_bytes.ToString() + " байт, " + (ms_lenght_bytes / 8).ToString() + " элементов)", 85);
+            list_ms.AddRange(s_utils.getMSFromBinary(s_utils.getBytesFromSPBRazdel("MS", 1, ms_length_bytes, tsg)));
+            Message("-Считали MS (" + ms_length_bytes.ToString() + " байт, " + (ms_length_bytes / 8).ToString() + " элементов)", 85);
 
-            int stpms_lenght_bytes = s_utils.getRazdelItemsCount("STPMS", tsg) * 8;
+            int stpms_length_bytes = s_utils.getRazdelItemsCount("STPMS", tsg) * 8;
             List<s_utils.ST> list_stpms = new List<s_utils.ST>();
             list_stpms.Add(new s_utils.ST());
-            list_stpms.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STPMS", 1, stpms_lenght_bytes, tsg)));
-            Message("-Считали STPMS (" + stpms_lenght_bytes.ToString() + " байт, " + (stpms_lenght_bytes / 8).ToString() + " элементов)", 85);
+            list_stpms.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STPMS", 1, stpms_length_bytes, tsg)));
+            Message("-Считали STPMS (" + stpms_length_bytes.ToString() + " байт, " + (stpms_length_bytes / 8).ToString() + " элементов)", 85);
 
-            int tippms_lenght_bytes = s_utils.getRazdelItemsCount("TIPPMS", tsg) * 4;
+            int tippms_length_bytes = s_utils.getRazdelItemsCount("TIPPMS", tsg) * 4;
             List<int> list_tippms = new List<int>();
             list_tippms.Add(0);
-            list_tippms.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("TIPPMS", 1, tippms_lenght_bytes, tsg)));
-            Message("-Считали TIPPMS (" + tippms_lenght_bytes.ToString() + " байт, " + (tippms_lenght_bytes / 4).ToString() + " элементов)", 85);
+            list_tippms.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("TIPPMS", 1, tippms_length_bytes, tsg)));
+            Message("-Считали TIPPMS (" + tippms_length_bytes.ToString() + " байт, " + (tippms_length_bytes / 4).ToString() + " элементов)", 85);
 
-            int wwpms_lenght_bytes = s_utils.getRazdelItemsCount("WWPMS", tsg) * 4;
+            int wwpms_length_bytes = s_utils.getRazdelItemsCount("WWPMS", tsg) * 4;
             List<int> list_wwpms = new List<int>();
             list_wwpms.Add(0);
-            list_wwpms.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("WWPMS", 1, wwpms_lenght_bytes, tsg)));
-            Message("-Считали WWPMS (" + wwpms_lenght_bytes.ToString() + " байт, " + (wwpms_lenght_bytes / 4).ToString() + " элементов)", 85);
+            list_wwpms.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("WWPMS", 1, wwpms_length_bytes, tsg)));
+            Message("-Считали WWPMS (" + wwpms_length_bytes.ToString() + " байт, " + (wwpms_length_bytes / 4).ToString() + " элементов)", 85);
 
-            int parms_lenght_bytes = s_utils.getRazdelItemsCount("PARMS", tsg) * 4;
+            int parms_length_bytes = s_utils.getRazdelItemsCount("PARMS", tsg) * 4;
             List<float> list_parms = new List<float>();
             list_parms.Add(0F);
-            list_parms.AddRange(s_utils.getFloatFromBinary(s_utils.getBytesFromSPBRazdel("PARMS", 1, parms_lenght_bytes, tsg)));
-            Message("-Считали PARMS (" + parms_lenght_bytes.ToString() + " байт, " + (parms_lenght_bytes / 4).ToString() + " элементов)", 85);
+            list_parms.AddRange(s_utils.getFloatFromBinary(s_utils.getBytesFromSPBRazdel("PARMS", 1, parms_length_bytes, tsg)));
+            Message("-Считали PARMS (" + parms_length_bytes.ToString() + " байт, " + (parms_length_bytes / 4).ToString() + " элементов)", 85);
 
             int length_ORIENT = s_utils.getRazdelItemsCount("ORIENT", tsg);
             const int recordLength_ORIENT = 96;
@@ -323,7 +323,7 @@ namespace BririNia
             for (int i = 1; i < list_stms.Count; i++)
             {
                 int ms_adr = list_stms[i].adr;
-                int ms_lenth = list_stms[i].lenght;
+                int ms_lenth = list_stms[i].length;
                 for (int j = 0; j < ms_lenth; j++)
                 {
                     int icur = ms_adr + j;
@@ -341,7 +341,7 @@ namespace BririNia
             for (int i = 1; i < list_stpms.Count; i++)
             {
                 int ms_adr = list_stpms[i].adr;
-                int ms_lenth = list_stpms[i].lenght;
+                int ms_lenth = list_stpms[i].length;
                 for (int j = 0; j < ms_lenth; j++)
                 {
                     int icur = ms_adr + j;
@@ -412,11 +412,11 @@ namespace BririNia
 
             for (int i = 1; i < ST_elem_id_TO_ms_ids.Count; i++)
             {
-                byte[] b_lenghtST = BitConverter.GetBytes((Int32)ST_elem_id_TO_ms_ids[i].Count);
+                byte[] b_lengthST = BitConverter.GetBytes((Int32)ST_elem_id_TO_ms_ids[i].Count);
                 byte[] b_adr = BitConverter.GetBytes((Int32)(summapms));
                 summapms += ST_elem_id_TO_ms_ids[i].Count;
                 // STMS
-                nomber_b_STMS = s_utils.copyByteArrayToByteArray(b_lenghtST, b_STMS, 4, nomber_b_STMS);
+                nomber_b_STMS = s_utils.copyByteArrayToByteArray(b_lengthST, b_STMS, 4, nomber_b_STMS);
                 nomber_b_STMS = s_utils.copyByteArrayToByteArray(b_adr, b_STMS, 4, nomber_b_STMS);
 
                 for (int j = 0; j < ST_elem_id_TO_ms_ids[i].Count; j++)
@@ -484,7 +484,7 @@ namespace BririNia
             byte[] b_ORIENT = new byte[(length_ORIENT - 1) * 96];
             for (int i = 1; i < length_ORIENT; i++)
             {
-                int i_intvecr_recordLenght_reg_kb_bytes = 4;
+                int int_bytes = 4;
                 byte[] b0_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][0]);
                 byte[] b1_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][1]);
                 byte[] b2_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][2]);
@@ -511,122 +511,122 @@ namespace BririNia
                 byte[] b23_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][23]);
                 int nomber_cell_ORIENT_1;
                 nomber_cell_ORIENT_1 = 0;
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b0_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b0_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b0_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b1_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b1_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b1_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b2_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b2_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b2_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b3_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b3_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b3_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b4_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b4_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b4_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b5_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b5_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b5_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b6_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b6_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b6_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b7_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b7_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b7_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b8_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b8_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b8_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b9_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b9_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b9_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b10_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b10_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b10_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b11_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b11_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b11_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b12_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b12_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b12_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b13_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b13_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b13_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b14_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b14_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b14_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b15_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b15_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b15_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b16_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b16_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b16_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b17_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b17_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b17_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b18_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b18_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b18_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b19_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b19_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b19_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b20_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b20_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b20_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b21_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b21_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b21_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b22_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b22_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b22_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;
                 }
-                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b23_ORIENT.Length && nomber_cell_ORIENT_1 < i_intvecr_recordLenght_reg_kb_bytes; nomber_cell_ORIENT_1++)
+                for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b23_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)
                 {
                     b_ORIENT[nomber_b_ORIENT] = b23_ORIENT[nomber_cell_ORIENT_1];
                     nomber_b_ORIENT++;

@@ -380,7 +380,7 @@ namespace BririNia
             int countByte_IDEN = s_utils.getRazdelItemsCount("IDEN", SPB); // по 1 байту
             List<string> IDEN = new List<string>();
             IDEN.Add("");
-            IDEN.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("IDEN", 1, countByte_IDEN, SPB), misST_IDEN));
+            IDEN.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("IDEN", 1, countByte_IDEN, SPB), misST_IDEN));
             this.Message("-Считали IDEN (" + countByte_IDEN.ToString() + " байт, " + (countByte_IDEN).ToString() + " элементов)", 85);
             misST_IDEN.Clear();
             misST_IDEN.TrimExcess();
@@ -388,7 +388,7 @@ namespace BririNia
             int countByte_KMPR = s_utils.getRazdelItemsCount("KMPR", SPB);// по 1 байту
             List<string> KMPR = new List<string>();
             KMPR.Add("");
-            KMPR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("KMPR", 1, countByte_KMPR, SPB), misST_KMPR));
+            KMPR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("KMPR", 1, countByte_KMPR, SPB), misST_KMPR));
             this.Message("-Считали KMPR (" + countByte_KMPR.ToString() + " байт, " + (countByte_KMPR).ToString() + " элементов)", 85);
             misST_KMPR.Clear();
             misST_KMPR.TrimExcess();
@@ -431,7 +431,7 @@ namespace BririNia
             int countByte_ZPAR = s_utils.getRazdelItemsCount("ZPAR", SPB); // по 1 байту
             List<string> ZPAR = new List<string>();
             ZPAR.Add("");
-            ZPAR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("ZPAR", 1, countByte_ZPAR, SPB), misST_KM_PRS));
+            ZPAR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("ZPAR", 1, countByte_ZPAR, SPB), misST_KM_PRS));
             this.Message("-Считали ZPAR (" + countByte_ZPAR.ToString() + " байт, " + (countByte_ZPAR).ToString() + " элементов)", 85);
             misST_KM_PRS.Clear();
             misST_KM_PRS.TrimExcess();
@@ -439,7 +439,7 @@ namespace BririNia
             int countByte_svZPAR = s_utils.getRazdelItemsCount("svZPAR", SPB);// по 1 байту
             List<string> svZPAR = new List<string>();
             svZPAR.Add("");
-            svZPAR.AddRange(s_utils.getStringFormBinaryByST(s_utils.getBytesFromSPBRazdel("svZPAR", 1, countByte_svZPAR, SPB), misST_svKM_PRS));
+            svZPAR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("svZPAR", 1, countByte_svZPAR, SPB), misST_svKM_PRS));
             this.Message("-Считали svZPAR (" + countByte_svZPAR.ToString() + " байт, " + (countByte_svZPAR).ToString() + " элементов)", 85);
             misST_svKM_PRS.Clear();
             misST_svKM_PRS.TrimExcess();
@@ -460,7 +460,7 @@ namespace BririNia
             {
                 // перебираем все параметры
                 int adr = misST_PRAN[row].adr;
-                int len = misST_PRAN[row].lenght;
+                int len = misST_PRAN[row].length;
                 int ext_par_count = 0;
                 for (int col = 0; col < len; col++, ext_par_count++)
                 {
@@ -496,7 +496,7 @@ namespace BririNia
             for (int row = 1; row < misST_PAR.Count; row++)
             {
                 // проверяем, что количество значений совпадает с количеством параметров аналога
-                if (misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].lenght != misST_PAR[row].lenght)
+                if (misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].length != misST_PAR[row].length)
                 {
                     this.Message("!!! Хьюстон, у нас проблемы !!!", 3);
                 }
@@ -508,7 +508,7 @@ namespace BririNia
                 }
 
                 int adr_PAR = misST_PAR[row].adr;
-                int len = misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].lenght;
+                int len = misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].length;
                 for (int col = 0; col < len; col++)
                 {
                     int ext_par_type_i = ext_par_count_i + col;

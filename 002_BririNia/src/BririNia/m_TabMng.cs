@@ -19,12 +19,12 @@ namespace BririNia
         public byte[] _zTBL { get; set; }
         #endregion
         #region print protocol + logger
-        public event eWhantToSayDelegate eWhantToSay;
-        public delegate void eWhantToSayDelegate(string message);
+        public event eWantToSayDelegate eWantToSay;
+        public delegate void eWantToSayDelegate(string message);
         private void Message(string message_text, int message_urgent_level)
         {
-            if (eWhantToSay != null && message_urgent_level <= urgent_level)
-                eWhantToSay("[" + message_urgent_level.ToString() + "] " + message_text);
+            if (eWantToSay != null && message_urgent_level <= urgent_level)
+                eWantToSay("[" + message_urgent_level.ToString() + "] " + message_text);
         }
         public void SetMessageUrgentLevel(int level)
         {
@@ -46,7 +46,7 @@ namespace BririNia
         }
         #endregion
         #region update form exe
-        public void loadForFromSPB(string filename)
+        public void loadTabFromSPB(string filename)
         {
             Message("Начало метода чтения разделов с данными по таблицам", 81);
             vsegmCS.TSegmBase iFileScheme = null; // файл открывается один раз... //110721
@@ -105,7 +105,7 @@ namespace BririNia
             GC.Collect();
             Message("Конец метода чтения разделов с данными по таблицам", 80);
         }
-        public void saveForToSPB(string filename)
+        public void saveTabToSPB(string filename)
         {
             Message("Начало метода записи разделов с данными по таблицам", 81);
             vsegmCS.TSegmBase iFileScheme = null; // файл открывается один раз... //110721

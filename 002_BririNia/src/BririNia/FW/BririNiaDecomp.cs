@@ -199,12 +199,12 @@ namespace BririNia.FW {
                 while (cl > 0) {
                     if ((limitCount < 1000 & limit1000) || haveFalseLimit) {
                         limitCount++;
-                        i_Element oneCild = bririnia.GetElem(cl);
+                        i_Element child = bririnia.GetElem(cl);
 
-                        string clmetka = oneCild.metka.Trim();
-                        string clspec = oneCild.spec.Trim();
-                        string clname = oneCild.name.Trim();
-                        char cltype = oneCild.type;
+                        string clmetka = child.metka.Trim();
+                        string clspec = child.spec.Trim();
+                        string clname = child.name.Trim();
+                        char cltype = child.type;
                         if (replace_dotcom_to_com) {
                             clname = clname.Replace(';', ',');
                         }
@@ -222,9 +222,9 @@ namespace BririNia.FW {
                         phr += "{\\par}";
                         phr += @"      ";
                         bool paramComplete = false;
-                        int[] cntParams = new int[oneCild.AparameterID.Count];
-                        oneCild.AparameterID.Values.CopyTo(cntParams, 0);
-                        for (int i = 0; i < oneCild.AparameterID.Count; i++) {
+                        int[] cntParams = new int[child.AparameterID.Count];
+                        child.AparameterID.Values.CopyTo(cntParams, 0);
+                        for (int i = 0; i < child.AparameterID.Count; i++) {
                             paramComplete = false;
                             i_Parameter par = bririnia.GetPar(cntParams[i]);
                             int linkId = par.linkID;
@@ -360,9 +360,9 @@ namespace BririNia.FW {
             return text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
         }
 
-        public string wrapString(string inputStr, int maxLenght) {
+        public string wrapString(string inputStr, int maxLength) {
             string retVal = string.Empty;
-            int MAX_LENGTH = maxLenght;
+            int MAX_LENGTH = maxLength;
             string[] to_split = inputStr.Split(new char[] { ' ' });
             List<string> splitted_lines = new List<string>();
             string cur_line = string.Empty;

@@ -1,24 +1,24 @@
 namespace BririNia.FW {
     public class BririNiaDragDropMng {
-        i_Element draged_elem;
+        i_Element dragged_elem;
 
         public BririNiaDragDropMng() {
-            draged_elem = null;
+            dragged_elem = null;
         }
 
         public void SetDragDropElem(i_Element elem) {
-            draged_elem = elem;
+            dragged_elem = elem;
         }
 
         public bool HasDragDropElem() {
-            if (draged_elem != null) {
+            if (dragged_elem != null) {
                 return true;
             }
             return false;
         }
 
         public i_Element GetDragDropElem() {
-            return draged_elem;
+            return dragged_elem;
         }
     }
 }

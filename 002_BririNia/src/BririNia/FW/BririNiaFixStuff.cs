@@ -8,7 +8,7 @@ namespace BririNia.FW {
             this.data = input_data;
         }
 
-        public void Fix_Metka(int start_id, bool recursio) {
+        public void Fix_Metka(int start_id, bool recursive) {
             Dictionary<char, int> fren = new Dictionary<char, int>();
             int cntel = data.GetElemCount();
             if (cntel > 1) {
@@ -21,21 +21,21 @@ namespace BririNia.FW {
                         fren[cur.type]++;
                     }
                     cur.metka = cur.type.ToString() + fren[cur.type].ToString();
-                    if (recursio && cur.AchildID.Count > 0) {
-                        Fix_Metka(cl, recursio);
+                    if (recursive && cur.AchildID.Count > 0) {
+                        Fix_Metka(cl, recursive);
                     }
                     cl = data.GetElem(cl).spsled;
                 }
             }
         }
 
-        private void Fix_Type(int start_id, bool recursio, char type_to_set) {
+        private void Fix_Type(int start_id, bool recursive, char type_to_set) {
             int cl = data.GetElem(start_id).sled;
             while (cl > 0) {
                 i_Element cur = data.GetElem(cl);
                 cur.type = type_to_set;
-                if (recursio && cur.AchildID.Count > 0) {
-                    Fix_Type(cl, recursio, type_to_set);
+                if (recursive && cur.AchildID.Count > 0) {
+                    Fix_Type(cl, recursive, type_to_set);
                 }
                 cl = data.GetElem(cl).spsled;
             }

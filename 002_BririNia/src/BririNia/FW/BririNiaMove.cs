@@ -26,9 +26,9 @@ namespace BririNia.FW {
             }
         }
 
-        public void MoveLastBefore(BririNia cur_base, int movingElemID, int afterElemID) {
+        public void MoveLastBefore(BririNia cur_base, int movingElemID, int beforeElemID) {
             i_Element movingElem = cur_base.GetElem(movingElemID);
-            i_Element baseElem = cur_base.GetElem(afterElemID);
+            i_Element baseElem = cur_base.GetElem(beforeElemID);
 
             bool first_elem = false;
             if (cur_base.GetElem(baseElem.pred).sled == baseElem.id) {

@@ -5,13 +5,13 @@ namespace BririNia.FW {
 
         public static void FixTsep(i_Element elem, bool add_k_to_last) {
             BririNia bririnia = elem.GetBririNia();
-            bool have_dublcat = false;
+            bool has_t_children = false;
             int tsep_node = -1;
             List<int> tsep = new List<int>();
             int cnt = 1;
             for (int i = elem.sled; i > 0; i = bririnia.GetElem(i).spsled) {
                 if (bririnia.GetElem(i).type == 'т') {
-                    have_dublcat = true;
+                    has_t_children = true;
                     tsep.Add(cnt);
                 }
                 cnt++;
@@ -25,7 +25,7 @@ namespace BririNia.FW {
                 }
                 cnt++;
             }
-            if (have_dublcat) {
+            if (has_t_children) {
                 List<int> mstm = new List<int>();
                 cnt = 1;
                 for (int i = elem.sled; i > 0; i = bririnia.GetElem(i).spsled) {

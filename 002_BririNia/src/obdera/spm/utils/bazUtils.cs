@@ -18,7 +18,7 @@ namespace obdera.spm.utils
         public struct ST
         {
             public int adr;
-            public int lenght;
+            public int length;
         }
 
         public static int countLettersInListOfString(List<string> list)
@@ -131,17 +131,17 @@ namespace obdera.spm.utils
             return ret;
         }
 
-        public static List<string> getStringFormBinaryByST(byte[] binary, List<ST> st_array)
+        public static List<string> getStringFromBinaryByST(byte[] binary, List<ST> st_array)
         {
             List<string> ret = new List<string>();
 
             for (int i = 0; i < st_array.Count; i++)
             {
                 int from = st_array[i].adr - 1;
-                int lenght = st_array[i].lenght;
+                int length = st_array[i].length;
 
                 if (from < 0) { from = 0; }
-                string retString = Encoding.GetEncoding(1251).GetString(binary, from, lenght);
+                string retString = Encoding.GetEncoding(1251).GetString(binary, from, length);
 
                 ret.Add(retString);
             }
@@ -158,7 +158,7 @@ namespace obdera.spm.utils
             for (int i = 0; i < count; i++)
             {
                 st = new ST();
-                st.lenght = BitConverter.ToInt32(binary, i * 8);
+                st.length = BitConverter.ToInt32(binary, i * 8);
                 st.adr = BitConverter.ToInt32(binary, i * 8 + 4);
                 ret.Add(st);
             }
@@ -184,7 +184,7 @@ namespace obdera.spm.utils
             return ret;
         }
 
-        public static bool intTObool(int value)
+        public static bool intToBool(int value)
         {
             if (value == 0) return false;
             else return true;
@@ -246,7 +246,7 @@ namespace obdera.spm.utils
             return res;
         }
 
-        public static string makeFileSystemName(string input_string, int lenght)
+        public static string makeFileSystemName(string input_string, int length)
         {
             string aaa = input_string.Trim();
             aaa = aaa.Replace('.', '@');
@@ -264,8 +264,8 @@ namespace obdera.spm.utils
             aaa = aaa.Replace('[', '@');
             aaa = aaa.Replace(']', '@');
             aaa = aaa.Replace('?', '@');
-            if (lenght >= 0 && aaa.Length > lenght)
-            { aaa = aaa.Remove(lenght); }
+            if (length >= 0 && aaa.Length > length)
+            { aaa = aaa.Remove(length); }
             return aaa;
         }
 
