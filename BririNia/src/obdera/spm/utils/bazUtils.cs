@@ -33,36 +33,22 @@ namespace obdera.spm.utils
 
         public static byte[] getBytesFromSPBRazdel(string Razdel_name, int from, int count, TSegmBase spb_base)
         {
-            int ib = 0;
-            int ns = 0;
-            int nb = 0;
-            int no = 0;
-            VBaz.baz_parrzd(spb_base, Razdel_name, out ib, out ns, out nb, out no);
-            byte[] b = new byte[count];
-            int tek;
-            tek = count / ns;
-            VBaz.baz_wybbzb(spb_base, Razdel_name, from, tek, b);
-            return b;
+            VBaz.baz_parrzd(spb_base, Razdel_name, out int unitCode, out int elementSize, out int writtenCount, out int elementCount);
+            byte[] bytes = new byte[count];
+            VBaz.baz_wybbzb(spb_base, Razdel_name, from, count / elementSize, bytes);
+            return bytes;
         }
 
         public static int getRazdelItemsCount(string Razdel_name, TSegmBase spb_base)
         {
-            int ib = 0;
-            int ns = 0;
-            int nb = 0;
-            int no = 0;
-            VBaz.baz_parrzd(spb_base, Razdel_name, out ib, out ns, out nb, out no);
-            return no;
+            VBaz.baz_parrzd(spb_base, Razdel_name, out int unitCode, out int elementSize, out int writtenCount, out int elementCount);
+            return elementCount;
         }
 
         public static int getRazdelItemSize(string Razdel_name, TSegmBase spb_base)
         {
-            int ib = 0;
-            int ns = 0;
-            int nb = 0;
-            int no = 0;
-            VBaz.baz_parrzd(spb_base, Razdel_name, out ib, out ns, out nb, out no);
-            return ns;
+            VBaz.baz_parrzd(spb_base, Razdel_name, out int unitCode, out int elementSize, out int writtenCount, out int elementCount);
+            return elementSize;
         }
 
         public static List<int> getIntFromBinary(byte[] binary)
@@ -80,11 +66,7 @@ namespace obdera.spm.utils
 
         public static byte[] getBytesFromInt(int intValue)
         {
-            byte[] res = new byte[4];
-            int resCount = 0;
-            byte[] intValueBytes = BitConverter.GetBytes(intValue);
-            resCount = copyByteArrayToByteArray(intValueBytes, res, 4, resCount);
-            return intValueBytes;
+            return BitConverter.GetBytes(intValue);
         }
 
         public static List<float> getFloatFromBinary(byte[] binary)
@@ -171,13 +153,13 @@ namespace obdera.spm.utils
         {
             List<MS> ret = new List<MS>();
             int count = binary.Length / 8;
-            MS ss;
+            MS ms;
             for (int i = 0; i < count; i++)
             {
-                ss = new MS();
-                ss.to = BitConverter.ToInt32(binary, i * 8);
-                ss.from = BitConverter.ToInt32(binary, i * 8 + 4);
-                ret.Add(ss);
+                ms = new MS();
+                ms.to = BitConverter.ToInt32(binary, i * 8);
+                ms.from = BitConverter.ToInt32(binary, i * 8 + 4);
+                ret.Add(ms);
             }
 
             ret.TrimExcess();
@@ -237,36 +219,36 @@ namespace obdera.spm.utils
         {
             byte res = 0;
             byte pos = 0;
-            byte mul_ = (byte)1;
+            byte bit = 1;
             while (pos < bits.Count)
             {
-                res += (byte)(bits.Get(pos) ? mul_ : 0);
-                pos++; mul_ = (byte)(mul_ * 2);
+                res += (byte)(bits.Get(pos) ? bit : 0);
+                pos++; bit = (byte)(bit * 2);
             }
             return res;
         }
 
         public static string makeFileSystemName(string input_string, int length)
         {
-            string aaa = input_string.Trim();
-            aaa = aaa.Replace('.', '@');
-            aaa = aaa.Replace(':', '@');
-            aaa = aaa.Replace(';', '@');
-            aaa = aaa.Replace(' ', '_');
-            aaa = aaa.Replace('"', '\'');
-            aaa = aaa.Replace('<', '@');
-            aaa = aaa.Replace('>', '@');
-            aaa = aaa.Replace('(', '@');
-            aaa = aaa.Replace(')', '@');
-            aaa = aaa.Replace('\\', '@');
-            aaa = aaa.Replace('/', '@');
-            aaa = aaa.Replace('*', '^');
-            aaa = aaa.Replace('[', '@');
-            aaa = aaa.Replace(']', '@');
-            aaa = aaa.Replace('?', '@');
-            if (length >= 0 && aaa.Length > length)
-            { aaa = aaa.Remove(length); }
-            return aaa;
+            string name = input_string.Trim();
+            name = name.Replace('.', '@');
+            name = name.Replace(':', '@');
+            name = name.Replace(';', '@');
+            name = name.Replace(' ', '_');
+            name = name.Replace('"', '\'');
+            name = name.Replace('<', '@');
+            name = name.Replace('>', '@');
+            name = name.Replace('(', '@');
+            name = name.Replace(')', '@');
+            name = name.Replace('\\', '@');
+            name = name.Replace('/', '@');
+            name = name.Replace('*', '^');
+            name = name.Replace('[', '@');
+            name = name.Replace(']', '@');
+            name = name.Replace('?', '@');
+            if (length >= 0 && name.Length > length)
+            { name = name.Remove(length); }
+            return name;
         }
 
 
