@@ -412,8 +412,8 @@ namespace BririNia
 
             for (int i = 1; i < ST_elem_id_TO_ms_ids.Count; i++)
             {
-                byte[] b_lengthST = BitConverter.GetBytes((Int32)ST_elem_id_TO_ms_ids[i].Count);
-                byte[] b_adr = BitConverter.GetBytes((Int32)(summapms));
+                byte[] b_lengthST = BitConverter.GetBytes(ST_elem_id_TO_ms_ids[i].Count);
+                byte[] b_adr = BitConverter.GetBytes(summapms);
                 summapms += ST_elem_id_TO_ms_ids[i].Count;
                 // STMS
                 nomber_b_STMS = s_utils.copyByteArrayToByteArray(b_lengthST, b_STMS, 4, nomber_b_STMS);
@@ -422,16 +422,16 @@ namespace BririNia
                 for (int j = 0; j < ST_elem_id_TO_ms_ids[i].Count; j++)
                 {
                     int ms_id = ST_elem_id_TO_ms_ids[i][j];
-                    byte[] b_ms_id = BitConverter.GetBytes((Int32)this.spm_MS[ms_id].id_to);
-                    byte[] b_ms_idf = BitConverter.GetBytes((Int32)this.spm_MS[ms_id].id_from);
+                    byte[] b_ms_id = BitConverter.GetBytes(this.spm_MS[ms_id].id_to);
+                    byte[] b_ms_idf = BitConverter.GetBytes(this.spm_MS[ms_id].id_from);
                     // MS
                     nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_id, b_MS, 4, nomber_b_MS);
                     nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_idf, b_MS, 4, nomber_b_MS);
 
 
                     int cunt_n_ms = ST_ms_id_TO_pms_ids[ms_id].Count;
-                    byte[] b_sum_n_ms = BitConverter.GetBytes((Int32)cunt_n_ms);
-                    byte[] b_sum_a_n_ms = BitConverter.GetBytes((Int32)(sumamapms));
+                    byte[] b_sum_n_ms = BitConverter.GetBytes(cunt_n_ms);
+                    byte[] b_sum_a_n_ms = BitConverter.GetBytes(sumamapms);
                     sumamapms += ST_ms_id_TO_pms_ids[ms_id].Count;
                     // STPMS
                     nomber_b_STPMS = s_utils.copyByteArrayToByteArray(b_sum_n_ms, b_STPMS, 4, nomber_b_STPMS);
@@ -442,9 +442,9 @@ namespace BririNia
                     {
                         int pms_id = ST_ms_id_TO_pms_ids[ms_id][q];
                         // TIPPMS
-                        nomber_b_TIPPMS = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes((Int32)this.spm_PMS[pms_id].type), b_TIPPMS, 4, nomber_b_TIPPMS);
+                        nomber_b_TIPPMS = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(this.spm_PMS[pms_id].type), b_TIPPMS, 4, nomber_b_TIPPMS);
                         // WWPMS
-                        nomber_b_WWPMS = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes((Int32)this.spm_PMS[pms_id].wwpms), b_WWPMS, 4, nomber_b_WWPMS);
+                        nomber_b_WWPMS = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(this.spm_PMS[pms_id].wwpms), b_WWPMS, 4, nomber_b_WWPMS);
                         // PARMS
                         nomber_b_PARMS = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(this.spm_PMS[pms_id].value), b_PARMS, 4, nomber_b_PARMS);
                     }
@@ -485,30 +485,30 @@ namespace BririNia
             for (int i = 1; i < length_ORIENT; i++)
             {
                 int int_bytes = 4;
-                byte[] b0_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][0]);
-                byte[] b1_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][1]);
-                byte[] b2_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][2]);
-                byte[] b3_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][3]);
-                byte[] b4_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][4]);
-                byte[] b5_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][5]);
-                byte[] b6_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][6]);
-                byte[] b7_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][7]);
-                byte[] b8_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][8]);
-                byte[] b9_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][9]);
-                byte[] b10_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][10]);
-                byte[] b11_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][11]);
-                byte[] b12_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][12]);
-                byte[] b13_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][13]);
-                byte[] b14_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][14]);
-                byte[] b15_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][15]);
-                byte[] b16_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][16]);
-                byte[] b17_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][17]);
-                byte[] b18_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][18]);
-                byte[] b19_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][19]);
-                byte[] b20_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][20]);
-                byte[] b21_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][21]);
-                byte[] b22_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][22]);
-                byte[] b23_ORIENT = BitConverter.GetBytes((Int32)internal_ORIENT[i][23]);
+                byte[] b0_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][0]);
+                byte[] b1_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][1]);
+                byte[] b2_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][2]);
+                byte[] b3_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][3]);
+                byte[] b4_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][4]);
+                byte[] b5_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][5]);
+                byte[] b6_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][6]);
+                byte[] b7_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][7]);
+                byte[] b8_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][8]);
+                byte[] b9_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][9]);
+                byte[] b10_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][10]);
+                byte[] b11_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][11]);
+                byte[] b12_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][12]);
+                byte[] b13_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][13]);
+                byte[] b14_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][14]);
+                byte[] b15_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][15]);
+                byte[] b16_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][16]);
+                byte[] b17_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][17]);
+                byte[] b18_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][18]);
+                byte[] b19_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][19]);
+                byte[] b20_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][20]);
+                byte[] b21_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][21]);
+                byte[] b22_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][22]);
+                byte[] b23_ORIENT = BitConverter.GetBytes(internal_ORIENT[i][23]);
                 int nomber_cell_ORIENT_1;
                 nomber_cell_ORIENT_1 = 0;
                 for (nomber_cell_ORIENT_1 = 0; nomber_cell_ORIENT_1 < b0_ORIENT.Length && nomber_cell_ORIENT_1 < int_bytes; nomber_cell_ORIENT_1++)

@@ -347,24 +347,24 @@ namespace BririNia
             List<s_utils.ST> misST_PAR = new List<s_utils.ST>();
             misST_PAR.Add(new s_utils.ST());
             misST_PAR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STPAR", 1, countByte_STPAR, SPB)));
-            this.Message("-Считали STPAR (" + countByte_STPAR.ToString() + " байт, " + ((int)(countByte_STPAR / 8)).ToString() + " элементов)", 85);
+            this.Message("-Считали STPAR (" + countByte_STPAR.ToString() + " байт, " + (countByte_STPAR / 8).ToString() + " элементов)", 85);
 
             int countByte_STPRAN = s_utils.getRazdelItemsCount("STPRAN", SPB) * 8; // по 8 байт
             List<s_utils.ST> misST_PRAN = new List<s_utils.ST>();
             misST_PRAN.Add(new s_utils.ST());
             misST_PRAN.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STPRAN", 1, countByte_STPRAN, SPB)));
-            this.Message("-Считали STPRAN (" + countByte_STPRAN.ToString() + " байт, " + ((int)(countByte_STPRAN / 8)).ToString() + " элементов)", 85);
+            this.Message("-Считали STPRAN (" + countByte_STPRAN.ToString() + " байт, " + (countByte_STPRAN / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела STIDEN
             int countByte_STIDEN = s_utils.getRazdelItemsCount("STIDEN", SPB) * 8; // по 8 байт
             List<s_utils.ST> misST_IDEN = new List<s_utils.ST>();
             misST_IDEN.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STIDEN", 1, countByte_STIDEN, SPB)));
-            this.Message("-Считали STIDEN (" + countByte_STIDEN.ToString() + " байт, " + ((int)(countByte_STIDEN / 8)).ToString() + " элементов)", 85);
+            this.Message("-Считали STIDEN (" + countByte_STIDEN.ToString() + " байт, " + (countByte_STIDEN / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела TPPAR
             int countByte_TPPAR = s_utils.getRazdelItemsCount("TPPAR", SPB) * 4; // по 4 байта
             List<int> TPPAR = new List<int>();
             TPPAR.Add(0);
             TPPAR.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("TPPAR", 1, countByte_TPPAR, SPB)));
-            this.Message("-Считали TPPAR (" + countByte_TPPAR.ToString() + " байт, " + ((int)(countByte_TPPAR / 4)).ToString() + " элементов)", 85);
+            this.Message("-Считали TPPAR (" + countByte_TPPAR.ToString() + " байт, " + (countByte_TPPAR / 4).ToString() + " элементов)", 85);
             //доступ к области памяти раздела KONPAR
             int countByte_KONPAR = s_utils.getRazdelItemsCount("KONPAR", SPB) * 1; // по 1 байту
             List<char> KONPAR = new List<char>();
@@ -375,7 +375,7 @@ namespace BririNia
             int countByte_STKMPR = s_utils.getRazdelItemsCount("STKMPR", SPB) * 8; // по 8 байт
             List<s_utils.ST> misST_KMPR = new List<s_utils.ST>();
             misST_KMPR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STKMPR", 1, countByte_STKMPR, SPB)));
-            this.Message("-Считали STKMPR (" + countByte_STKMPR.ToString() + " байт, " + ((int)(countByte_STKMPR / 8)).ToString() + " элементов)", 85);
+            this.Message("-Считали STKMPR (" + countByte_STKMPR.ToString() + " байт, " + (countByte_STKMPR / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела IDEN
             int countByte_IDEN = s_utils.getRazdelItemsCount("IDEN", SPB); // по 1 байту
             List<string> IDEN = new List<string>();
@@ -397,36 +397,36 @@ namespace BririNia
             List<float> PAR = new List<float>();
             PAR.Add(0);
             PAR.AddRange(s_utils.getFloatFromBinary(s_utils.getBytesFromSPBRazdel("PAR", 1, countByte_PAR, SPB)));
-            this.Message("-Считали PAR (" + countByte_PAR.ToString() + " байт, " + ((int)(countByte_PAR / 4)).ToString() + " элементов)", 85);
+            this.Message("-Считали PAR (" + countByte_PAR.ToString() + " байт, " + (countByte_PAR / 4).ToString() + " элементов)", 85);
             //доступ к области памяти раздела SAVPAR
             int countByte_SAVPAR = s_utils.getRazdelItemsCount("SAVPAR", SPB) * 4; // по 4 байта
             List<float> SAVPAR = new List<float>();
             SAVPAR.Add(0);
             SAVPAR.AddRange(s_utils.getFloatFromBinary(s_utils.getBytesFromSPBRazdel("SAVPAR", 1, countByte_SAVPAR, SPB)));
-            this.Message("-Считали SAVPAR (" + countByte_SAVPAR.ToString() + " байт, " + ((int)(countByte_SAVPAR / 4)).ToString() + " элементов)", 85);
+            this.Message("-Считали SAVPAR (" + countByte_SAVPAR.ToString() + " байт, " + (countByte_SAVPAR / 4).ToString() + " элементов)", 85);
             //доступ к области памяти раздела tipPAR
             int countByte_tipPAR = s_utils.getRazdelItemsCount("tipPAR", SPB) * 4; // по 4 байта
             List<int> tipPAR = new List<int>();
             tipPAR.Add(33);
             tipPAR.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("tipPAR", 1, countByte_tipPAR, SPB)));
-            this.Message("-Считали tipPAR (" + countByte_tipPAR.ToString() + " байт, " + ((int)(countByte_tipPAR / 4)).ToString() + " элементов)", 85);
+            this.Message("-Считали tipPAR (" + countByte_tipPAR.ToString() + " байт, " + (countByte_tipPAR / 4).ToString() + " элементов)", 85);
             //доступ к области памяти раздела WWPAR
             int countByte_WWPAR = s_utils.getRazdelItemsCount("WWPAR", SPB) * 4; // по 4 байта
             List<int> WWPAR = new List<int>();
             WWPAR.Add(0);
             WWPAR.AddRange(s_utils.getIntFromBinary(s_utils.getBytesFromSPBRazdel("WWPAR", 1, countByte_WWPAR, SPB)));
-            this.Message("-Считали WWPAR (" + countByte_WWPAR.ToString() + " байт, " + ((int)(countByte_WWPAR / 4)).ToString() + " элементов)", 85);
+            this.Message("-Считали WWPAR (" + countByte_WWPAR.ToString() + " байт, " + (countByte_WWPAR / 4).ToString() + " элементов)", 85);
 
             //доступ к области памяти раздела STZPAR
             int countByte_STZPAR = s_utils.getRazdelItemsCount("STZPAR", SPB) * 8; // по 8 байт
             List<s_utils.ST> misST_KM_PRS = new List<s_utils.ST>();
             misST_KM_PRS.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STZPAR", 1, countByte_STZPAR, SPB)));
-            this.Message("-Считали STZPAR (" + countByte_STZPAR.ToString() + " байт, " + ((int)(countByte_STZPAR / 8)).ToString() + " элементов)", 85);
+            this.Message("-Считали STZPAR (" + countByte_STZPAR.ToString() + " байт, " + (countByte_STZPAR / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела svSZPR
             int countByte_svSZPR = s_utils.getRazdelItemsCount("svSZPR", SPB) * 8; // по 8 байт
             List<s_utils.ST> misST_svKM_PRS = new List<s_utils.ST>();
             misST_svKM_PRS.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("svSZPR", 1, countByte_svSZPR, SPB)));
-            this.Message("-Считали svSZPR (" + countByte_svSZPR.ToString() + " байт, " + ((int)(countByte_svSZPR / 8)).ToString() + " элементов)", 85);
+            this.Message("-Считали svSZPR (" + countByte_svSZPR.ToString() + " байт, " + (countByte_svSZPR / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела ZPAR
             int countByte_ZPAR = s_utils.getRazdelItemsCount("ZPAR", SPB); // по 1 байту
             List<string> ZPAR = new List<string>();
@@ -686,25 +686,25 @@ namespace BririNia
 
             VBaz.bbb_zapbzb(SPB, "STPRAN", 1, stpranBytes, STPRAN);
             STPRAN = new byte[0];
-            this.Message("-Записали STPRAN (" + stpranBytes.ToString() + " байт, " + ((int)(stpranBytes / 8)).ToString() + " элементов)", 85);
+            this.Message("-Записали STPRAN (" + stpranBytes.ToString() + " байт, " + (stpranBytes / 8).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "KONPAR", 1, konparBytes, KONPAR);
             KONPAR = new byte[0];
-            this.Message("-Записали KONPAR (" + konparBytes.ToString() + " байт, " + ((int)(konparBytes / 1)).ToString() + " элементов)", 85);
+            this.Message("-Записали KONPAR (" + konparBytes.ToString() + " байт, " + (konparBytes / 1).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "TPPAR", 1, tpparBytes, TPPAR);
             TPPAR = new byte[0];
-            this.Message("-Записали TPPAR (" + tpparBytes.ToString() + " байт, " + ((int)(tpparBytes / 4)).ToString() + " элементов)", 85);
+            this.Message("-Записали TPPAR (" + tpparBytes.ToString() + " байт, " + (tpparBytes / 4).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "IDEN", 1, idenBytes, IDEN);
             IDEN = new byte[0];
-            this.Message("-Записали IDEN (" + idenBytes.ToString() + " байт, " + ((int)(idenBytes / 1)).ToString() + " элементов)", 85);
+            this.Message("-Записали IDEN (" + idenBytes.ToString() + " байт, " + (idenBytes / 1).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "STIDEN", 1, stidenBytes, STIDEN);
             STIDEN = new byte[0];
-            this.Message("-Записали STIDEN (" + stidenBytes.ToString() + " байт, " + ((int)(stidenBytes / 8)).ToString() + " элементов)", 85);
+            this.Message("-Записали STIDEN (" + stidenBytes.ToString() + " байт, " + (stidenBytes / 8).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "KMPR", 1, kmprBytes, KMPR);
             KMPR = new byte[0];
-            this.Message("-Записали KMPR (" + kmprBytes.ToString() + " байт, " + ((int)(kmprBytes / 1)).ToString() + " элементов)", 85);
+            this.Message("-Записали KMPR (" + kmprBytes.ToString() + " байт, " + (kmprBytes / 1).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "STKMPR", 1, stkmprBytes, STKMPR);
             STKMPR = new byte[0];
-            this.Message("-Записали STKMPR (" + stkmprBytes.ToString() + " байт, " + ((int)(stkmprBytes / 8)).ToString() + " элементов)", 85);
+            this.Message("-Записали STKMPR (" + stkmprBytes.ToString() + " байт, " + (stkmprBytes / 8).ToString() + " элементов)", 85);
 
             GC.Collect();
             #endregion
@@ -807,31 +807,31 @@ namespace BririNia
 
             VBaz.bbb_zapbzb(SPB, "STPAR", 1, stparBytes, STPAR);
             STPAR = new byte[0];
-            this.Message("-Записали STPAR (" + stparBytes.ToString() + " байт, " + ((int)(stparBytes / 8)).ToString() + " элементов)", 85);
+            this.Message("-Записали STPAR (" + stparBytes.ToString() + " байт, " + (stparBytes / 8).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "tipPAR", 1, tippBytes, tipPAR);
             tipPAR = new byte[0];
-            this.Message("-Записали tipPAR (" + tippBytes.ToString() + " байт, " + ((int)(tippBytes / 4)).ToString() + " элементов)", 85);
+            this.Message("-Записали tipPAR (" + tippBytes.ToString() + " байт, " + (tippBytes / 4).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "WWPAR", 1, wwparBytes, WWPAR);
             WWPAR = new byte[0];
-            this.Message("-Записали WWPAR (" + wwparBytes.ToString() + " байт, " + ((int)(wwparBytes / 4)).ToString() + " элементов)", 85);
+            this.Message("-Записали WWPAR (" + wwparBytes.ToString() + " байт, " + (wwparBytes / 4).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "PAR", 1, parBytes, PAR);
             PAR = new byte[0];
-            this.Message("-Записали PAR (" + parBytes.ToString() + " байт, " + ((int)(parBytes / 4)).ToString() + " элементов)", 85);
+            this.Message("-Записали PAR (" + parBytes.ToString() + " байт, " + (parBytes / 4).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "SAVPAR", 1, savparBytes, SAVPAR);
             SAVPAR = new byte[0];
-            this.Message("-Записали SAVPAR (" + savparBytes.ToString() + " байт, " + ((int)(savparBytes / 4)).ToString() + " элементов)", 85);
+            this.Message("-Записали SAVPAR (" + savparBytes.ToString() + " байт, " + (savparBytes / 4).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "ZPAR", 1, zparBytes, ZPAR);
             ZPAR = new byte[0];
-            this.Message("-Записали ZPAR (" + zparBytes.ToString() + " байт, " + ((int)(zparBytes / 1)).ToString() + " элементов)", 85);
+            this.Message("-Записали ZPAR (" + zparBytes.ToString() + " байт, " + (zparBytes / 1).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "STZPAR", 1, stzparBytes, STZPAR);
             STZPAR = new byte[0];
-            this.Message("-Записали STZPAR (" + stzparBytes.ToString() + " байт, " + ((int)(stzparBytes / 8)).ToString() + " элементов)", 85);
+            this.Message("-Записали STZPAR (" + stzparBytes.ToString() + " байт, " + (stzparBytes / 8).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "svZPAR", 1, svzparBytes, svZPAR);
             svZPAR = new byte[0];
-            this.Message("-Записали svZPAR (" + svzparBytes.ToString() + " байт, " + ((int)(svzparBytes / 1)).ToString() + " элементов)", 85);
+            this.Message("-Записали svZPAR (" + svzparBytes.ToString() + " байт, " + (svzparBytes / 1).ToString() + " элементов)", 85);
             VBaz.bbb_zapbzb(SPB, "svSZPR", 1, svstzparBytes, svSZPR);
             svSZPR = new byte[0];
-            this.Message("-Записали svSZPR (" + svstzparBytes.ToString() + " байт, " + ((int)(svstzparBytes / 8)).ToString() + " элементов)", 85);
+            this.Message("-Записали svSZPR (" + svstzparBytes.ToString() + " байт, " + (svstzparBytes / 8).ToString() + " элементов)", 85);
 
             }
             finally
