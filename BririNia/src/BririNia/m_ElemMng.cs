@@ -1431,21 +1431,21 @@ namespace BririNia
             int nomstm_size = getRazdelItemSize("NOMSTM", sf);
             int kwel_size = getRazdelItemSize("KWEL", sf);
 
-            int exemplar_count = spm_objects_common.Count - 1;
+            int analog_count = spm_objects_common.Count - 1;
 
-            byte[] ADAN_temp = new byte[exemplar_count * adan_size];
+            byte[] ADAN_temp = new byte[analog_count * adan_size];
             int ADAN_temp_pos = 0;
 
-            byte[] SPEC_temp = new byte[exemplar_count * spec_size];
+            byte[] SPEC_temp = new byte[analog_count * spec_size];
             int SPEC_temp_pos = 0;
 
-            byte[] kolAN_temp = new byte[exemplar_count * kolAN_size];
+            byte[] kolAN_temp = new byte[analog_count * kolAN_size];
             int kolAN_temp_pos = 0;
 
-            byte[] NOMSTM_temp = new byte[exemplar_count * nomstm_size];
+            byte[] NOMSTM_temp = new byte[analog_count * nomstm_size];
             int NOMSTM_temp_pos = 0;
 
-            byte[] KWEL_temp = new byte[exemplar_count * kwel_size];
+            byte[] KWEL_temp = new byte[analog_count * kwel_size];
             int KWEL_temp_pos = 0;
             for (int i = 1; i < spm_objects_common.Count; i++)
             {

@@ -83,10 +83,10 @@ namespace BririNia
         public Dictionary<int, string> GetDictKontLocalIDtoKontMetka(List<int> konturs_id)
         {
             Dictionary<int, string> ret = new Dictionary<int, string>();
-            List<i_Kontur> spm_konturs = GetKonturs(konturs_id);
-            for (int i = 0; i < spm_konturs.Count; i++)
+            List<i_Kontur> konturs = GetKonturs(konturs_id);
+            for (int i = 0; i < konturs.Count; i++)
             {
-                ret.Add(i+1, spm_konturs[i].metka);
+                ret.Add(i+1, konturs[i].metka);
             }
             return ret;
         }
@@ -94,10 +94,10 @@ namespace BririNia
         public Dictionary<string, int> GetDictKontMetkatoKontLocalID(List<int> konturs_id)
         {
             Dictionary<string, int> ret = new Dictionary<string, int>();
-            List<i_Kontur> spm_konturs = GetKonturs(konturs_id);
-            for (int i = 0; i < spm_konturs.Count; i++)
+            List<i_Kontur> konturs = GetKonturs(konturs_id);
+            for (int i = 0; i < konturs.Count; i++)
             {
-                ret.Add(spm_konturs[i].metka, i+1);
+                ret.Add(konturs[i].metka, i+1);
             }
             return ret;
         }
@@ -132,7 +132,7 @@ namespace BririNia
 
         private void _AddKontur(int ElemID, string metka, string name, string group_name, bool value, bool value_sav, bool value_svk)
         {
-            int grconID = AddOrGetGrkonID(group_name);
+            int grkonID = AddOrGetGrkonID(group_name);
 
             //Добавляем контур
                 //Сначала проверяем
@@ -143,7 +143,7 @@ namespace BririNia
                 if (add_kontur != 0)
                 {
                     //Добавляем
-                    c_Kontur kont = new c_Kontur (grconID);
+                    c_Kontur kont = new c_Kontur (grkonID);
                         kont.metka = metka;
                         kont.name = name;
                         kont.value_kontur = value;
@@ -255,10 +255,10 @@ namespace BririNia
             konturNames.Add("");
 
             //Счетчик адреса в массиве NAMKON
-            int STNKON_bytesSizePointer = 1;
+            int NAMKON_adr = 1;
             //Он в файме имеет 1-индекс
 
-            int STNKON_bytesAddressPointer = 1;
+            int kontur_adr = 1;
 
             //Номера контуров в файле (в порядке записи ниже): по ним при чтении идут указатели WWKON
             int[] kontur_nom_in_file = new int[konsz];
@@ -274,8 +274,8 @@ namespace BririNia
                 byte[] STKON_n = BitConverter.GetBytes(ST_exemplar_elem_id_TO_properties_ids[i].Count);
                 //Адрес  контуров для данного элемента((пропущено)в массиве  и+1 с 0-индксированием потом окажется)
 
-                byte[] STKON_adr = BitConverter.GetBytes(STNKON_bytesAddressPointer);
-                STNKON_bytesAddressPointer = STNKON_bytesAddressPointer + ST_exemplar_elem_id_TO_properties_ids[i].Count;
+                byte[] STKON_adr = BitConverter.GetBytes(kontur_adr);
+                kontur_adr = kontur_adr + ST_exemplar_elem_id_TO_properties_ids[i].Count;
 
                 //Запись в массив STKON
                 STKON_bytesPointer = s_utils.copyByteArrayToByteArray(STKON_n, STKON_bytes, 4, STKON_bytesPointer);
@@ -349,8 +349,8 @@ namespace BririNia
                         //В память
                         tmp_NAMKON = System.Text.Encoding.GetEncoding(1251).GetBytes(spm_konturs[kontur_id].name);
                         tmp_STNKON_Size = BitConverter.GetBytes(spm_konturs[kontur_id].name.Length);
-                        tmp_STNKON_Address = BitConverter.GetBytes(STNKON_bytesSizePointer);
-                        STNKON_bytesSizePointer = STNKON_bytesSizePointer + spm_konturs[kontur_id].name.Length;
+                        tmp_STNKON_Address = BitConverter.GetBytes(NAMKON_adr);
+                        NAMKON_adr = NAMKON_adr + spm_konturs[kontur_id].name.Length;
 
                     }
                     //В файл
@@ -598,13 +598,13 @@ namespace BririNia
             //Создаем контуры в памяти
             for (int i = 1; i < KONTUR.Count; i++)
             {
-                string kon_name = "";
+                string grkon_name = "";
                 if (i < GRKON.Count && GRKON[i] < GRKNAM.Count)
-                    kon_name = GRKNAM[GRKON[i]];
+                    grkon_name = GRKNAM[GRKON[i]];
                 else Message("Ошибки обработки GRKON", 50);
 
 
-                c_Kontur kont = new c_Kontur(AddOrGetGrkonID(kon_name));
+                c_Kontur kont = new c_Kontur(AddOrGetGrkonID(grkon_name));
 
                 kont.id = i;
                 kont.metka = METKON[i];

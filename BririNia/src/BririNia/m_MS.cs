@@ -179,20 +179,20 @@ namespace BririNia
         /// <returns>идентификатор связи в матрице связей</returns>
         public int AddMS(int exemplar_elem_id, int id_from, int id_to)
         {
-            int maxms = spm_MS.Count;
+            int new_ms_id = spm_MS.Count;
             spm_MS.Add(new c_MS(id_from, id_to));
             ST_ms_id_TO_pms_ids.Add(new List<int>());
 
             if(this.eNeededSetMSIDToElemByExemplar != null)
             {
-                this.eNeededSetMSIDToElemByExemplar(exemplar_elem_id, maxms);
+                this.eNeededSetMSIDToElemByExemplar(exemplar_elem_id, new_ms_id);
             }
             else
             {
                 Message("Не назначена реализация события eNeededSetMSIDToElemByExemplar", 9);
             }
 
-            return maxms;
+            return new_ms_id;
         }
 
 
@@ -406,15 +406,15 @@ namespace BririNia
 
 
             // расчет положений для последующих записей
-            int summapms = 1;
+            int stms_adr = 1;
 
-            int sumamapms = 1;
+            int stpms_adr = 1;
 
             for (int i = 1; i < ST_elem_id_TO_ms_ids.Count; i++)
             {
                 byte[] b_lengthST = BitConverter.GetBytes(ST_elem_id_TO_ms_ids[i].Count);
-                byte[] b_adr = BitConverter.GetBytes(summapms);
-                summapms += ST_elem_id_TO_ms_ids[i].Count;
+                byte[] b_adr = BitConverter.GetBytes(stms_adr);
+                stms_adr += ST_elem_id_TO_ms_ids[i].Count;
                 // STMS
                 nomber_b_STMS = s_utils.copyByteArrayToByteArray(b_lengthST, b_STMS, 4, nomber_b_STMS);
                 nomber_b_STMS = s_utils.copyByteArrayToByteArray(b_adr, b_STMS, 4, nomber_b_STMS);
@@ -429,10 +429,10 @@ namespace BririNia
                     nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_idf, b_MS, 4, nomber_b_MS);
 
 
-                    int cunt_n_ms = ST_ms_id_TO_pms_ids[ms_id].Count;
-                    byte[] b_sum_n_ms = BitConverter.GetBytes(cunt_n_ms);
-                    byte[] b_sum_a_n_ms = BitConverter.GetBytes(sumamapms);
-                    sumamapms += ST_ms_id_TO_pms_ids[ms_id].Count;
+                    int pms_count = ST_ms_id_TO_pms_ids[ms_id].Count;
+                    byte[] b_sum_n_ms = BitConverter.GetBytes(pms_count);
+                    byte[] b_sum_a_n_ms = BitConverter.GetBytes(stpms_adr);
+                    stpms_adr += ST_ms_id_TO_pms_ids[ms_id].Count;
                     // STPMS
                     nomber_b_STPMS = s_utils.copyByteArrayToByteArray(b_sum_n_ms, b_STPMS, 4, nomber_b_STPMS);
                     nomber_b_STPMS = s_utils.copyByteArrayToByteArray(b_sum_a_n_ms, b_STPMS, 4, nomber_b_STPMS);

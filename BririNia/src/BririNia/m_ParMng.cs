@@ -81,10 +81,10 @@ namespace BririNia
         {
             if (this.eNeededCheckParNameInElement != null)
             {
-                int check_name = this.eNeededCheckParNameInElement(elem_id, p_name);
-                if (check_name > 0)
+                int existing_par_id = this.eNeededCheckParNameInElement(elem_id, p_name);
+                if (existing_par_id > 0)
                 {
-                    i_Parameter elem_par = this.GetPar(check_name);
+                    i_Parameter elem_par = this.GetPar(existing_par_id);
                     elem_par.type = p_type;
                     if (p_type == 4)
                     {
@@ -105,7 +105,7 @@ namespace BririNia
                     elem_par.linkID = p_wwpar;
                     elem_par.control = p_control;
                     elem_par.comment = p_comment;
-                    return check_name;
+                    return existing_par_id;
                 }
             }
 
@@ -419,30 +419,30 @@ namespace BririNia
 
             //доступ к области памяти раздела STZPAR
             int countByte_STZPAR = s_utils.getRazdelItemsCount("STZPAR", SPB) * 8; // по 8 байт
-            List<s_utils.ST> misST_KM_PRS = new List<s_utils.ST>();
-            misST_KM_PRS.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STZPAR", 1, countByte_STZPAR, SPB)));
+            List<s_utils.ST> misST_ZPAR = new List<s_utils.ST>();
+            misST_ZPAR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("STZPAR", 1, countByte_STZPAR, SPB)));
             this.Message("-Считали STZPAR (" + countByte_STZPAR.ToString() + " байт, " + (countByte_STZPAR / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела svSZPR
             int countByte_svSZPR = s_utils.getRazdelItemsCount("svSZPR", SPB) * 8; // по 8 байт
-            List<s_utils.ST> misST_svKM_PRS = new List<s_utils.ST>();
-            misST_svKM_PRS.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("svSZPR", 1, countByte_svSZPR, SPB)));
+            List<s_utils.ST> misST_svZPAR = new List<s_utils.ST>();
+            misST_svZPAR.AddRange(s_utils.getSTFromBinary(s_utils.getBytesFromSPBRazdel("svSZPR", 1, countByte_svSZPR, SPB)));
             this.Message("-Считали svSZPR (" + countByte_svSZPR.ToString() + " байт, " + (countByte_svSZPR / 8).ToString() + " элементов)", 85);
             //доступ к области памяти раздела ZPAR
             int countByte_ZPAR = s_utils.getRazdelItemsCount("ZPAR", SPB); // по 1 байту
             List<string> ZPAR = new List<string>();
             ZPAR.Add("");
-            ZPAR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("ZPAR", 1, countByte_ZPAR, SPB), misST_KM_PRS));
+            ZPAR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("ZPAR", 1, countByte_ZPAR, SPB), misST_ZPAR));
             this.Message("-Считали ZPAR (" + countByte_ZPAR.ToString() + " байт, " + (countByte_ZPAR).ToString() + " элементов)", 85);
-            misST_KM_PRS.Clear();
-            misST_KM_PRS.TrimExcess();
+            misST_ZPAR.Clear();
+            misST_ZPAR.TrimExcess();
             //доступ к области памяти раздела svZPAR
             int countByte_svZPAR = s_utils.getRazdelItemsCount("svZPAR", SPB);// по 1 байту
             List<string> svZPAR = new List<string>();
             svZPAR.Add("");
-            svZPAR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("svZPAR", 1, countByte_svZPAR, SPB), misST_svKM_PRS));
+            svZPAR.AddRange(s_utils.getStringFromBinaryByST(s_utils.getBytesFromSPBRazdel("svZPAR", 1, countByte_svZPAR, SPB), misST_svZPAR));
             this.Message("-Считали svZPAR (" + countByte_svZPAR.ToString() + " байт, " + (countByte_svZPAR).ToString() + " элементов)", 85);
-            misST_svKM_PRS.Clear();
-            misST_svKM_PRS.TrimExcess();
+            misST_svZPAR.Clear();
+            misST_svZPAR.TrimExcess();
             //закрытие раздела бинарного файла
             VBaz.baz_wykbz(SPB);
             GC.Collect();
@@ -501,50 +501,49 @@ namespace BririNia
                     this.Message("!!! Хьюстон, у нас проблемы !!!", 3);
                 }
 
-                int ext_par_count_i = 1;
+                int first_par_iden_id = 1;
                 if (hash_nra_adr_TO_par_iden.ContainsKey(misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].adr))
                 {
-                    ext_par_count_i = hash_nra_adr_TO_par_iden[misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].adr];
+                    first_par_iden_id = hash_nra_adr_TO_par_iden[misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].adr];
                 }
 
                 int adr_PAR = misST_PAR[row].adr;
                 int len = misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].length;
                 for (int col = 0; col < len; col++)
                 {
-                    int ext_par_type_i = ext_par_count_i + col;
-                    int hst_par_i = adr_PAR + col;
+                    int par_iden_id = first_par_iden_id + col;
+                    int spb_par_i = adr_PAR + col;
 
                     // берем тип параметра из описания аналога
                     int par_type = TPPAR[misST_PRAN[nra_adr_TO_ST_analog_elem_id[row]].adr + col];
 
                     // заполняю коллекцию
-                    int new_par_value_id = ext_par_type_i;
-                    c_Parameter_value value = new c_Parameter_value(new_par_value_id);
+                    c_Parameter_value value = new c_Parameter_value(par_iden_id);
                     value.type = par_type;
-                    value.id_wwpar = WWPAR[hst_par_i];
+                    value.id_wwpar = WWPAR[spb_par_i];
                     if (par_type == 4)
                     {
-                        value.value_t = ZPAR[hst_par_i];
-                        value.value_t_sav = svZPAR[hst_par_i];
+                        value.value_t = ZPAR[spb_par_i];
+                        value.value_t_sav = svZPAR[spb_par_i];
                     }
                     else
                     {
-                        value.value_f = PAR[hst_par_i];
-                        value.value_f_sav = SAVPAR[hst_par_i];
+                        value.value_f = PAR[spb_par_i];
+                        value.value_f_sav = SAVPAR[spb_par_i];
                     }
                     int new_par_value_state_id = this.spm_parameters_values.Count;
                     this.spm_parameters_values.Add(value);
 
-                    if (!hash_saved_elem_par_value_id_TO_par_values_id.ContainsKey(hst_par_i))
+                    if (!hash_saved_elem_par_value_id_TO_par_values_id.ContainsKey(spb_par_i))
                     {
-                        hash_saved_elem_par_value_id_TO_par_values_id.Add(hst_par_i, new_par_value_state_id);
+                        hash_saved_elem_par_value_id_TO_par_values_id.Add(spb_par_i, new_par_value_state_id);
                     }
                     else
                     {
                         this.Message("!!! Хьюстон, у нас опять проблемы (что-то с картой хороших WWPAR) !!!", 3);
                     }
 
-                    this.eNeededSetParamIDsToElem(row, new_par_value_id, new_par_value_state_id);
+                    this.eNeededSetParamIDsToElem(row, par_iden_id, new_par_value_state_id);
                 }
             }
             this.Message("--Сформировали параметры (" + this.spm_parameters_iden.Count.ToString() + " идентификаторов, " + this.spm_parameters_values.Count.ToString() + " значений)", 85);
@@ -618,15 +617,15 @@ namespace BririNia
             byte[] STIDEN = new byte[(countParIden) * 8];
             int stidenBytes = 0;
 
-            List<string> zpar = new List<string>();
+            List<string> kmpr = new List<string>();
             for (int i = 1; i < countParIden; i++)
             {
-                zpar.Add(this.spm_parameters_iden[i].comment);
+                kmpr.Add(this.spm_parameters_iden[i].comment);
             }
-            byte[] KMPR = new byte[s_utils.countLettersInListOfString(zpar)];
+            byte[] KMPR = new byte[s_utils.countLettersInListOfString(kmpr)];
             int kmprBytes = 0;
-            zpar.Clear();
-            zpar.TrimExcess();
+            kmpr.Clear();
+            kmpr.TrimExcess();
 
             byte[] STKMPR = new byte[(countParIden) * 8];
             int stkmprBytes = 0;
@@ -637,10 +636,10 @@ namespace BririNia
             for (int i = 1; i < ST_analog_elem_id_TO_par_idens.Count; i++)
             {
                 //Сохранение СIO херни 
-                byte[] bufCoun = BitConverter.GetBytes(ST_analog_elem_id_TO_par_idens[i].Count);
+                byte[] bufCount = BitConverter.GetBytes(ST_analog_elem_id_TO_par_idens[i].Count);
                 byte[] bufAdr = BitConverter.GetBytes(nradr);
                 nradr += ST_analog_elem_id_TO_par_idens[i].Count;
-                stpranBytes = s_utils.copyByteArrayToByteArray(bufCoun, STPRAN, 4, stpranBytes);
+                stpranBytes = s_utils.copyByteArrayToByteArray(bufCount, STPRAN, 4, stpranBytes);
                 stpranBytes = s_utils.copyByteArrayToByteArray(bufAdr, STPRAN, 4, stpranBytes);
 
                 for (int row = 0; row < ST_analog_elem_id_TO_par_idens[i].Count; row++)
@@ -649,13 +648,13 @@ namespace BririNia
                     int par_i = ST_analog_elem_id_TO_par_idens[i][row];
 
                     // проставляем признак контрольного параметра
-                    string pari_controlVozt = " ";
+                    string konpar_flag = " ";
                     if (this.spm_parameters_iden[par_i].control)
                     {
-                        pari_controlVozt = "+";
+                        konpar_flag = "+";
                     }
 
-                    konparBytes = s_utils.copyByteArrayToByteArray(Encoding.GetEncoding(1251).GetBytes(pari_controlVozt), KONPAR, 1, konparBytes);
+                    konparBytes = s_utils.copyByteArrayToByteArray(Encoding.GetEncoding(1251).GetBytes(konpar_flag), KONPAR, 1, konparBytes);
                     tpparBytes = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(this.spm_parameters_iden[par_i].type), TPPAR, 4, tpparBytes);
 
                     byte[] bufIDEN = Encoding.GetEncoding(1251).GetBytes(this.spm_parameters_iden[par_i].name);
@@ -713,25 +712,25 @@ namespace BririNia
             //Раздел PAR TV=4 Значения долговременных параметров
             //Раздел SAVPAR TV=4 Значения долговременных параметров в базе на одном из временных интервалов
 
-            int countAresPar = this.spm_parameters_values.Count;
+            int countParValues = this.spm_parameters_values.Count;
 
-            byte[] PAR = new byte[countAresPar * 4];
+            byte[] PAR = new byte[countParValues * 4];
             int parBytes = 0;
 
-            byte[] SAVPAR = new byte[countAresPar * 4];
+            byte[] SAVPAR = new byte[countParValues * 4];
             int savparBytes = 0;
 
-            byte[] tipPAR = new byte[countAresPar * 4];
+            byte[] tipPAR = new byte[countParValues * 4];
             int tippBytes = 0;
 
-            byte[] WWPAR = new byte[countAresPar * 4];
+            byte[] WWPAR = new byte[countParValues * 4];
             int wwparBytes = 0;
 
             byte[] STPAR = new byte[ST_exemplar_elem_id_TO_par_values.Count * 8];
             int stparBytes = 0;
 
             List<string> sZPAR = new List<string>();
-            for (int i = 1; i < countAresPar; i++)
+            for (int i = 1; i < countParValues; i++)
             {
                 sZPAR.Add(this.spm_parameters_values[i].value_t);
             }
@@ -740,11 +739,11 @@ namespace BririNia
             sZPAR.Clear();
             sZPAR.TrimExcess();
 
-            byte[] STZPAR = new byte[countAresPar * 8];
+            byte[] STZPAR = new byte[countParValues * 8];
             int stzparBytes = 0;
 
             List<string> svZPR = new List<string>();
-            for (int i = 1; i < countAresPar; i++)
+            for (int i = 1; i < countParValues; i++)
             {
                 svZPR.Add(this.spm_parameters_values[i].value_t_sav);
             }
@@ -753,7 +752,7 @@ namespace BririNia
             svZPR.Clear();
             svZPR.TrimExcess();
 
-            byte[] svSZPR = new byte[countAresPar * 8];
+            byte[] svSZPR = new byte[countParValues * 8];
             int svstzparBytes = 0;
 
             int adrZPAR = 1;
@@ -763,16 +762,16 @@ namespace BririNia
             for (int i = 1; i < ST_exemplar_elem_id_TO_par_values.Count; i++)
             {
                 //Сохранение СIO херни 
-                byte[] bufCoun = BitConverter.GetBytes(ST_exemplar_elem_id_TO_par_values[i].Count);
+                byte[] bufCount = BitConverter.GetBytes(ST_exemplar_elem_id_TO_par_values[i].Count);
                 byte[] bufAdr = BitConverter.GetBytes(nradrZPAR);
                 nradrZPAR += ST_exemplar_elem_id_TO_par_values[i].Count;
-                stparBytes = s_utils.copyByteArrayToByteArray(bufCoun, STPAR, 4, stparBytes);
+                stparBytes = s_utils.copyByteArrayToByteArray(bufCount, STPAR, 4, stparBytes);
                 stparBytes = s_utils.copyByteArrayToByteArray(bufAdr, STPAR, 4, stparBytes);
 
-                for (int nra_ramz__j = 0; nra_ramz__j < ST_exemplar_elem_id_TO_par_values[i].Count; nra_ramz__j++)
+                for (int j = 0; j < ST_exemplar_elem_id_TO_par_values[i].Count; j++)
                 {
                     int new_par_value_state_id =
-                        ST_exemplar_elem_id_TO_par_values[i][nra_ramz__j];
+                        ST_exemplar_elem_id_TO_par_values[i][j];
 
                     parBytes = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(this.spm_parameters_values[new_par_value_state_id].value_f), PAR, 4, parBytes);
                     savparBytes = s_utils.copyByteArrayToByteArray(BitConverter.GetBytes(this.spm_parameters_values[new_par_value_state_id].value_f_sav), SAVPAR, 4, savparBytes);

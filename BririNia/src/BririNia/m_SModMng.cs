@@ -150,7 +150,7 @@ namespace BririNia
 		private int _CreateSMod(string smod_type_name)
 		{
 			int tsep_start_ad = 0;
-			int new_elem_id;
+			int new_smod_id;
 			OPSTRM new_smod;
 
 			for (int i = 0; i < spm_opstrm.Count; i++)
@@ -165,7 +165,7 @@ namespace BririNia
 				tsep_start_ad = 1;
 			}
 
-			new_elem_id = spm_opstrm.Count;
+			new_smod_id = spm_opstrm.Count;
 
 			new_smod = new OPSTRM();
 			new_smod.adgras = 0;
@@ -182,19 +182,19 @@ namespace BririNia
 			new_smod.tpsmod = smod_type_name;
 			spm_opstrm.Add(new_smod);
 
-			smod_matr_graf.Add(new_elem_id, new Dictionary<string, List<string> >() );
-			smod_matr_prop.Add(new_elem_id, new Dictionary<string, List<string> > () );
-			justSMod_matr_prop.Add(new_elem_id, new Dictionary<string, List<string> > () );
-			justNotSMod_matr_prop.Add(new_elem_id, new Dictionary<string, List<string> > () );
+			smod_matr_graf.Add(new_smod_id, new Dictionary<string, List<string> >() );
+			smod_matr_prop.Add(new_smod_id, new Dictionary<string, List<string> > () );
+			justSMod_matr_prop.Add(new_smod_id, new Dictionary<string, List<string> > () );
+			justNotSMod_matr_prop.Add(new_smod_id, new Dictionary<string, List<string> > () );
 			
-			smod_para.Add(new_elem_id, new List<int>() );
-			smod_tsep.Add(new_elem_id, new List<int>() );
+			smod_para.Add(new_smod_id, new List<int>() );
+			smod_tsep.Add(new_smod_id, new List<int>() );
 
 			deleted.Add(false);
 			modified.Add(false);
 			added.Add(true);
 
-			return new_elem_id;
+			return new_smod_id;
 		}
 
 		/// <summary> 
@@ -570,34 +570,34 @@ namespace BririNia
 				tmp_str.dlgras = 		System.BitConverter.ToInt32(transf_data, (i*opstrm_size) + 52);
 				tmp_str.adgras = 		System.BitConverter.ToInt32(transf_data, (i*opstrm_size) + 56);
 
-				int new_elem_id = spm_opstrm.Count;
+				int new_smod_id = spm_opstrm.Count;
 
 				spm_opstrm.Add(tmp_str);
 
 				// Добавляем в словари почоловично
-				if (! smod_tsep.ContainsKey(new_elem_id))
+				if (! smod_tsep.ContainsKey(new_smod_id))
 				{
-					smod_tsep.Add(new_elem_id, new List<int>());
+					smod_tsep.Add(new_smod_id, new List<int>());
 				}
-				if (! smod_para.ContainsKey(new_elem_id))
+				if (! smod_para.ContainsKey(new_smod_id))
 				{
-					smod_para.Add(new_elem_id, new List<int>());
+					smod_para.Add(new_smod_id, new List<int>());
 				}
-				if (! smod_matr_prop.ContainsKey(new_elem_id))
+				if (! smod_matr_prop.ContainsKey(new_smod_id))
 				{
-					smod_matr_prop.Add(new_elem_id, new Dictionary<string, List<string>>());
+					smod_matr_prop.Add(new_smod_id, new Dictionary<string, List<string>>());
 				}
-				if (! justSMod_matr_prop.ContainsKey(new_elem_id))
+				if (! justSMod_matr_prop.ContainsKey(new_smod_id))
 				{
-					justSMod_matr_prop.Add(new_elem_id, new Dictionary<string, List<string>>());
+					justSMod_matr_prop.Add(new_smod_id, new Dictionary<string, List<string>>());
 				}
-				if (! justNotSMod_matr_prop.ContainsKey(new_elem_id))
+				if (! justNotSMod_matr_prop.ContainsKey(new_smod_id))
 				{
-					justNotSMod_matr_prop.Add(new_elem_id, new Dictionary<string, List<string>>());
+					justNotSMod_matr_prop.Add(new_smod_id, new Dictionary<string, List<string>>());
 				}
-				if (! smod_matr_graf.ContainsKey(new_elem_id))
+				if (! smod_matr_graf.ContainsKey(new_smod_id))
 				{
-					smod_matr_graf.Add(new_elem_id, new Dictionary<string, List<string>>());
+					smod_matr_graf.Add(new_smod_id, new Dictionary<string, List<string>>());
 				}
 				added.Add(false);
 				deleted.Add(false);
@@ -770,10 +770,10 @@ namespace BririNia
 				return res;
 			}
 
-			int bytes_in_row = matr_ints[0];
+			int ints_in_row = matr_ints[0];
 			int elem_num = matr_ints[1];
 			int current_row = 2;
-			if (bytes_in_row < 0 || elem_num < 0 || (long)bytes_in_row * elem_num > matr_ints.Count - 2)
+			if (ints_in_row < 0 || elem_num < 0 || (long)ints_in_row * elem_num > matr_ints.Count - 2)
 			{
 				Message("Размер матрицы свойств не соответствует данным", 50);
 				return res;
@@ -783,7 +783,7 @@ namespace BririNia
 				List<string> line = new List<string>();
 				int element_id = 1;
 				// Сначала проходимся по всем ячейкам в строке
-				for (int j = 0; j < bytes_in_row; j++)
+				for (int j = 0; j < ints_in_row; j++)
 				{
 					BitArray bits;
 					try
@@ -869,7 +869,7 @@ namespace BririNia
 			string[] constr_metki_KONT= new string[DictMetkaToKontIDs.Count];
 			DictMetkaToKontIDs.Keys.CopyTo(constr_metki_KONT, 0);
 
-			int bytes_in_row = 1;
+			int ints_in_row = 1;
 			int bit_counter = 0;
 			// Каждая строка
 			for (int j = 0; j < constr_metki_KONT.Length; j++)
@@ -878,7 +878,7 @@ namespace BririNia
 				if (bit_counter >= 32)
 				{
 					// Нужно больше одного int на строку
-					bytes_in_row += 1;
+					ints_in_row += 1;
 					// Текущий бит -- первый в новом int, сейчас добавляем к bit_counter +1
 					bit_counter = 0;
 				}
@@ -886,7 +886,7 @@ namespace BririNia
 			}
 			// Количество строк
 			int element_count = constr_metki_element.Length;
-			res.Add(bytes_in_row);
+			res.Add(ints_in_row);
 			res.Add(element_count);
 
 			// Формируем каждую строку матрицы
@@ -934,9 +934,9 @@ namespace BririNia
 					partial_bit_list = new List<bool>();
 
 					// Нормализация матрицы: все строки в матрице должны иметь одинаковую длину
-					if (row.Count < bytes_in_row * 4)
+					if (row.Count < ints_in_row * 4)
 					{
-						for (int j = row.Count; j < (bytes_in_row * 4); j++)
+						for (int j = row.Count; j < (ints_in_row * 4); j++)
 						{
 							row.Add(0);
 						}
@@ -945,7 +945,7 @@ namespace BririNia
 				else
 				{
 					// Нет записи в словаре
-					for (int j = 0; j < bytes_in_row * 4; j++)
+					for (int j = 0; j < ints_in_row * 4; j++)
 					{
 						row.Add(0);
 					}
@@ -953,7 +953,7 @@ namespace BririNia
 
 				// Добавляем строку в матрицу банка данных
 				byte[] tmp_row = row.ToArray();
-				for (int j = 0; j < bytes_in_row; j++)
+				for (int j = 0; j < ints_in_row; j++)
 				{
 					// Создаём int из 4 байт -- [1] [2] [3] [4]
 					res.Add(System.BitConverter.ToInt32(tmp_row, j*4));
@@ -996,10 +996,10 @@ namespace BririNia
 				return res;
 			}
 
-			int bytes_in_row = matr_ints[0];
+			int ints_in_row = matr_ints[0];
 			int elem_num = matr_ints[1];
 			int current_row = 2;
-			if (bytes_in_row < 0 || elem_num < 0 || (long)bytes_in_row * elem_num > matr_ints.Count - 2)
+			if (ints_in_row < 0 || elem_num < 0 || (long)ints_in_row * elem_num > matr_ints.Count - 2)
 			{
 				Message("Размер матрицы графа не соответствует данным", 50);
 				return res;
@@ -1010,7 +1010,7 @@ namespace BririNia
 			{
 				List<string> line = new List<string>();
 				int element_id = 1;
-				for (int j = 0; j < bytes_in_row; j++)
+				for (int j = 0; j < ints_in_row; j++)
 				{
 					BitArray bits = new BitArray(matr_ints.GetRange(current_row, 1).ToArray());
 					for(int k = 0; k < bits.Count; k++)
@@ -1084,7 +1084,7 @@ namespace BririNia
 			string[] constr_metki_element= new string[DictMetkaToElemIDs.Count];
 			DictMetkaToElemIDs.Keys.CopyTo(constr_metki_element, 0);
 
-			int bytes_in_row = 1;
+			int ints_in_row = 1;
 			int bit_counter = 0;
 			// Каждая строка
 			for (int j = 0; j < constr_metki_element.Length; j++)
@@ -1093,7 +1093,7 @@ namespace BririNia
 				if (bit_counter >= 32)
 				{
 					// Нужно больше одного int на строку
-					bytes_in_row += 1;
+					ints_in_row += 1;
 					// Текущий бит -- первый в новом int, сейчас добавляем к bit_counter +1
 					bit_counter = 0;
 				}
@@ -1101,7 +1101,7 @@ namespace BririNia
 			}
 			// Количество строк
 			int element_count = constr_metki_element.Length;
-			res.Add(bytes_in_row);
+			res.Add(ints_in_row);
 			res.Add(element_count);
 			
 			// Формируем каждую строку матрицы
@@ -1136,9 +1136,9 @@ namespace BririNia
 					}
 				}
 				// Нормализация матрицы: все строки в матрице должны иметь одинаковую длину
-				if (row.Count < bytes_in_row * 4)
+				if (row.Count < ints_in_row * 4)
 				{
-					for (int j = row.Count; j < (bytes_in_row * 4); j++)
+					for (int j = row.Count; j < (ints_in_row * 4); j++)
 					{
 						row.Add(0);
 					}
@@ -1146,7 +1146,7 @@ namespace BririNia
 
 				// Добавляем строку в матрицу банка данных
 				byte[] tmp_row = row.ToArray();
-				for (int j = 0; j < bytes_in_row; j++)
+				for (int j = 0; j < ints_in_row; j++)
 				{
 					// Создаём int из 4 байт -- [1] [2] [3] [4]
 					res.Add(System.BitConverter.ToInt32(tmp_row, j*4));
