@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using BririNia;
 using BririNia.FW;
+using obdera.spm.db;
 
 namespace BririNiaExample
 {
@@ -43,7 +44,7 @@ namespace BririNiaExample
             plate.addPar("t", "12.5", 1, "толщина", -1, false, true);
             plate.addFor("t=2*5");
             int ms_id = model.GetElem(1).addMS(new_id, model.GetElem(1, 1).id);
-            model.m_MS.GetMS(ms_id).addPMS(1, 0, 25f);
+            model.m_MS.GetMS(ms_id).addPMS((int)spmMSaction.shiftX, 0, 25f);
             Console.WriteLine("--- Добавили элемент N1 (параметр t, формула t=2*5, связь с " + model.GetElem(1, 1).metka + ")");
 
             // Запись идет в разделы существующего файла, поэтому сохраняем в его копию
