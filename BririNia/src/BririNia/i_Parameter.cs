@@ -46,8 +46,7 @@ namespace BririNia
             }
             set
             {
-                float temp = 1234.567f;
-                temp = ParseManager.ParseFloat(temp, value);
+                float temp = ParseManager.ParseFloat(1234.567f, value);
                 if (added == false && (_parameter_iden[_par_iden_id].type == 4 ? _parameter_value[_par_id].value_t != value.Trim() : _parameter_value[_par_id].value_f != temp)) modified = true;
                 
                 if (_parameter_iden[_par_iden_id].type == 4) {
@@ -60,8 +59,7 @@ namespace BririNia
         {
             get { return String.Format("{0:#0.#########}", _parameter_value[_par_id].value_f); }
             set {
-                float temp = 1234.567f;
-                temp = ParseManager.ParseFloat(temp, value);
+                float temp = ParseManager.ParseFloat(1234.567f, value);
                 if (added == false && _parameter_value[_par_id].value_f != temp) modified = true;
                 _parameter_value[_par_id].value_f = temp;
             }
@@ -86,8 +84,7 @@ namespace BririNia
         {
             get { return _parameter_value[_par_id].value_f_sav.ToString() ?? ""; }
             set {
-                float temp = 1234.567f;
-                temp = ParseManager.ParseFloat(temp, value);
+                float temp = ParseManager.ParseFloat(1234.567f, value);
                 if (added == false && _parameter_value[_par_id].value_f_sav != temp) modified = true;
                 _parameter_value[_par_id].value_f_sav = temp;
             }

@@ -15,30 +15,30 @@ namespace BririNia.FW {
             if (selected <= 0)
                 return "";
 
-            bool do_konturs = sets.GetParam("BririNiaDecomp", "do_konturs") == "1" ? true : false;
-            bool do_params = sets.GetParam("BririNiaDecomp", "do_params") == "1" ? true : false;
-            bool do_elements = sets.GetParam("BririNiaDecomp", "do_elements") == "1" ? true : false;
-            bool do_elementsType = sets.GetParam("BririNiaDecomp", "do_elementsType") == "1" ? true : false;
+            bool do_konturs = sets.GetParam("BririNiaDecomp", "do_konturs") == "1";
+            bool do_params = sets.GetParam("BririNiaDecomp", "do_params") == "1";
+            bool do_elements = sets.GetParam("BririNiaDecomp", "do_elements") == "1";
+            bool do_elementsType = sets.GetParam("BririNiaDecomp", "do_elementsType") == "1";
 
-            bool do_struct = sets.GetParam("BririNiaDecomp", "do_struct") == "1" ? true : false;
-            bool do_struct_matrix = sets.GetParam("BririNiaDecomp", "do_struct_matrix") == "1" ? true : false;
-            bool do_formuls = sets.GetParam("BririNiaDecomp", "do_formuls") == "1" ? true : false;
-            bool do_links = sets.GetParam("BririNiaDecomp", "do_links") == "1" ? true : false;
+            bool do_struct = sets.GetParam("BririNiaDecomp", "do_struct") == "1";
+            bool do_struct_matrix = sets.GetParam("BririNiaDecomp", "do_struct_matrix") == "1";
+            bool do_formuls = sets.GetParam("BririNiaDecomp", "do_formuls") == "1";
+            bool do_links = sets.GetParam("BririNiaDecomp", "do_links") == "1";
 
-            bool replace_dotcom_to_com = sets.GetParam("BririNiaDecomp", "replace_dotcom_to_com") == "1" ? true : false;
-            bool replace_newline_to_space = sets.GetParam("BririNiaDecomp", "replace_newline_to_space") == "1" ? true : false;
-            bool do_insert_comment_assemblyScheme = sets.GetParam("BririNiaDecomp", "do_insert_comment_assemblyScheme") == "1" ? true : false;
+            bool replace_dotcom_to_com = sets.GetParam("BririNiaDecomp", "replace_dotcom_to_com") == "1";
+            bool replace_newline_to_space = sets.GetParam("BririNiaDecomp", "replace_newline_to_space") == "1";
+            bool do_insert_comment_assemblyScheme = sets.GetParam("BririNiaDecomp", "do_insert_comment_assemblyScheme") == "1";
 
             i_Element el = bririnia.GetElem(selected);
 
             string retVal = @"{\rtf1\ansicpg1251\fs18";
-            string metka = "", newName = "";
+            string spec = "", newName = "";
             char type = ' ';
 
 
 
             retVal += @"{\colortbl;\red0\green0\blue0;\red0\green0\blue255;\red0\green255\blue255;\red0\green255\blue0;\red255\green0\blue255;\red255\green0\blue0;\red255\green255\blue0;\red255\green255\blue255;\red0\green0\blue128;\red0\green128\blue128;\red0\green128\blue0;\red128\green0\blue128;\red192\green0\blue0;\red128\green128\blue0;\red128\green128\blue128;\red192\green192\blue192;}";
-            metka = el.spec;
+            spec = el.spec;
             newName = el.name;
             type = el.type;
             if (replace_dotcom_to_com) {
@@ -50,7 +50,7 @@ namespace BririNia.FW {
                 newName = newName.Replace("  ", " ");
             }
             retVal += @"{\cf2\b+ОБЪЕКТ;}{\par}";
-            retVal += string.Format("  {{\\cf6\\bКОД}}={0}; {{\\cf6\\bИМЯ}}={1}; {{\\cf6\\bТИП}}={2};{{\\par}}", rtfText(metka), rtfText(newName), type);
+            retVal += string.Format("  {{\\cf6\\bКОД}}={0}; {{\\cf6\\bИМЯ}}={1}; {{\\cf6\\bТИП}}={2};{{\\par}}", rtfText(spec), rtfText(newName), type);
 
             if (do_insert_comment_assemblyScheme && el.nomstm > 0) {
                 i_SMod mdl = bririnia.GetSMod(el.nomstm);
@@ -67,11 +67,11 @@ namespace BririNia.FW {
 
                 konturs += "{\\par}";
                 for (int i = 0; i < konturCount; i++) {
-                    string konturName = konturList[i].metka.Trim();
-                    string konturCaption = konturList[i].name.Trim();
+                    string konturMetka = konturList[i].metka.Trim();
+                    string konturName = konturList[i].name.Trim();
                     bool konturVal = konturList[i].value_kontur;
 
-                    konturs += @"   {\cf12 " + konturName + "}(" + konturCaption + @")=" + (konturVal ? "1" : "") + @";{\par}";
+                    konturs += @"   {\cf12 " + konturMetka + "}(" + konturName + @")=" + (konturVal ? "1" : "") + @";{\par}";
                 }
 
                 Dictionary<string, List<string>> konturForGroup = new Dictionary<string, List<string>>();
@@ -111,45 +111,45 @@ namespace BririNia.FW {
                 retVal += konturs;
             }
 
-            int paramDrop = el.AparameterID.Count;
-            int[] parDrop = new int[paramDrop];
-            el.AparameterID.Values.CopyTo(parDrop, 0);
+            int parCount = el.AparameterID.Count;
+            int[] parIds = new int[parCount];
+            el.AparameterID.Values.CopyTo(parIds, 0);
 
             if (do_params) {
                 retVal += @"{\par}{\cf2\b+ПАРАМЕТРЫ;}{\par}";
                 string parms = "";
-                for (int i = 0; i < paramDrop; i++) {
-                    parms += @"   {\cf12 " + bririnia.GetPar(parDrop[i]).name + "}";
+                for (int i = 0; i < parCount; i++) {
+                    parms += @"   {\cf12 " + bririnia.GetPar(parIds[i]).name + "}";
                     string comment = "";
-                    comment = bririnia.GetPar(parDrop[i]).comment;
-                    string dropChar = "";
-                    if (bririnia.GetPar(parDrop[i]).control == true) {
-                        dropChar = @"+";
+                    comment = bririnia.GetPar(parIds[i]).comment;
+                    string controlMark = "";
+                    if (bririnia.GetPar(parIds[i]).control == true) {
+                        controlMark = @"+";
                     }
-                    bool haveString = false;
-                    bool haveModificator = false;
+                    bool hasComment = false;
+                    bool isControlled = false;
                     bool haveTypeMark = false;
                     if (comment.Length > 0) {
-                        haveString = true;
+                        hasComment = true;
                     }
-                    if (dropChar.Contains(@"+")) {
-                        haveModificator = true;
+                    if (controlMark.Contains(@"+")) {
+                        isControlled = true;
                     }
                     string typeMark = "";
-                    if (bririnia.GetPar(parDrop[i]).type == 4) {
+                    if (bririnia.GetPar(parIds[i]).type == 4) {
                         typeMark = "T:";
                         haveTypeMark = true;
                     }
-                    if (bririnia.GetPar(parDrop[i]).type == 6) {
+                    if (bririnia.GetPar(parIds[i]).type == 6) {
                         typeMark = "m:";
                         haveTypeMark = true;
                     }
-                    if (bririnia.GetPar(parDrop[i]).type == 7) {
+                    if (bririnia.GetPar(parIds[i]).type == 7) {
                         typeMark = "w:";
                         haveTypeMark = true;
                     }
 
-                    if (haveString) {
+                    if (hasComment) {
                         if (replace_dotcom_to_com) {
                             comment = comment.Replace(';', ',');
                         }
@@ -159,29 +159,29 @@ namespace BririNia.FW {
                             comment = comment.Replace("  ", " ");
                         }
                     }
-                    if (haveString || haveModificator || haveTypeMark) {
-                        parms += string.Format("({0}{1} {2})", typeMark, dropChar, comment);
+                    if (hasComment || isControlled || haveTypeMark) {
+                        parms += string.Format("({0}{1} {2})", typeMark, controlMark, comment);
                     }
 
-                    string parDropVal = "";
-                    if (bririnia.GetPar(parDrop[i]).type == 4) {
-                        parDropVal = "'" + bririnia.GetPar(parDrop[i]).valueTxt + "'";
+                    string parValueText = "";
+                    if (bririnia.GetPar(parIds[i]).type == 4) {
+                        parValueText = "'" + bririnia.GetPar(parIds[i]).valueTxt + "'";
                         if (replace_dotcom_to_com) {
-                            parDropVal = parDropVal.Replace(';', ',');
+                            parValueText = parValueText.Replace(';', ',');
                         }
                         if (replace_newline_to_space) {
-                            parDropVal = parDropVal.Replace('\n', ' ');
-                            parDropVal = parDropVal.Replace('\r', ' ');
-                            parDropVal = parDropVal.Replace("  ", " ");
+                            parValueText = parValueText.Replace('\n', ' ');
+                            parValueText = parValueText.Replace('\r', ' ');
+                            parValueText = parValueText.Replace("  ", " ");
                         }
                     } else {
-                        float f = obdera.tools.ParseManager.ParseFloat(1234.567f, bririnia.GetPar(parDrop[i]).value);
-                        parDropVal = string.Format("{0:#0.#########}", f).Replace(',', '.');
+                        float f = obdera.tools.ParseManager.ParseFloat(1234.567f, bririnia.GetPar(parIds[i]).value);
+                        parValueText = string.Format("{0:#0.#########}", f).Replace(',', '.');
                     }
-                    if (parDropVal == "{\\iне определено}" || (bririnia.GetPar(parDrop[i]).type != 4 && obdera.tools.ParseManager.ParseFloat(0, parDropVal) == 1234.567f)) {
-                        parDropVal = "";
+                    if (parValueText == "{\\iне определено}" || (bririnia.GetPar(parIds[i]).type != 4 && obdera.tools.ParseManager.ParseFloat(0, parValueText) == 1234.567f)) {
+                        parValueText = "";
                     }
-                    parms += "=" + parDropVal +
+                    parms += "=" + parValueText +
                                 ";{\\par}";
                 }
 
@@ -222,16 +222,16 @@ namespace BririNia.FW {
                         phr += "{\\par}";
                         phr += @"      ";
                         bool paramComplete = false;
-                        int[] cntParams = new int[child.AparameterID.Count];
-                        child.AparameterID.Values.CopyTo(cntParams, 0);
+                        int[] childParIds = new int[child.AparameterID.Count];
+                        child.AparameterID.Values.CopyTo(childParIds, 0);
                         for (int i = 0; i < child.AparameterID.Count; i++) {
                             paramComplete = false;
-                            i_Parameter par = bririnia.GetPar(cntParams[i]);
+                            i_Parameter par = bririnia.GetPar(childParIds[i]);
                             int linkId = par.linkID;
-                            for (int j = 0; j < paramDrop; j++) {
-                                int curId = parDrop[j];
+                            for (int j = 0; j < parCount; j++) {
+                                int curId = parIds[j];
                                 if (linkId == curId) {
-                                    phr += @"{\cf12" + par.name + "}=" + bririnia.GetPar(parDrop[j]).name + @"; ";
+                                    phr += @"{\cf12" + par.name + "}=" + bririnia.GetPar(parIds[j]).name + @"; ";
                                     paramComplete = true;
                                 }
                             }
@@ -259,13 +259,13 @@ namespace BririNia.FW {
 
                                     float untouchedVal = 1234.567f;
                                     if (psr != "не определено" && psr != "" && psr_num != untouchedVal) {
-                                        if (bririnia.GetPar(cntParams[i]).type == 4) {
+                                        if (bririnia.GetPar(childParIds[i]).type == 4) {
                                             psr = "'" + psr + "'";
                                         } else {
                                             float f6 = untouchedVal; f6 = obdera.tools.ParseManager.ParseFloat(f6, psr);
                                             psr = string.Format("{0:#0.#########}", f6).Replace(',', '.');
                                         }
-                                        phr += @"{\cf6" + bririnia.GetPar(cntParams[i]).name + "}=" + psr + @"; ";
+                                        phr += @"{\cf6" + bririnia.GetPar(childParIds[i]).name + "}=" + psr + @"; ";
                                     }
                                 }
                             }
@@ -339,8 +339,8 @@ namespace BririNia.FW {
                             "-" + (ms.id_from == 0 ? "0" : bririnia.GetElem(ms.id_from).metka.Trim()) + ";";
                     foreach (i_PMS pms in bririnia.m_MS.GetPMS(ms_id)) {
                         string pmsVal = string.Format("{0:#0.#########}", pms.value).Replace(',', '.');
-                        if (pms.wwpms != 0 && System.Math.Abs(pms.wwpms) <= parDrop.Length) { // параметр мог быть удален
-                            pmsVal = (pms.wwpms < 0 ? "-" : "") + bririnia.GetPar(parDrop[System.Math.Abs(pms.wwpms) - 1]).name;
+                        if (pms.wwpms != 0 && System.Math.Abs(pms.wwpms) <= parIds.Length) { // параметр мог быть удален
+                            pmsVal = (pms.wwpms < 0 ? "-" : "") + bririnia.GetPar(parIds[System.Math.Abs(pms.wwpms) - 1]).name;
                         }
                         ln += @" {\cf12 " + actions[pms.type] + "}=" + pmsVal + ";";
                     }

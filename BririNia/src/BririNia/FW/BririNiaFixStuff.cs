@@ -9,18 +9,18 @@ namespace BririNia.FW {
         }
 
         public void Fix_Metka(int start_id, bool recursive) {
-            Dictionary<char, int> fren = new Dictionary<char, int>();
-            int cntel = data.GetElemCount();
-            if (cntel > 1) {
+            Dictionary<char, int> countByType = new Dictionary<char, int>();
+            int elemCount = data.GetElemCount();
+            if (elemCount > 1) {
                 int cl = data.GetElem(start_id).sled;
                 while (cl > 0) {
                     i_Element cur = data.GetElem(cl);
-                    if (!fren.ContainsKey(cur.type)) {
-                        fren.Add(cur.type, 1);
+                    if (!countByType.ContainsKey(cur.type)) {
+                        countByType.Add(cur.type, 1);
                     } else {
-                        fren[cur.type]++;
+                        countByType[cur.type]++;
                     }
-                    cur.metka = cur.type.ToString() + fren[cur.type].ToString();
+                    cur.metka = cur.type.ToString() + countByType[cur.type].ToString();
                     if (recursive && cur.AchildID.Count > 0) {
                         Fix_Metka(cl, recursive);
                     }
@@ -42,8 +42,8 @@ namespace BririNia.FW {
         }
 
         public void Set_Ntype_in_komplekt() {
-            int cntel = data.GetElemCount();
-            for (int i = 1; i < cntel; i++) {
+            int elemCount = data.GetElemCount();
+            for (int i = 1; i < elemCount; i++) {
                 i_Element curel = data.GetElem(i);
                 if (curel.type == 'k'){
                     Fix_Type(curel.id, true, 'Н');

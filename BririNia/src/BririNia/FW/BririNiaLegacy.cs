@@ -44,8 +44,7 @@ namespace BririNia.FW {
 
 
         public int CloneElem(BririNia data, int id, int new_parent) {
-            int clonedID = id;
-            i_Element orig = data.GetElem(clonedID);
+            i_Element orig = data.GetElem(id);
             int new_id = data.AddElem(orig.name, orig.spec, new_parent);
             i_Element clone = data.GetElem(new_id);
             clone.type = orig.type;

@@ -49,22 +49,22 @@ namespace BririNia.FW {
             List<int> childs = parent.AchildID;
             SortedList<int, List<int>> sort_arr = new SortedList<int, List<int>>();
             string[] type_priority = theType_priority.Split(new char[] { ';' });
-            Dictionary<string, int> chr_mas = new Dictionary<string, int>();
-            int cur_prior = 1;
+            Dictionary<string, int> priorityByType = new Dictionary<string, int>();
+            int nextPriority = 1;
             for (int i = 0; i < type_priority.Length; i++) {
-                if (!chr_mas.ContainsKey(type_priority[i].Trim())) {
-                    chr_mas.Add(type_priority[i].Trim(), cur_prior);
-                    cur_prior++;
+                if (!priorityByType.ContainsKey(type_priority[i].Trim())) {
+                    priorityByType.Add(type_priority[i].Trim(), nextPriority);
+                    nextPriority++;
                 }
             }
             int childcnt = childs.Count;
             for (int i = 0; i < childcnt; i++) {
                 string curType = bririnia.GetElem(childs[i]).type.ToString() ?? "";
-                int curChr = chr_mas.ContainsKey(curType) ? chr_mas[curType] : cur_prior + 1;
-                if (sort_arr.ContainsKey(curChr)) {
-                    sort_arr[curChr].Add(childs[i]);
+                int priority = priorityByType.ContainsKey(curType) ? priorityByType[curType] : nextPriority + 1;
+                if (sort_arr.ContainsKey(priority)) {
+                    sort_arr[priority].Add(childs[i]);
                 } else {
-                    sort_arr.Add(curChr, new List<int>() { childs[i] });
+                    sort_arr.Add(priority, new List<int>() { childs[i] });
                 }
             }
 
@@ -120,17 +120,17 @@ namespace BririNia.FW {
                 int pos = untouchedVal;
                 i_Element elem = bririnia.GetElem(childs[i]);
 
-                List<string> copyNames = names;
+                List<string> parNames = names;
                 if (eConditionForCustomParName_in_doSortByParValue != null) {
                     if (eConditionForCustomParName_in_doSortByParValue(elem).Count > 0) {
-                        copyNames = eConditionForCustomParName_in_doSortByParValue(elem);
+                        parNames = eConditionForCustomParName_in_doSortByParValue(elem);
                     }
                 }
 
                 elem = elem.GetBririNia().GetElem(elem.id);
-                for (int j = 0; j < copyNames.Count; j++) {
-                    if (elem.AparameterID.ContainsKey(copyNames[j])) {
-                        int.TryParse(bririnia.GetPar(elem.AparameterID[copyNames[j]]).value_smart, out pos);
+                for (int j = 0; j < parNames.Count; j++) {
+                    if (elem.AparameterID.ContainsKey(parNames[j])) {
+                        int.TryParse(bririnia.GetPar(elem.AparameterID[parNames[j]]).value_smart, out pos);
                         break;
                     }
                 }

@@ -53,12 +53,12 @@ namespace BririNia.FW {
                     }
                     cnt++;
                 }
-                int create_smod = bririnia.CreateSMod();
-                elem.nomstm = create_smod;
+                int smod_id = bririnia.CreateSMod();
+                elem.nomstm = smod_id;
                 List<int> actual_sep = new List<int>();
                 actual_sep.AddRange(tsep);
                 actual_sep.AddRange(mstm);
-                bririnia.GetSMod(create_smod).Atsep.AddRange(actual_sep);
+                bririnia.GetSMod(smod_id).Atsep.AddRange(actual_sep);
             } else {
                 if (tsep_node > 0) {
 
@@ -77,11 +77,11 @@ namespace BririNia.FW {
                         }
                         cnt++;
                     }
-                    int create_smod = bririnia.CreateSMod();
-                    elem.nomstm = create_smod;
+                    int smod_id = bririnia.CreateSMod();
+                    elem.nomstm = smod_id;
                     List<int> actual_sep = new List<int>();
                     actual_sep.AddRange(mstm);
-                    bririnia.GetSMod(create_smod).Atsep.AddRange(actual_sep);
+                    bririnia.GetSMod(smod_id).Atsep.AddRange(actual_sep);
                 }
             }
         }
