@@ -165,7 +165,7 @@ namespace BririNia
             return formula_id;
         }
 
-        //Функция загрузки файла SPF под С# (m_ForMng)
+        //Функция загрузки файла SPB под С# (m_ForMng)
         public void loadForFromSPB(string filename)
         {
             Message("Начало метода чтения разделов с данными по формулам", 81);
@@ -242,7 +242,7 @@ namespace BririNia
             }
         }
 
-        //Функция записи файла c# (m_ForMng) в SPF бинарный сегмент с указанным именем
+        //Функция записи файла c# (m_ForMng) в SPB бинарный сегмент с указанным именем
         public void saveForToSPB(string filename, List<List<int>> ST_elem_id_TO_formula_ids)
         {
             Message("Начало метода записи разделов с данными по формулам", 81);

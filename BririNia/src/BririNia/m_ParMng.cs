@@ -338,7 +338,7 @@ namespace BririNia
         public void loadParFromSPB(string filename)
         {
             this.Message("Начало метода чтения разделов с данными по параметрам", 81);
-            //доступ к бинарному файлу hst
+            //доступ к бинарному файлу SPB
             TSegmBase SPB = null;
             VBaz.baz_wklbz(out SPB, 4, filename);
             GC.Collect();

@@ -5,7 +5,7 @@ using obdera.tools;
 namespace BririNia
 {
     [Serializable]
-    public class m_TabMng // контроллер-менеджер таблиц - один метод загрузки из exe
+    public class m_TabMng // контроллер-менеджер таблиц - один метод загрузки из SPB
     {
         #region навигация по внутренностям
         public int urgent_level { get; set; }
@@ -45,7 +45,7 @@ namespace BririNia
             urgent_level = 0;
         }
         #endregion
-        #region update form exe
+        #region update from SPB
         public void loadTabFromSPB(string filename)
         {
             Message("Начало метода чтения разделов с данными по таблицам", 81);
