@@ -164,7 +164,7 @@ namespace vsegmCS
             }
 
             TSegmentHeader header = new TSegmentHeader();
-            TSegmentHeader n_header = new TSegmentHeader();
+            TSegmentHeader neighbourHeader = new TSegmentHeader();
             ReadSegmentHeader(header, Position());
             if (header.iType == 0)
             {
@@ -174,15 +174,15 @@ namespace vsegmCS
 
             if (header.iPrior != -1)
             {
-                ReadSegmentHeader(n_header, header.iPrior);
-                n_header.iNext = header.iNext;
-                WriteSegmentHeader(n_header, header.iPrior);
+                ReadSegmentHeader(neighbourHeader, header.iPrior);
+                neighbourHeader.iNext = header.iNext;
+                WriteSegmentHeader(neighbourHeader, header.iPrior);
             }
             if (header.iNext != -1)
             {
-                ReadSegmentHeader(n_header, header.iNext);
-                n_header.iPrior = header.iPrior;
-                WriteSegmentHeader(n_header, header.iNext);
+                ReadSegmentHeader(neighbourHeader, header.iNext);
+                neighbourHeader.iPrior = header.iPrior;
+                WriteSegmentHeader(neighbourHeader, header.iNext);
             }
             DeleteSegment();
 

@@ -130,7 +130,7 @@ namespace vsegmCS
             }
         }
         /// <summary>
-        /// размер стандартного куска данных в сегменте
+        /// размер сегмента
         /// </summary>
         /// <returns></returns>
         public int SegmentSize()
@@ -138,7 +138,7 @@ namespace vsegmCS
             return FSegmentSize;
         }
         /// <summary>
-        /// размер сегмента
+        /// размер стандартного куска данных в сегменте
         /// </summary>
         /// <returns></returns>
         public int DataSize()
@@ -244,7 +244,7 @@ namespace vsegmCS
             }
 
             TSegmentHeader header = new TSegmentHeader();
-            TSegmentHeader n_header = new TSegmentHeader();
+            TSegmentHeader neighbourHeader = new TSegmentHeader();
 
             ReadSegmentHeader(header, Position());
             if (header.iType == 0)
@@ -273,8 +273,8 @@ namespace vsegmCS
                     else
                     {
                         header.iPrior = curfree;
-                        ReadSegmentHeader(n_header, curfree);
-                        curfree = n_header.iNext;
+                        ReadSegmentHeader(neighbourHeader, curfree);
+                        curfree = neighbourHeader.iNext;
                     }
                 }
             }
@@ -283,15 +283,15 @@ namespace vsegmCS
 
             if (header.iPrior != -1)
             {
-                ReadSegmentHeader(n_header, header.iPrior);
-                n_header.iNext = Position();
-                WriteSegmentHeader(n_header, header.iPrior);
+                ReadSegmentHeader(neighbourHeader, header.iPrior);
+                neighbourHeader.iNext = Position();
+                WriteSegmentHeader(neighbourHeader, header.iPrior);
             }
             if (header.iNext != -1)
             {
-                ReadSegmentHeader(n_header, header.iNext);
-                n_header.iPrior = Position();
-                WriteSegmentHeader(n_header, header.iNext);
+                ReadSegmentHeader(neighbourHeader, header.iNext);
+                neighbourHeader.iPrior = Position();
+                WriteSegmentHeader(neighbourHeader, header.iNext);
             }
             if (Position() <= iFirstFree)
             {

@@ -81,10 +81,10 @@ namespace vsegmCS
                     fileSpmBz = dir + Path.DirectorySeparatorChar + "bz" + Path.DirectorySeparatorChar + spmBzName;
                 }
                 // Layout text is decoded with Windows code page 1251.
-                using (StreamReader baseMyStream = new StreamReader(fileSpmBz, Encoding.GetEncoding(1251)))
+                using (StreamReader reader = new StreamReader(fileSpmBz, Encoding.GetEncoding(1251)))
                 {
                     string sStr;
-                    while ((sStr = baseMyStream.ReadLine()) != null)
+                    while ((sStr = reader.ReadLine()) != null)
                     {
                         // Only lines longer than 25 characters count. Fixed columns give the name
                         // in 11-17, the type character at 18 and the element size in 20-24. Any

@@ -38,25 +38,24 @@ namespace vsegmCS
                     vsegmCS.VBaz.baz_wybbzb(tsb, packedStringAddress[razdelName], 1, address.ElementCount(), addressData);
                     for (int i = 0; i < address.ElementCount(); i++)
                     {
-                        byte[] iData = razdelData.Skip(BitConverter.ToInt32(addressData, i * 8 + 4) - 1).Take(BitConverter.ToInt32(addressData, i * 8)).ToArray();
-                        spmDBManager.SetStringValue(spd, razdelName, i + 1, vsegmCS.TConv.GetStringFromByteArray(iData));
+                        byte[] elementBytes = razdelData.Skip(BitConverter.ToInt32(addressData, i * 8 + 4) - 1).Take(BitConverter.ToInt32(addressData, i * 8)).ToArray();
+                        spmDBManager.SetStringValue(spd, razdelName, i + 1, vsegmCS.TConv.GetStringFromByteArray(elementBytes));
                     }
                     continue;
                 }
                 for (int i = 0; i < razdel.ElementCount(); i++)
                 {
-                    byte[] iData = new byte[razdel.ElementSize];
-                    for(int j = 0; j < iData.Length; j++)
+                    byte[] elementBytes = new byte[razdel.ElementSize];
+                    for(int j = 0; j < elementBytes.Length; j++)
                     {
-                        iData[j] = razdelData[i * razdel.ElementSize + j];
+                        elementBytes[j] = razdelData[i * razdel.ElementSize + j];
                     }
                     if (razdel.Tip == 'S')
                     {
                         List<int> ints = new List<int>();
-                        for (int j = 0; j < iData.Length / 4; j++)
+                        for (int j = 0; j < elementBytes.Length / 4; j++)
                         {
-                            int iInt = BitConverter.ToInt32(iData, j * 4);
-                            ints.Add(iInt);
+                            ints.Add(BitConverter.ToInt32(elementBytes, j * 4));
 
                         }
                         if (ints.Count > 1)
@@ -72,10 +71,9 @@ namespace vsegmCS
                     else if (razdel.Tip == 'N')
                     {
                         List<float> floats  = new List<float>();
-                        for (int j = 0; j < iData.Length / 4; j++)
+                        for (int j = 0; j < elementBytes.Length / 4; j++)
                         {
-                            float fNum = BitConverter.ToSingle (iData, j * 4);
-                            floats.Add(fNum);
+                            floats.Add(BitConverter.ToSingle (elementBytes, j * 4));
                         }
                         if (floats.Count > 1)
                         {
@@ -88,9 +86,7 @@ namespace vsegmCS
                     }
                     else if (razdel.Tip == 'W')
                     {
-                        string convertedText = vsegmCS.TConv.GetStringFromByteArray(iData);
-
-                        spmDBManager.SetStringValue(spd, razdelName, i+1, convertedText);
+                        spmDBManager.SetStringValue(spd, razdelName, i+1, vsegmCS.TConv.GetStringFromByteArray(elementBytes));
                     }
                 }
             }

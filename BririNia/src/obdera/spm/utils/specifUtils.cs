@@ -52,7 +52,7 @@ namespace obdera.spm.utils
         public static void SetSpecifPathValue(string pathTypeName, string pathValue, string specifFilePath)
         {
             byte[] buff = new byte[2048];
-            int bytenamecount = 0;
+            int byteCount = 0;
 
             vsegmCS.TSegmBase SPkernel = null;
             vsegmCS.VBaz.baz_wklbz(out SPkernel, 4, specifFilePath);
@@ -81,13 +81,13 @@ namespace obdera.spm.utils
                 // Only entries 1 to 8 are written back, each passed through fillStringWithSpaces
                 // with 256 and EndWithNull and then encoded in code page 1251. NAME must hold at
                 // least nine items, counting the leading empty one, or indexing throws.
-                // bytenamecount carries the write position and ends as the byte length handed to
+                // byteCount carries the write position and ends as the byte length handed to
                 // bbb_zapbzb.
-                bytenamecount = bazUtils.copyByteArrayToByteArray(dirByteline, buff, dirByteline.Length, bytenamecount);
+                byteCount = bazUtils.copyByteArrayToByteArray(dirByteline, buff, dirByteline.Length, byteCount);
             }
             // Writes the filled buffer into the NAME section starting at entry 1, then closes the
             // kernel.
-            vsegmCS.VBaz.bbb_zapbzb(SPkernel, "NAME", 1, bytenamecount, buff);
+            vsegmCS.VBaz.bbb_zapbzb(SPkernel, "NAME", 1, byteCount, buff);
             }
             finally
             {
