@@ -146,7 +146,7 @@ namespace BririNia
                 _parameter_value[_par_id].added = value;
             }
         }
-        public void SetAction(bool done)
+        public void SetActions(bool done)
         {
             this.modified = done;
             this.added = done;

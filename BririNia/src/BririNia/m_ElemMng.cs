@@ -411,7 +411,7 @@ namespace BririNia
             return spm_objects.Count;
         }
 
-        public int GetElemAnalCount()
+        public int GetElemAnalogCount()
         {
             return spm_objects_common.Count;
         }
@@ -449,16 +449,16 @@ namespace BririNia
         /// <summary> Удаляет запись об AN из памяти </summary> 
         private void RemoveCommonObject(string common_spec)
         {
-            int analonElementID = spm_objects_common[common_spec].id;
+            int analogElementID = spm_objects_common[common_spec].id;
             spm_objects_common.Remove(common_spec);
             ST_id_to_spec.Remove(common_spec);
-            ST_analog_elem_id_TO_formula_ids.RemoveAt(analonElementID);
-            ST_analog_elem_id_TO_exemplar_ids.RemoveAt(analonElementID);
-            ST_analog_elem_id_TO_par_idens.RemoveAt(analonElementID);
+            ST_analog_elem_id_TO_formula_ids.RemoveAt(analogElementID);
+            ST_analog_elem_id_TO_exemplar_ids.RemoveAt(analogElementID);
+            ST_analog_elem_id_TO_par_idens.RemoveAt(analogElementID);
 
             for (int i = 1; i < spm_objects.Count; i++)
             {
-                if (spm_objects[i].nran > analonElementID && spm_objects[i].nran > analonElementID)
+                if (spm_objects[i].nran > analogElementID && spm_objects[i].nran > analogElementID)
                 {
                     spm_objects[i].nran = spm_objects[i].nran - 1;
                 }

@@ -140,13 +140,13 @@ namespace BririNia
                               string formula)
         {
             //Вначале проверим, есть ли у указанного элемента такая формула - чтобы не дублировались математические описания
-            int formula_id_is_have_for_elem = 0;
+            int existing_formula_id = 0;
             if (this.eNeededCheckForInElement != null)
             {
-                formula_id_is_have_for_elem = this.eNeededCheckForInElement(elem_exemplar_id, formula);
+                existing_formula_id = this.eNeededCheckForInElement(elem_exemplar_id, formula);
                 //Если такая формула найдена - передаётся её ID и добавления новой формулы не производится
-                if (formula_id_is_have_for_elem > 0)
-                    return formula_id_is_have_for_elem;
+                if (existing_formula_id > 0)
+                    return existing_formula_id;
             }
             //Получим ID формулы (такие же, какими они есть в ID формул для слоёв (i_Layer)
             int formula_id = this.spm_formuls.Count;

@@ -13,7 +13,7 @@ namespace BririNia
     [Serializable]
     public class m_MS
     {
-        #region Private Ferst Fields
+        #region Private First Fields
         /// <summary>
         /// список связей 3-го порядка
         /// </summary>
