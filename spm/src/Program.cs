@@ -179,7 +179,7 @@ namespace obdera.spm
                         idxStart = 1;
                     }
 
-                    Console.WriteLine($"{"Раздел"}\t{"Индекс"}\t{"Значение"}");
+                    Console.WriteLine("Раздел\tИндекс\tЗначение");
                     
                     if (data.IntValues.ContainsKey(rzName))
                     {
@@ -439,7 +439,7 @@ namespace obdera.spm
         private static int PrintRazdelsList(spmDB db)
         {
             int counter = 0; 
-            Console.WriteLine($"{"##"}\t{"Имя"}\t{"Кол-во элементов"}");
+            Console.WriteLine("##\tИмя\tКол-во элементов");
 
             string[] rsNames;
 
