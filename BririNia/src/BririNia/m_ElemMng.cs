@@ -1144,10 +1144,10 @@ namespace BririNia
         {
             int elem_id = 0;
 
-            List<List<int>> temp2 = GetST_exemplar_elem_id_TO_par_values();
-            for (int i = 0; i < temp2.Count; i++)
+            List<List<int>> par_values_by_exemplar = GetST_exemplar_elem_id_TO_par_values();
+            for (int i = 0; i < par_values_by_exemplar.Count; i++)
             {
-                if (temp2[i].Contains(ParId))
+                if (par_values_by_exemplar[i].Contains(ParId))
                 {
                     elem_id = i;
                     break;
@@ -1192,20 +1192,20 @@ namespace BririNia
             {
             System.GC.Collect();
 
-            int er_total = getRazdelItemsCount("METEL", sf);
-            int er_size = getRazdelItemSize("METEL", sf);
+            int metel_total = getRazdelItemsCount("METEL", sf);
+            int metel_size = getRazdelItemSize("METEL", sf);
 
             List<string> metkasN = new List<string> { "" };
-            metkasN.AddRange(getStringFromBinaryBySize(getBytesFromSPBRazdel("METEL", 1, er_total * er_size, sf), er_size));
-            Message($"-Считали METEL ({er_total * er_size} байт, {er_total} элементов)", 85);
+            metkasN.AddRange(getStringFromBinaryBySize(getBytesFromSPBRazdel("METEL", 1, metel_total * metel_size, sf), metel_size));
+            Message($"-Считали METEL ({metel_total * metel_size} байт, {metel_total} элементов)", 85);
 
             // Чтение разделов содержащих параметры элементов
-            int ar_total = getRazdelItemsCount("SPEC", sf);
-            int ar_size = getRazdelItemSize("SPEC", sf);
+            int spec_total = getRazdelItemsCount("SPEC", sf);
+            int spec_size = getRazdelItemSize("SPEC", sf);
 
             List<string> dataAN = new List<string> { "empty.root.spm" };
-            dataAN.AddRange(getStringFromBinaryBySize(getBytesFromSPBRazdel("SPEC", 1, ar_total * ar_size, sf), ar_size));
-            Message($"-Считали SPEC ({ar_total * ar_size} байт, {ar_total} элементов)", 85);
+            dataAN.AddRange(getStringFromBinaryBySize(getBytesFromSPBRazdel("SPEC", 1, spec_total * spec_size, sf), spec_size));
+            Message($"-Считали SPEC ({spec_total * spec_size} байт, {spec_total} элементов)", 85);
 
             // Чтение разделов размножения элементов
             int kolAN_size = getRazdelItemSize("kolAN", sf);
@@ -1350,9 +1350,9 @@ namespace BririNia
 
             for (int i = 1; i < metkasN.Count; i++)
             {
-                int data_case = nran[i];
-                if (substitution_dictionary.ContainsKey(nran[i])) data_case = substitution_dictionary[nran[i]];
-                c_TreeStructObject tsd = new c_TreeStructObject(data_case, pred[i], namesN[i])
+                int analog_id = nran[i];
+                if (substitution_dictionary.ContainsKey(nran[i])) analog_id = substitution_dictionary[nran[i]];
+                c_TreeStructObject tsd = new c_TreeStructObject(analog_id, pred[i], namesN[i])
                 {
                     metka = metkasN[i],
                     resh = resh[i],
@@ -1365,7 +1365,7 @@ namespace BririNia
                 spm_objects.Add(tsd);
                 ST_exemplar_elem_id_TO_par_values.Add(new List<int>());
                 ST_exemplar_elem_id_TO_properties.Add(new List<int>());
-                ST_analog_elem_id_TO_exemplar_ids[data_case].Add(i);
+                ST_analog_elem_id_TO_exemplar_ids[analog_id].Add(i);
                 ST_exemplar_elem_id_TO_ms_ids.Add(new List<int>());
             }
 
@@ -1449,10 +1449,10 @@ namespace BririNia
             int KWEL_temp_pos = 0;
             for (int i = 1; i < spm_objects_common.Count; i++)
             {
-                int spm_common_exists_ID_AN = spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar;
-                i_Element common_element = GetElem(spm_common_exists_ID_AN);
+                int first_exemplar_id = spm_objects_common[ST_id_to_spec[i]].id_of_first_exemplar;
+                i_Element common_element = GetElem(first_exemplar_id);
 
-                ADAN_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(spm_common_exists_ID_AN), ADAN_temp, adan_size, ADAN_temp_pos);
+                ADAN_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(first_exemplar_id), ADAN_temp, adan_size, ADAN_temp_pos);
                 byte[] spec_to_bytes = System.Text.Encoding.GetEncoding(1251).GetBytes(fillStringWithSpaces(spm_objects_common[ST_id_to_spec[i]].spec, spec_size));
                 SPEC_temp_pos = copyByteArrayToByteArray(spec_to_bytes, SPEC_temp, spec_to_bytes.Length, SPEC_temp_pos);
                 kolAN_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(spm_objects_common[ST_id_to_spec[i]].kolAN), kolAN_temp, kolAN_size, kolAN_temp_pos);
@@ -1567,8 +1567,8 @@ namespace BririNia
                 i_Element element = GetElem(i);
 
                 NRAN_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(element.id_analog), NRAN_temp, nran_size, NRAN_temp_pos);
-                byte[] i_element_spec = System.Text.Encoding.GetEncoding(1251).GetBytes(fillStringWithSpaces(element.metka, metel_size));
-                METEL_temp_pos = copyByteArrayToByteArray(i_element_spec, METEL_temp, i_element_spec.Length, METEL_temp_pos);
+                byte[] metka_bytes = System.Text.Encoding.GetEncoding(1251).GetBytes(fillStringWithSpaces(element.metka, metel_size));
+                METEL_temp_pos = copyByteArrayToByteArray(metka_bytes, METEL_temp, metka_bytes.Length, METEL_temp_pos);
                 SLED_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(element.sled), SLED_temp, sled_size, SLED_temp_pos);
                 PRED_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(element.pred), PRED_temp, pred_size, PRED_temp_pos);
                 SPSLED_temp_pos = copyByteArrayToByteArray(System.BitConverter.GetBytes(element.spsled), SPSLED_temp, spsled_size, SPSLED_temp_pos);

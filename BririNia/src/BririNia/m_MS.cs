@@ -127,7 +127,7 @@ namespace BririNia
         /// <returns></returns>
         public List<i_PMS> GetPMS(int ms_id)
         {
-            List<i_PMS> list_pw = new List<i_PMS>();
+            List<i_PMS> pms_list = new List<i_PMS>();
             if (ms_id > 0 && ms_id < ST_ms_id_TO_pms_ids.Count)
             {
                 List<int> ids = ST_ms_id_TO_pms_ids[ms_id];
@@ -135,10 +135,10 @@ namespace BririNia
                 {
                     c_PMS pms = spm_PMS[ids[i]];
                     i_PMS n_pms = new i_PMS(i, pms);
-                    list_pw.Add(n_pms);
+                    pms_list.Add(n_pms);
                 }
             }
-            return list_pw;
+            return pms_list;
         }
 
         /// <summary>
@@ -323,8 +323,8 @@ namespace BririNia
             for (int i = 1; i < list_stms.Count; i++)
             {
                 int ms_adr = list_stms[i].adr;
-                int ms_lenth = list_stms[i].length;
-                for (int j = 0; j < ms_lenth; j++)
+                int ms_length = list_stms[i].length;
+                for (int j = 0; j < ms_length; j++)
                 {
                     int icur = ms_adr + j;
                     if(icur < list_ms.Count)
@@ -340,11 +340,11 @@ namespace BririNia
 
             for (int i = 1; i < list_stpms.Count; i++)
             {
-                int ms_adr = list_stpms[i].adr;
-                int ms_lenth = list_stpms[i].length;
-                for (int j = 0; j < ms_lenth; j++)
+                int pms_adr = list_stpms[i].adr;
+                int pms_count = list_stpms[i].length;
+                for (int j = 0; j < pms_count; j++)
                 {
-                    int icur = ms_adr + j;
+                    int icur = pms_adr + j;
                     i_MS n_ms_t = GetMS(i);
                     if(n_ms_t != null)
                         n_ms_t.addPMS(list_tippms[icur], list_wwpms[icur], list_parms[icur]);
@@ -422,11 +422,11 @@ namespace BririNia
                 for (int j = 0; j < ST_elem_id_TO_ms_ids[i].Count; j++)
                 {
                     int ms_id = ST_elem_id_TO_ms_ids[i][j];
-                    byte[] b_ms_id = BitConverter.GetBytes(this.spm_MS[ms_id].id_to);
-                    byte[] b_ms_idf = BitConverter.GetBytes(this.spm_MS[ms_id].id_from);
+                    byte[] b_ms_id_to = BitConverter.GetBytes(this.spm_MS[ms_id].id_to);
+                    byte[] b_ms_id_from = BitConverter.GetBytes(this.spm_MS[ms_id].id_from);
                     // MS
-                    nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_id, b_MS, 4, nomber_b_MS);
-                    nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_idf, b_MS, 4, nomber_b_MS);
+                    nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_id_to, b_MS, 4, nomber_b_MS);
+                    nomber_b_MS = s_utils.copyByteArrayToByteArray(b_ms_id_from, b_MS, 4, nomber_b_MS);
 
 
                     int pms_count = ST_ms_id_TO_pms_ids[ms_id].Count;
