@@ -303,31 +303,31 @@ namespace BririNia
 			List<int> spb_bimatr_list = new List<int>();
 
 			// В этом цикле мы не будем идти по записям OPSTRM, так как это невозможно -- вся информация записана в отдельных разделах 
-			int ad = 1;
-			int dl = 1;
+			int ad_tsep = 1;
+			int ad_para = 1;
 			int ad_bimatr = 1;
 
 			for (int i = 1; i < spm_opstrm.Count; i++)
 			{
 				List<int> tmpl = new List<int>();
 
-				spm_opstrm[i].adtsep = ad;
+				spm_opstrm[i].adtsep = ad_tsep;
 				spm_opstrm[i].dltsep = smod_tsep[i].Count;
 				if (spm_opstrm[i].dltsep > 0)
 				{
 					spb_tsep_list.AddRange(smod_tsep[i]);
 					spb_tsep_list.Add(0);	// Отделяем метки
-					ad += (smod_tsep[i].Count +1);
+					ad_tsep += (smod_tsep[i].Count +1);
 				}
 				
 				
-				spm_opstrm[i].adpar = dl;
+				spm_opstrm[i].adpar = ad_para;
 				spm_opstrm[i].dlpara = smod_para[i].Count;
 				if (spm_opstrm[i].dlpara > 0)
 				{
 					spb_para_list.AddRange(smod_para[i]);
 					spb_para_list.Add(0);	// Отделяем метки
-					dl += (smod_para[i].Count +1);
+					ad_para += (smod_para[i].Count +1);
 				}
 				
 				
