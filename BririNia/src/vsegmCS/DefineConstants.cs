@@ -1,6 +1,5 @@
 /*
- * Names the field widths and file version that TSegmBase uses as literal numbers in its header
- * layout.
+ * Names the field widths and file version of the TSegmBase header layout.
  */
 namespace vsegmCS
 {
