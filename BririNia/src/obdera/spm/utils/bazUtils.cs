@@ -33,7 +33,7 @@ namespace obdera.spm.utils
 
         public static byte[] getBytesFromSPBRazdel(string Razdel_name, int from, int count, TSegmBase spb_base)
         {
-            VBaz.baz_parrzd(spb_base, Razdel_name, out int unitCode, out int elementSize, out int writtenCount, out int elementCount);
+            VBaz.baz_parrzd(spb_base, Razdel_name, out _, out int elementSize, out _, out _);
             byte[] bytes = new byte[count];
             VBaz.baz_wybbzb(spb_base, Razdel_name, from, count / elementSize, bytes);
             return bytes;
@@ -41,13 +41,13 @@ namespace obdera.spm.utils
 
         public static int getRazdelItemsCount(string Razdel_name, TSegmBase spb_base)
         {
-            VBaz.baz_parrzd(spb_base, Razdel_name, out int unitCode, out int elementSize, out int writtenCount, out int elementCount);
+            VBaz.baz_parrzd(spb_base, Razdel_name, out _, out _, out _, out int elementCount);
             return elementCount;
         }
 
         public static int getRazdelItemSize(string Razdel_name, TSegmBase spb_base)
         {
-            VBaz.baz_parrzd(spb_base, Razdel_name, out int unitCode, out int elementSize, out int writtenCount, out int elementCount);
+            VBaz.baz_parrzd(spb_base, Razdel_name, out _, out int elementSize, out _, out _);
             return elementSize;
         }
 
