@@ -182,8 +182,7 @@ namespace obdera.spm
                 {
                     sons = allFather[i].Count;
                 }
-                int index = spmDBManager.GetIntValue(db, "NRAN", i);
-                spmDBManager.SetIntValue(db, "KWEL", index, sons);
+                spmDBManager.SetIntValue(db, "KWEL", i, sons);
             }
 
             int[] sonsIndexes = new int[allSons.Keys.Count];

@@ -167,6 +167,26 @@ public class ProgramTests
         string sled = spm.Run("print", "SLED");
         Assert.Contains("SLED\t3\t2", sled);
         Assert.Contains("SLED\t2\t1", sled);
+
+        // номера экземпляров с пропусками
+        spm.Write("part.stp", """
+            ISO-10303-21;
+            DATA;
+            #10=APPLICATION_CONTEXT('design');
+            #11=PRODUCT_CONTEXT('',#10,'mechanical');
+            #12=PRODUCT('B-100','bracket','',(#11));
+            #20=CARTESIAN_POINT('origin',(0.,0.,0.));
+            #24=AXIS2_PLACEMENT_3D('',#20,#22,#23);
+            #30=SHAPE_REPRESENTATION('bracket shape',(#24,#21),#11);
+            ENDSEC;
+            """);
+        Assert.Contains("Файл записан!", spm.Run("imp", "step", "part.stp"));
+        Assert.Contains("NAME\t12\tInstance name: #12; Entity name: PRODUCT; References: #11", spm.Run("print", "NAME"));
+        Assert.Contains("PRED\t11\t10", spm.Run("print", "PRED"));
+        Assert.Contains("SLED\t10\t11", spm.Run("print", "SLED"));
+        string kwel = spm.Run("print", "KWEL");
+        Assert.Contains("KWEL\t10\t1", kwel);
+        Assert.Contains("KWEL\t24\t1", kwel);
     }
 
     [Fact]
